@@ -1,0 +1,8 @@
+namespace Ellatia.MoldingModule.App.Services
+{
+    public interface IAppVersionAndBuild
+    {
+        string GetVersionNumber();
+        string GetBuildNumber();
+    }
+}

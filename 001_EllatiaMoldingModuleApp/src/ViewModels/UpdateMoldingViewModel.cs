@@ -1,0 +1,226 @@
+using System;
+using Xamarin.Forms;
+using Microsoft.AspNetCore.SignalR.Client;
+using Ellatia.MoldingModule.App.Models;
+using Ellatia.MoldingModule.App.Services;
+using System.Threading.Tasks;
+using System.Collections.ObjectModel;
+
+namespace Ellatia.MoldingModule.App.ViewModels
+{
+    [QueryProperty(nameof(Id), nameof(Id))]
+    public class UpdateMoldingViewModel : BaseViewModel
+    {
+        private string id;
+        private DateTime startInjection;
+
+        public ObservableCollection<string> ContainterTypes;
+        public ObservableCollection<string> MaterialTypes;
+
+        HubConnection connection;
+
+        bool _isConnected;
+
+        private int min1;
+        private int sec1;
+        private int min2;
+        private int sec2;
+        private int min3;
+        private int sec3;
+        private int min4;
+        private int sec4;
+
+        public string Id
+        {
+            get
+            {
+                return id;
+            }
+            set
+            {
+                SetProperty(ref id, value);
+            }
+        }
+
+        public DateTime StartInjection
+        {
+            get => startInjection;
+            set => SetProperty(ref startInjection, value);
+        }
+
+        public int Min1
+        {
+            get { return min1; }
+            set => SetProperty(ref min1, value);
+
+        }
+        public int Sec1
+        {
+            get => sec1;
+            set => SetProperty(ref sec1, value);
+
+        }
+        public int Min2
+        {
+            get => min2;
+            set => SetProperty(ref min2, value);
+
+        }
+        public int Sec2
+        {
+            get { return sec2; }
+            set => SetProperty(ref sec2, value);
+
+        }
+        public int Min3
+        {
+            get => min3;
+            set => SetProperty(ref min3, value);
+
+        }
+        public int Sec3
+        {
+            get => sec3;
+            set => SetProperty(ref sec3, value);
+
+        }
+        public int Min4
+        {
+            get => min4;
+            set => SetProperty(ref min4, value);
+
+        }
+        public int Sec4
+        {
+            get { return sec4; }
+            set => SetProperty(ref sec4, value);
+
+        }
+
+        public UpdateMoldingViewModel()
+        {
+            StartInjection = DateTime.Now;
+            SaveCommand = new Command(OnSave, ValidateSave);
+            CancelCommand = new Command(OnCancel);
+            this.PropertyChanged +=
+                (_, __) => SaveCommand.ChangeCanExecute();
+
+
+            connection = new HubConnectionBuilder()
+            .WithUrl(DataConnection.host + "/hubs/sync")
+            .WithAutomaticReconnect()
+            .Build();
+
+
+            connection.Reconnected += async (hi) =>
+            {
+                IsConnected = connection.State == HubConnectionState.Connected;
+            };
+            connection.Closed += async (error) =>
+            {
+                IsConnected = connection.State == HubConnectionState.Connected;
+                await Task.Delay(new Random().Next(0, 5) * 1000);
+                await connection.StartAsync();
+                IsConnected = connection.State == HubConnectionState.Connected;
+            };
+
+
+            RefreshRemoteDataCommand = new Command(RefreshRemoteData);
+        }
+        public Command RefreshRemoteDataCommand { get; }
+        public bool IsConnected
+        {
+            get => _isConnected;
+
+            set => SetProperty(ref _isConnected, value);
+        }
+        private async void connect()
+        {
+
+            connection.On<string, string>("ReceiveMessage", (ili, message) =>
+            {
+                Task.Run(async () =>
+                {
+                    RefreshRemoteData();
+                });
+            });
+            try
+            {
+                if (connection.State == HubConnectionState.Disconnected)
+                {
+
+                    await connection.StartAsync();
+                    IsConnected = connection.State == HubConnectionState.Connected;
+
+                }
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+        public async Task RefreshLocalData()
+        {
+        }
+
+        public async void RefreshRemoteData()
+        {
+
+            await App.DC.Sync2();
+            await RefreshLocalData();
+        }
+
+        public DateTime ToDay
+        {
+            get { return DateTime.Now; }
+
+        }
+
+        public async Task OnAppearing()
+        {
+
+        }
+
+        private bool ValidateSave()
+        {
+            return true;
+        }
+        public Command SaveCommand { get; }
+        public Command CancelCommand { get; }
+
+        private async void OnCancel()
+        {
+            await Shell.Current.GoToAsync("..");
+        }
+
+        private async void OnSave()
+        {
+            MoldTally c = await DataStore.GetMoldItemAsync(Id);
+
+            c.StartInjection = StartInjection;
+            c.StartSlowInjection = StartInjection.AddMinutes(Min1).AddSeconds(Sec1);
+            c.EndInjection = StartInjection.AddMinutes(Min1).AddSeconds(Sec1).AddMinutes(Min2).AddSeconds(Sec2);
+            c.EndPull = StartInjection.AddMinutes(Min1).AddSeconds(Sec1).AddMinutes(Min2).AddSeconds(Sec2).AddMinutes(Min3).AddSeconds(Sec3);
+
+            c.UpdatedBy = App.UserId;
+            c.UpdatedOn = DateTimeOffset.Now;
+            await DataStore.AddMoldItemAsync(c);
+            
+            if (connection.State== HubConnectionState.Connected)
+            {
+                
+                await App.DC.Sync2();
+                await connection.InvokeAsync("Send", "hi");
+            }
+            else
+            {
+                
+                connect();
+            }
+
+            await Shell.Current.GoToAsync("..");
+        }
+
+
+    }
+}
