@@ -4,11 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
 using Xamarin.Forms;
-using Ellatia.MoldingModule.App.Helpers;
 using Ellatia.MoldingModule.App.Services;
-using Ellatia.MoldingModule.App.Exceptions;
 using Ellatia.MoldingModule.App.Models;
-using Ellatia.MoldingModule.App.Data;
 
 namespace Ellatia.MoldingModule.App.ViewModels
 {

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR.Client;
 using Xamarin.Forms;
-using Ellatia.MoldingModule.App.Helpers;
 using Ellatia.MoldingModule.App.Services;
-using Ellatia.MoldingModule.App.Exceptions;
 using Ellatia.MoldingModule.App.Models;
 
 namespace Ellatia.MoldingModule.App.ViewModels

@@ -52,18 +52,18 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 SaveShift();
 
                 await Shell.Current.GoToAsync($"{nameof(SelectPipeToMoldPage)}?" +
-                    $"{nameof(SelectPipeToMoldVM.ShiftId)}={ShiftId}&" +
-                $"{nameof(SelectPipeToMoldVM.LineItemId)}={lineItemId}&" +
-                $"{nameof(SelectPipeToMoldVM.JobCardId)}={jobCardId}&" +
-                $"{nameof(SelectPipeToMoldVM.ODId)}={oDId}&" +
-                $"{nameof(SelectPipeToMoldVM.WTId)}={wTId}&" +
-                $"{nameof(SelectPipeToMoldVM.ColorBand)}={colorband}&" +
-                $"{nameof(SelectPipeToMoldVM.FastGPM)}={FastGPM}&" +
-                $"{nameof(SelectPipeToMoldVM.SlowGPM)}={SlowGPM}&" +
-                $"{nameof(SelectPipeToMoldVM.MixingMethodRatio)}={MixingMethodRatio}&" +
-                $"{nameof(SelectPipeToMoldVM.AmbiantTemp)}={AmbiantTemp}&" +
-                $"{nameof(SelectPipeToMoldVM.InjectionHeadOperator)}={InjectionHeadOperator}&" +
-                $"{nameof(SelectPipeToMoldVM.NumberOfMolds)}={NumberOfMolds}");
+                    $"{nameof(SelectPipeToMoldViewModel.ShiftId)}={ShiftId}&" +
+                $"{nameof(SelectPipeToMoldViewModel.LineItemId)}={lineItemId}&" +
+                $"{nameof(SelectPipeToMoldViewModel.JobCardId)}={jobCardId}&" +
+                $"{nameof(SelectPipeToMoldViewModel.ODId)}={oDId}&" +
+                $"{nameof(SelectPipeToMoldViewModel.WTId)}={wTId}&" +
+                $"{nameof(SelectPipeToMoldViewModel.ColorBand)}={colorband}&" +
+                $"{nameof(SelectPipeToMoldViewModel.FastGPM)}={FastGPM}&" +
+                $"{nameof(SelectPipeToMoldViewModel.SlowGPM)}={SlowGPM}&" +
+                $"{nameof(SelectPipeToMoldViewModel.MixingMethodRatio)}={MixingMethodRatio}&" +
+                $"{nameof(SelectPipeToMoldViewModel.AmbiantTemp)}={AmbiantTemp}&" +
+                $"{nameof(SelectPipeToMoldViewModel.InjectionHeadOperator)}={InjectionHeadOperator}&" +
+                $"{nameof(SelectPipeToMoldViewModel.NumberOfMolds)}={NumberOfMolds}");
             }
             catch (Exception ex)
             {

@@ -136,7 +136,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         public async void AddNewShift()
         {
 
-            await Shell.Current.GoToAsync(nameof(NewMoldShiftPage) + $"?{nameof(NewMoldShiftVM.JobCardLineItemId)}=" + LineItemId);
+            await Shell.Current.GoToAsync(nameof(NewMoldShiftPage) + $"?{nameof(NewMoldShiftViewModel.JobCardLineItemId)}=" + LineItemId);
         }
     }
 }

@@ -1,6 +1,4 @@
 using Microsoft.AspNetCore.SignalR.Client;
-using MobileMoldingModule.App.Services;
-using MobileMoldingModule.App.Views;
 using Ellatia.MoldingModule.App.Models;
 using Ellatia.MoldingModule.App.Services;
 using Ellatia.MoldingModule.App.Views;
@@ -9,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using ZXing.Net.Mobile.Forms;
 
 namespace Ellatia.MoldingModule.App.ViewModels
 {

@@ -1,4 +1,3 @@
-using MobileMoldingModule.App.Services;
 using Ellatia.MoldingModule.App.Models;
 using Ellatia.MoldingModule.App.Services;
 using System;

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.SignalR.Client;
 using Ellatia.MoldingModule.App.Services;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
-using Plugin.Fingerprint;
 
 namespace Ellatia.MoldingModule.App.ViewModels
 {

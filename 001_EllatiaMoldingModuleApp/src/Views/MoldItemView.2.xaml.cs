@@ -4,15 +4,9 @@ using Xamarin.Forms.Xaml;
 
 namespace Ellatia.MoldingModule.App.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MoldItemView : ContentView
     {
         private Frame frm;
-
-        public MoldItemView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the whole card in code. Every binding path names a member of

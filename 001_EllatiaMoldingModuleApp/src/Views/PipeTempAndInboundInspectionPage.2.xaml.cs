@@ -1,4 +1,3 @@
-using Ellatia.MoldingModule.App.Common;
 using Ellatia.MoldingModule.App.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

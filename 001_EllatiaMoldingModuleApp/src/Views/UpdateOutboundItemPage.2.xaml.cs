@@ -1,8 +1,3 @@
-using Ellatia.MoldingModule.BusinessLayer;
-using Ellatia.MoldingModule.BusinessLayer.GraphQL;
-using Ellatia.MoldingModule.BusinessLayer.GraphQL.Queries;
-using Ellatia.MoldingModule.BusinessLayer.JSON;
-using Ellatia.MoldingModule.BusinessLayer.SQLite;
 using System;
 using Telerik.XamarinForms.ImageEditor;
 using Xamarin.Essentials;

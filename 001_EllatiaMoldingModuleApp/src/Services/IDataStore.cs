@@ -1,0 +1,86 @@
+using Ellatia.MoldingModule.App.Models;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Ellatia.MoldingModule.App.Services
+{
+    public interface IDataStore
+    {
+        Task<int> DeleteMold(string id);
+        Task<int> ResetDatabase();
+        Task<int> AddMoldItemAsync(MoldTally ili);
+        Task<int> AddRepairAsync(MoldTallyRepair ili);
+        Task<int> AddRPTProcessingQCAsync(RPTProcessingQC item);
+        Task<int> AddDownTimeEventItemAsync(DownTimeEvent item);
+        Task<int> AddShiftAsync(Shift shift);
+        Task<int> AddMaterialReceivedAsync(MaterialReceived materialReceived);
+        Task<int> AddMaterialUsageAsync(MaterialUsage materialUsage);
+        Task<int> AddInboundPhotoAsync(InboundPhoto item);
+        Task<InboundPhoto> GetInboundPhotoAsync(string picid);
+        Task<IEnumerable<InboundPhoto>> GetInboundPhotosAsync(string moldtallyid, string mode);
+        Task<List<MoldTallyRepair>> GetRepairsAsync(string tallyid);
+        Task<IEnumerable<JobCardLabor>> GetJobCardLaborAsync(string id);
+        Task<IEnumerable<JobCardLineItemMaterial>> GetJobCardLineItemMaterials(string lineitemid);
+        Task<IEnumerable<Pipe>> GetShiftPipesAsync(string shiftId);
+        Task<Jobcard> GetJobcardAsync(string id);
+        Task<JobcardLineItem> GetLineItemAsync(string id);
+        Task<IEnumerable<Jobcard>> GetJobcardsAsync(bool forceRefresh = false);
+        Task<IEnumerable<JobcardLineItem>> GetLineItemsAsync(string jobcardid, bool forceRefresh = false);
+        Task<IEnumerable<Shift>> GetShiftsAsync(string lineitemid, bool forceRefresh = false);
+        Task<IEnumerable<Shift>> FindShiftsAsync(string Action, string ShiftDayNight, DateTime Date, string JobCardId, string JobCardLineItemId);
+        Task<Shift> GetShiftAsync(string id);
+        Task<JobcardLineItem> GetJobCardLineItemAsync(string id);
+        Task<decimal> GetDecimalSV(string id);
+        Task<String> GetStringSV(string id);
+        Task<IEnumerable<Shift>> GetActiveShiftsAsync(bool forceRefresh = false);
+        Task<IEnumerable<MaterialReceived>> GetMaterialReceivedAsync(string jobcardid, bool forceRefresh = false);
+        Task<IEnumerable<MaterialUsage>> GetMaterialUsageAsync(string id);
+        Task<MaterialReceived> GetMaterialReceivedByIdAsync(string id);
+        Task<MaterialUsage> GetMaterialUsageByIdAsync(string id);
+        Task<decimal> GetFlowAmountInShift(string shiftId);
+        Task<Pipe> GetPipeAsync(string id);
+        Task<IEnumerable<TabletUser>> GetUsersAsync();
+        Task<IEnumerable<MoldTally>> GetOutboundShiftLineItemsAsync(string shiftid);
+        Task<MoldTally> GetMoldLineItemAsync(string id);
+        Task<RPTProcessingQC> GetRPTProcessingQC(string id);
+        Task<IEnumerable<MoldTally>> GetShiftLineItemsAsync(string shiftid);
+        Task<IEnumerable<RPTMoldTallyViewModel>> GetRPTMoldTallyViewModelAsync(string shiftid);
+        Task<IEnumerable<DownTimeEvent>> GetDownTimeEventsAsync(string shiftid);
+        Task<DownTimeEvent> GetDownTimeEventAsync(string eventid);
+        Task<IEnumerable<MoldTally>> GetShiftLineItemsMoldedAsync(string shiftid);
+        Task<Pipe> FindPipeAync(string jobcardid, string oDId, string wTId, string colorband, string pipeNo);
+        Task<IEnumerable<StatusOfPipe>> GetStatusOfPipesAsync();
+        Task<IEnumerable<StatusOfRepair>> GetStatusOfRepairsAsync();
+        Task<int> GetNextProdNumber(string jobcardid);
+        Task<int> GetInboundCountPerShift(string shiftid);
+        Task<decimal> GetInboundFootagePerShift(string shiftid);
+        Task<decimal> GetInboundFootageAcceptedPerShift(string shiftid);
+        Task<decimal> GetInboundFootageRejectedPerShift(string shiftid);
+        Task<int> GetMoldingCountPerShift(string shiftid);
+        Task<decimal> GetMoldingFootagePerShift(string shiftid);
+        Task<decimal> GetMoldingSpanAverage(string shiftid);
+        Task<int> GetOutboundCountPerShift(string shiftid);
+        Task<decimal> GetOutboundFootagePerShift(string shiftid);
+        Task<decimal> ActualCoatedFootage(string shiftid);
+        Task<decimal> TotalGoodFootage(string shiftid);
+        Task<decimal> RejectedFootage(string shiftid);
+        Task<decimal> WIPFootage(string shiftid);
+        Task<int> RejectJoints(string shiftid);
+        Task<int> GoodJoints(string shiftid);
+        Task<List<MoldTally>> GetRealWIP(string jobcardid);
+        Task<List<MoldTally>> GetRealWIP(string jobcardid, string ShiftId);
+        Task<Shift> GetPrevShift(string jobcardid, Shift shift);
+        Task<List<MoldTally>> GetRealWIP(string jobcardid, string ShiftId, string prevShift);
+        Task<List<MoldTally>> GetMoldablePipes(string shiftid);
+        Task<List<MoldTally>> GetMoldPipesPerSession(string session);
+        Task<MoldTally> GetMoldItemAsync(string id);
+        Task<MoldTally> AlreadyScanned(string jobcardid, string pipeid);
+        Task<MoldTally> GetFirstMold(string shiftid);
+        Task<MoldTally> GetFirstOutbound(string shiftid);
+        Task<ProductionSummary> GetProductionSummaryAsync(string shiftid);
+        Task<int> ReplaceProductionSummaryLaborUsage(ProductionSummaryLaborUsage pl);
+        Task<ProductionSummaryLaborUsage> GetProductionSummaryLaborUsage(ProductionSummaryLaborUsage pl);
+        Task<IEnumerable<MoldTally>> LoadPipeData(IEnumerable<MoldTally> mts);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ellatia.MoldingModule.App.Views.LoginScreenWithFingerprint
+{
+    public enum LoginType
+    {
+        Normal,
+        PasswordReset,
+        SignUp
+    }
+}

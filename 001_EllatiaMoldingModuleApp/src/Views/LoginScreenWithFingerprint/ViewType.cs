@@ -1,0 +1,9 @@
+namespace Ellatia.MoldingModule.App.Views.LoginScreenWithFingerprint
+{
+    public enum ViewType
+    {
+        LoginView,
+        PasswordResetView,
+        SignUpView
+    }
+}
