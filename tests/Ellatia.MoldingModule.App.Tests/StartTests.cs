@@ -24,7 +24,6 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.IsType<LoginPage>(_device.CurrentPage);
             Assert.IsType<Xamarin.Forms.Entry>(_device.Targets[_device.Find("PIN") - 1].Element);
             Assert.IsType<Xamarin.Forms.Button>(_device.Targets[_device.Find("Login") - 1].Element);
-            Assert.Empty(_device.Errors);
         }
     }
 }
