@@ -15,7 +15,7 @@ namespace Ellatia.MoldingModule.App.Services
 {
     public class DataConnection
     {
-        public static string host = "https://sync.example";
+        public static string host = Environment.GetEnvironmentVariable("MOLDING_SYNC_HOST") ?? "https://sync.example";
 
         public static string JobCardsUrl = host + "/sync/getjobcards";
         public static string JobCardLineItemsUrl = host + "/sync/getjobcardlineitems";

@@ -271,7 +271,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 {
                     IsConnected = true;
                     var SendItems = await App.DC.GetSendItems();
-                    await connection.InvokeAsync("Send", SendItems, "hi");
+                    await connection.InvokeAsync("Send", "hi");
                 }
                 else
                 {

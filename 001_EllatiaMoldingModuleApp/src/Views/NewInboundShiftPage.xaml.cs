@@ -11,6 +11,8 @@ namespace Ellatia.MoldingModule.App.Views
     public partial class NewInboundShiftPage : ContentPage
     {
         public Item Item { get; set; }
+        NewInboundShiftViewModel _viewModel;
+
         public NewInboundShiftPage()
         {
             InitializeComponent();
@@ -18,7 +20,13 @@ namespace Ellatia.MoldingModule.App.Views
             // 15th can be picked.
             datepicker.MinimumDate = DateTime.Today;
             datepicker.MaximumDate = DateTime.Today.AddDays(5);
-            BindingContext = new NewInboundShiftViewModel();
+            BindingContext = _viewModel = new NewInboundShiftViewModel();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            _viewModel.OnAppearing();
         }
     }
 }
