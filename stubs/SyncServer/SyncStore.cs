@@ -72,7 +72,7 @@ namespace SyncServer
         {
             lock (gate)
             {
-                long ver = sendItems["Ver"]?.GetValue<long>() ?? 0;
+                long ver = Known(sendItems["Ver"]?.GetValue<long>() ?? 0);
                 foreach (var kind in sendItems)
                 {
                     if (kind.Value is JsonArray rows)
@@ -92,7 +92,14 @@ namespace SyncServer
         public JsonObject Since(long ver)
         {
             lock (gate)
-                return SinceLocked(ver);
+                return SinceLocked(Known(ver));
+        }
+
+        // A tablet that synced with an earlier run of this server holds a version this run has not
+        // reached: it gets everything.
+        long Known(long ver)
+        {
+            return ver > version ? 0 : ver;
         }
 
         // Deletes a row and keeps a DeletedId for it, so the tablets drop it on their next sync.
