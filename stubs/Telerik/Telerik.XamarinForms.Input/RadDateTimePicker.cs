@@ -1,5 +1,6 @@
 // Stand-in for Telerik's RadDateTimePicker: a DateTime? Date edited with a Xamarin.Forms
-// DatePicker and TimePicker; while Date is null they show DefaultHighlightedDate (or today).
+// DatePicker and TimePicker; while Date is null a "Select date" Button stands in their place and
+// sets Date to DefaultHighlightedDate (or today).
 using System;
 using Xamarin.Forms;
 
@@ -23,6 +24,7 @@ namespace Telerik.XamarinForms.Input
             BindableProperty.Create(nameof(MaximumDate), typeof(DateTime?), typeof(RadDateTimePicker), null,
                 propertyChanged: (b, o, n) => ((RadDateTimePicker)b).datePicker.MaximumDate = (DateTime?)n ?? new DateTime(2100, 12, 31));
 
+        readonly Button selectButton = new Button { Text = "Select date" };
         readonly DatePicker datePicker = new DatePicker();
         readonly TimePicker timePicker;
         bool showing;
@@ -33,7 +35,8 @@ namespace Telerik.XamarinForms.Input
 
         protected RadDateTimePicker(bool withTime)
         {
-            var layout = new StackLayout { Orientation = StackOrientation.Horizontal, Children = { datePicker } };
+            var layout = new StackLayout { Orientation = StackOrientation.Horizontal, Children = { selectButton, datePicker } };
+            selectButton.Clicked += (s, e) => Date = DefaultHighlightedDate ?? DateTime.Today;
             datePicker.DateSelected += (s, e) => Pick();
             if (withTime)
             {
@@ -85,6 +88,10 @@ namespace Telerik.XamarinForms.Input
             if (timePicker != null)
                 timePicker.Time = shown.TimeOfDay;
             showing = false;
+            selectButton.IsVisible = Date == null;
+            datePicker.IsVisible = Date != null;
+            if (timePicker != null)
+                timePicker.IsVisible = Date != null;
         }
 
         void Pick()

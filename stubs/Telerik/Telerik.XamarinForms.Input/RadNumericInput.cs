@@ -15,11 +15,11 @@ namespace Telerik.XamarinForms.Input
 
         public static readonly BindableProperty MinimumProperty =
             BindableProperty.Create(nameof(Minimum), typeof(double), typeof(RadNumericInput), double.MinValue,
-                propertyChanged: (b, o, n) => b.CoerceValue(ValueProperty));
+                propertyChanged: (b, o, n) => ((RadNumericInput)b).Reclamp());
 
         public static readonly BindableProperty MaximumProperty =
             BindableProperty.Create(nameof(Maximum), typeof(double), typeof(RadNumericInput), double.MaxValue,
-                propertyChanged: (b, o, n) => b.CoerceValue(ValueProperty));
+                propertyChanged: (b, o, n) => ((RadNumericInput)b).Reclamp());
 
         public static readonly BindableProperty StepProperty =
             BindableProperty.Create(nameof(Step), typeof(double), typeof(RadNumericInput), 1d);
@@ -81,6 +81,12 @@ namespace Telerik.XamarinForms.Input
             if (value == null)
                 return null;
             return Math.Min(Maximum, Math.Max(Minimum, value.Value));
+        }
+
+        void Reclamp()
+        {
+            if (Value != Clamp(Value))
+                Value = Clamp(Value);
         }
 
         static double? Parse(string text)

@@ -61,7 +61,7 @@ namespace Telerik.XamarinForms.PdfViewer
                 .Where(p => p.Length == 2 && p[0] == "FriendlyName")
                 .Select(p => Uri.UnescapeDataString(p[1]))
                 .FirstOrDefault();
-            return string.IsNullOrEmpty(friendlyName) ? uri.Segments.Last() : friendlyName;
+            return string.IsNullOrEmpty(friendlyName) ? uri.Segments.Last().TrimEnd('/') : friendlyName;
         }
     }
 
