@@ -19,9 +19,9 @@ namespace Ellatia.MoldingModule.App.Views
             this.dataForm.RegisterEditor("End", Telerik.XamarinForms.Input.EditorType.TimeEditor);
             this.dataForm.RegisterEditor("Start", Telerik.XamarinForms.Input.EditorType.DateEditor);
             this.dataForm.RegisterEditor("End", Telerik.XamarinForms.Input.EditorType.DateEditor);
-            this.dataForm.RegisterEditor(nameof(this._viewModel.SourceItem.PrimaryReason), Telerik.XamarinForms.Input.EditorType.PickerEditor);
-            this.dataForm.RegisterEditor(nameof(this._viewModel.SourceItem.SecondaryReason), Telerik.XamarinForms.Input.EditorType.PickerEditor);
-            this.dataForm.RegisterEditor(nameof(this._viewModel.SourceItem.AddtionalComments), Telerik.XamarinForms.Input.EditorType.TextEditor);
+            this.dataForm.RegisterEditor(nameof(SourceItem.PrimaryReason), Telerik.XamarinForms.Input.EditorType.PickerEditor);
+            this.dataForm.RegisterEditor(nameof(SourceItem.SecondaryReason), Telerik.XamarinForms.Input.EditorType.PickerEditor);
+            this.dataForm.RegisterEditor(nameof(SourceItem.AddtionalComments), Telerik.XamarinForms.Input.EditorType.TextEditor);
         }
 
         protected override void OnAppearing()
