@@ -16,6 +16,7 @@ namespace Ellatia.MoldingModule.App.Views
         public AddProductionSummaryPage()
         {
             InitializeComponent();
+            laborList.ItemTemplate = CreateLaborTypeTemplate();
             BindingContext = _viewModel = new AddProductionSummaryViewModel();
 
 
