@@ -18,6 +18,8 @@ namespace Ellatia.MoldingModule.App.Views
         public PipeTempAndInboundInspectionPage()
         {
             InitializeComponent();
+            inspectionPhotosView.ItemTemplate = CreateInspectionImageTemplate();
+            repairPhotosView.ItemTemplate = CreateRepairImageTemplate();
 
             BindingContext = _viewModel = new ViewModels.UpdatePipeTempAndInboundInspectionViewModel();
             RepairGrid.Commands.Add(new BeginEditCommand(_viewModel, this));

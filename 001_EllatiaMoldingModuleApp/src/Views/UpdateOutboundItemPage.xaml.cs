@@ -17,6 +17,8 @@ namespace Ellatia.MoldingModule.App.Views
         {
             isinternalchanged = true;
             InitializeComponent();
+            outboundPhotosView.ItemTemplate = CreatePhotoItemTemplate();
+            outboundRepairPhotosView.ItemTemplate = CreatePhotoItemTemplate();
             BindingContext = _viewModel = new UpdatePipeOutboundViewModel();
 
 
