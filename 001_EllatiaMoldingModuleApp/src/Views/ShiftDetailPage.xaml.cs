@@ -1,8 +1,10 @@
 using Ellatia.MoldingModule.App.ViewModels;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace Ellatia.MoldingModule.App.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ShiftDetailPage : ContentPage
     {
         private ShiftDetailViewModel _viewModel;
