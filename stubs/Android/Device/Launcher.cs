@@ -36,13 +36,20 @@ namespace Xamarin.Forms.Platform.Android
             var device = Start(Assembly.GetEntryAssembly());
             Console.Write(device.Run("screen"));
             string line;
-            while (!device.Closed && (line = Console.ReadLine()) != null)
+            while (!device.Closed && (line = Prompt()) != null)
             {
                 if (Console.IsInputRedirected)
                     Console.WriteLine("> " + line);
                 Console.Write(device.Run(line));
             }
             return 0;
+        }
+
+        static string Prompt()
+        {
+            if (!Console.IsInputRedirected)
+                Console.Write("> ");
+            return Console.ReadLine();
         }
     }
 }

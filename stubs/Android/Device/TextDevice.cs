@@ -185,7 +185,15 @@ namespace Xamarin.Forms.Platform.Android
                 if (shell.FlyoutIsPresented)
                     _screen.Line(0, FlyoutText());
             }
-            _screen.Page(TopPage(), 0);
+            try
+            {
+                _screen.Page(TopPage(), 0);
+            }
+            catch (Exception e)
+            {
+                Report(e);
+                _screen.Line(0, $"! the rest of the screen could not be drawn: {e.Message}");
+            }
             object dialog;
             lock (_dialogs)
                 dialog = _dialogs.FirstOrDefault();
