@@ -26,6 +26,7 @@ namespace Xamarin.Forms.Platform.Android
         readonly Dictionary<TabbedPage, Page> _tabs = new Dictionary<TabbedPage, Page>();
         readonly List<string> _errors = new List<string>();
         int _errorsShown;
+        ShellContent _failed;
         Screen _screen;
 
         internal TextDevice()
@@ -120,8 +121,19 @@ namespace Xamarin.Forms.Platform.Android
             {
                 var section = shell.CurrentItem?.CurrentItem;
                 var content = section?.CurrentItem;
-                if (content != null)
-                    Enable(((IShellContentController)content).GetOrCreateContent());
+                if (content != null && content != _failed)
+                {
+                    try
+                    {
+                        Enable(((IShellContentController)content).GetOrCreateContent());
+                    }
+                    catch (Exception e)
+                    {
+                        // A page that fails to build is reported once, not after every tick.
+                        _failed = content;
+                        Report(e);
+                    }
+                }
                 if (section != null)
                 {
                     foreach (var page in section.Stack)
