@@ -96,8 +96,20 @@ namespace Xamarin.Forms.Platform.Android
                         return;
                 }
             }
-            throw new DeviceException($"[{target.Number}] does nothing on {(taps == 2 ? "a double tap" : "a tap")}" +
-                (element is InputView ? " (type N TEXT)" : element is Picker ? " (pick N INDEX)" : element is View ? " (set N VALUE)" : "") + ".");
+            throw new DeviceException($"[{target.Number}] does nothing on {(taps == 2 ? "a double tap" : "a tap")}{Hint(element, taps)}.");
+        }
+
+        static string Hint(object element, int taps)
+        {
+            if (element is InputView)
+                return " (type N TEXT)";
+            if (element is Picker)
+                return " (pick N INDEX)";
+            if (element is DatePicker || element is TimePicker || element is Stepper || element is Slider)
+                return " (set N VALUE)";
+            if (taps == 1 && element is View view && Screen.Taps(view).Any(t => t.NumberOfTapsRequired == 2))
+                return " (tap2 N)";
+            return "";
         }
 
         static void Select(SelectableItemsView items, object item)
