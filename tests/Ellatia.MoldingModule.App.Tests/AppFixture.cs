@@ -31,9 +31,16 @@ namespace Ellatia.MoldingModule.App.Tests
             StartSyncServer();
 
             Device = Launcher.Start(typeof(MainActivity).Assembly);
+            StartPage = Device.CurrentPage;
+            StartScreen = Device.Screen();
         }
 
         public TextDevice Device { get; }
+
+        // The page and screen right after the start, before any test acted on the app.
+        public Xamarin.Forms.Page StartPage { get; }
+
+        public string StartScreen { get; }
 
         public string DataFolder { get; }
 
