@@ -1,5 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using SyncServer;
 using Ellatia.MoldingModule.App.Droid;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -44,15 +49,42 @@ namespace Ellatia.MoldingModule.App.Tests
 
         public string DataFolder { get; }
 
-        // Hook for the sync server stand-in (stubs/SyncServer): start it here on a free
-        // 127.0.0.1 port and set MOLDING_SYNC_HOST to its address; the app reads the variable
-        // once (DataConnection.host), so this must run before the app starts.
+        // Runs app code on the device's main thread and waits for it.
+        public T OnMain<T>(Func<Task<T>> work)
+        {
+            return Device.Loop.Invoke(work).GetAwaiter().GetResult();
+        }
+
+        public void OnMain(Func<Task> work)
+        {
+            Device.Loop.Invoke(work).GetAwaiter().GetResult();
+        }
+
+        // Logs in through the login page with a seeded PIN and lands on the active shifts.
+        public void LogIn(string pin = "1111")
+        {
+            Device.Go("//LoginPage");
+            Device.Type(Device.Find("PIN"), pin);
+            Device.Tap(Device.Find("Login"));
+        }
+
+        public WebApplication Server { get; private set; }
+
+        public SyncStore Store { get; private set; }
+
+        // The sync server stand-in (stubs/SyncServer) on a free 127.0.0.1 port; the app reads
+        // MOLDING_SYNC_HOST once (DataConnection.host), so this runs before the app starts.
         void StartSyncServer()
         {
+            Server = SyncServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            Server.StartAsync().GetAwaiter().GetResult();
+            Store = Server.Services.GetRequiredService<SyncStore>();
+            Environment.SetEnvironmentVariable("MOLDING_SYNC_HOST", Server.Urls.First());
         }
 
         public void Dispose()
         {
+            Server.StopAsync().GetAwaiter().GetResult();
             try
             {
                 Directory.Delete(DataFolder, true);
