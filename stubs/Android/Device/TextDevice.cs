@@ -1,7 +1,8 @@
 // The text-mode device (stand-in for an Android tablet's screen and touch): shows the running
 // Xamarin.Forms app as text and acts on it by line commands, from a terminal or a piped file, or
 // through the same methods from tests. It creates the Shell's pages, answers dialogs, sends
-// tab appearing/disappearing, shows modal pages on top, and waits for the app to be idle.
+// appearing/disappearing for tabs and modal pages, shows modal pages on top, and waits for the
+// app to be idle.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -26,6 +27,7 @@ namespace Xamarin.Forms.Platform.Android
         readonly Dictionary<TabbedPage, Page> _tabs = new Dictionary<TabbedPage, Page>();
         readonly List<string> _errors = new List<string>();
         int _errorsShown;
+        int _modals;
         ShellContent _failed;
         Screen _screen;
 
@@ -110,7 +112,8 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         // Runs after each piece of main-loop work: creates the current Shell page, enables the
-        // shown pages and sends appearing/disappearing when a TabbedPage changes tab.
+        // shown pages and sends appearing/disappearing when a modal page opens or closes or a
+        // TabbedPage changes tab.
         void Sync()
         {
             var main = Application?.MainPage;
@@ -146,6 +149,15 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (var modal in main.Navigation.ModalStack)
                 Enable(modal);
+
+            // As Android's platform does: the page under a modal page that opens disappears, and
+            // appears again when the modal page closes (Shell's ".." from a modal page sends none).
+            var modals = main.Navigation.ModalStack;
+            if (modals.Count > _modals)
+                (modals.Count > 1 ? modals[modals.Count - 2] : main).SendDisappearing();
+            else if (modals.Count < _modals)
+                (modals.Count > 0 ? modals[modals.Count - 1] : main).SendAppearing();
+            _modals = modals.Count;
 
             for (var page = TopPage(); page is IPageContainer<Page> container; page = container.CurrentPage)
             {
