@@ -85,7 +85,23 @@ namespace Ellatia.MoldingModule.App.Views
                     CreateCaption("Start injection", nameof(AddMoldItemViewModel.IsMode2)),
                     CreateTimeLabel(nameof(AddMoldItemViewModel.StartInjection)),
                     CreateCaption("Start slow injection", nameof(AddMoldItemViewModel.IsMode2)),
-                    CreateTimeLabel(nameof(AddMoldItemViewModel.StartSlowInjection))
+                    CreateTimeLabel(nameof(AddMoldItemViewModel.StartSlowInjection)),
+                    CreateCaption("End injection", nameof(AddMoldItemViewModel.IsMode2)),
+                    CreateTimeLabel(nameof(AddMoldItemViewModel.EndInjection)),
+                    CreateCaption("Pipe removal", nameof(AddMoldItemViewModel.IsMode2)),
+                    CreateTimeLabel(nameof(AddMoldItemViewModel.EndPull)),
+                    CreateCaption("Fast injection", nameof(AddMoldItemViewModel.IsMode2)),
+                    CreateDurationLabel(nameof(AddMoldItemViewModel.FastInjectionStr)),
+                    CreateCaption("Slow injection", nameof(AddMoldItemViewModel.IsMode2)),
+                    CreateDurationLabel(nameof(AddMoldItemViewModel.SlowInjectionStr)),
+                    CreateCaption("Total injection", nameof(AddMoldItemViewModel.IsMode2)),
+                    CreateDurationLabel(nameof(AddMoldItemViewModel.TotalInjectionStr)),
+                    CreateCaption("Total pipe", nameof(AddMoldItemViewModel.IsMode2)),
+                    CreateDurationLabel(nameof(AddMoldItemViewModel.TotalPipeStr)),
+                    CreateRecordButton("Start injection", nameof(AddMoldItemViewModel.RecordStartInjectionTimeCommand), nameof(AddMoldItemViewModel.FastPlay)),
+                    CreateRecordButton("Start slow injection", nameof(AddMoldItemViewModel.RecordStartSlowInjectionTimeCommand), nameof(AddMoldItemViewModel.Play)),
+                    CreateRecordButton("End injection", nameof(AddMoldItemViewModel.RecordEndInjectionTimeCommand), nameof(AddMoldItemViewModel.Stop)),
+                    CreateRecordButton("Pipe removal", nameof(AddMoldItemViewModel.RecordPipeRemovaleTimeCommand), nameof(AddMoldItemViewModel.Eject))
                 }
             };
 
@@ -131,6 +147,22 @@ namespace Ellatia.MoldingModule.App.Views
             label.SetBinding(Label.TextProperty, new Binding(valuePath, stringFormat: "{0:HH:mm:ss}"));
             label.SetBinding(VisualElement.IsVisibleProperty, nameof(AddMoldItemViewModel.IsMode2));
             return label;
+        }
+
+        private static Label CreateDurationLabel(string valuePath)
+        {
+            var label = new Label();
+            label.SetBinding(Label.TextProperty, valuePath);
+            label.SetBinding(VisualElement.IsVisibleProperty, nameof(AddMoldItemViewModel.IsMode2));
+            return label;
+        }
+
+        private static Button CreateRecordButton(string text, string commandPath, string visibilityPath)
+        {
+            var button = new Button { Text = text };
+            button.SetBinding(Button.CommandProperty, commandPath);
+            button.SetBinding(VisualElement.IsVisibleProperty, visibilityPath);
+            return button;
         }
     }
 }
