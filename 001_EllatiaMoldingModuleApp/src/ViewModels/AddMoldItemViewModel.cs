@@ -446,6 +446,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 OnPropertyChanged(nameof(FastPlay));
                 OnPropertyChanged(nameof(Stop));
                 OnPropertyChanged(nameof(Eject));
+                OnPropertyChanged(nameof(TotalPipeStr));
+                StartTimer();
             }
         }
         public decimal? FastGPM { get => fastGPM; set => SetProperty(ref fastGPM, value); }
@@ -564,6 +566,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 SlowGPM = mitem.SlowGPM;
                 MoldRemarks = mitem.MoldRemarks;
                 Remarks = mitem.Remarks;
+                MixingMethodRatio = mitem.MoldMixRatio;
             }
             catch (Exception)
             {

@@ -101,12 +101,13 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         public void OnAppearing()
         {
+            foreach (AddMoldItemViewModel mp in this.MoldablePipes)
+                mp.RefreshLocalData();
         }
 
         public void OnDisAppearing()
         {
             Save();
-            MoldablePipes = new ObservableCollection<AddMoldItemViewModel>();
         }
 
         public ObservableCollection<AddMoldItemViewModel> MoldablePipes
@@ -254,7 +255,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         public string Session
         {
             get { return session; }
-            set { SetProperty(ref session, value); loadPipeData(value); }
+            set { if (SetProperty(ref session, value)) loadPipeData(value); }
         }
 
         public Shift Shift { get; set; }

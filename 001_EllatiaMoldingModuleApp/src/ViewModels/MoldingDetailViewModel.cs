@@ -375,6 +375,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 Shift.InjectionHeadOperator = InjectionHeadOperator;
                 Shift.UpdatedOn = DateTimeOffset.Now;
                 Shift.UpdatedBy = App.UserId;
+                Shift.isDirty = true;
                 await DataStore.AddShiftAsync(Shift);
             }
         }

@@ -239,10 +239,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     connect();
                 }
 
+                await Shell.Current.GoToAsync($"../AddMoldItemPage?ShiftId={ShiftId}&LineItemId={lineItemId}&JobCardId={jobCardId}&ODId={oDId}&WTId={wTId}&ColorBand={ColorBand}&Session={session}&FastGPM={FastGPM}&SlowGPM={SlowGPM}&MixingMethodRatio={MixingMethodRatio}&AmbiantTemp={AmbiantTemp}&InjectionHeadOperator={InjectionHeadOperator}&NumberOfMolds={NumberOfMolds}");
             }
             IsBusy = false;
-
-            await Shell.Current.GoToAsync($"../AddMoldItemPage?ShiftId={ShiftId}&LineItemId={lineItemId}&JobCardId={jobCardId}&ODId={oDId}&WTId={wTId}&ColorBand={ColorBand}&Session={session}&FastGPM={FastGPM}&SlowGPM={SlowGPM}&MixingMethodRatio={MixingMethodRatio}&AmbiantTemp={AmbiantTemp}&InjectionHeadOperator={InjectionHeadOperator}&NumberOfMolds={NumberOfMolds}");
         }
 
         private async void OnItemSelected(MoldablePipe item)

@@ -178,7 +178,17 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         public async Task OnAppearing()
         {
-
+            MoldTally c = await DataStore.GetMoldItemAsync(Id);
+            StartInjection = c.StartInjection?.LocalDateTime ?? StartInjection;
+            var fast = (c.StartSlowInjection - c.StartInjection) ?? TimeSpan.Zero;
+            var slow = (c.EndInjection - c.StartSlowInjection) ?? TimeSpan.Zero;
+            var pull = (c.EndPull - c.EndInjection) ?? TimeSpan.Zero;
+            Min1 = (int)fast.TotalMinutes;
+            Sec1 = fast.Seconds;
+            Min2 = (int)slow.TotalMinutes;
+            Sec2 = slow.Seconds;
+            Min3 = (int)pull.TotalMinutes;
+            Sec3 = pull.Seconds;
         }
 
         private bool ValidateSave()
@@ -204,6 +214,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             c.UpdatedBy = App.UserId;
             c.UpdatedOn = DateTimeOffset.Now;
+            c.isDirty = true;
             await DataStore.AddMoldItemAsync(c);
             
             if (connection.State== HubConnectionState.Connected)
