@@ -39,6 +39,23 @@ namespace Ellatia.MoldingModule.App.ViewModels
             get => _isConnected;
             set => SetProperty(ref _isConnected, value);
         }
+
+        public AddProductionSummaryViewModel()
+        {
+            SaveCommand = new Command(OnSave);
+            ContinueCommand = new Command(OnContinue);
+            RecalculateCommand = new Command(Recalculate);
+            RefreshRemoteDataCommand = new Command(RefreshRemoteData);
+            EndShiftCommand = new Command(EndShift);
+            ProductionLabors = new ObservableCollection<AddProductionLaborTypeViewModel>();
+            Labors = new ObservableCollection<ProductionSummaryLaborUsageViewModel>();
+
+            connection = new HubConnectionBuilder().WithUrl($"{DataConnection.host}/hubs/sync").WithAutomaticReconnect().Build();
+            connection.Closed += connection_Closed;
+            connection.Reconnected += Connection_Reconnected;
+
+            ShiftId = App.CurrentShift.Id.ToString();
+        }
         
         async void connect()
         {
@@ -151,6 +168,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
         public async void LoadShiftData(string shiftId)
         {
             var shift = await DataStore.GetShiftAsync(shiftId);
+            JobCardLineItemId = shift.JobCardLineItemId;
+            JobCardId = shift.JobCardId;
             var ili = await DataStore.GetJobCardLineItemAsync(shift.JobCardLineItemId.ToString());
 
             var shiftLines = await DataStore.GetShiftLineItemsAsync(shiftId);
@@ -256,6 +275,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 QualityConcerns = shiftSummary.QualityConcerns;
                 ExecutionPoints = shiftSummary.ExecutionPoints;
                 AnyAreaofSupportNeeded = shiftSummary.AnyAreaofSupportNeeded;
+                MgrOnShift = shiftSummary.MgrOnShift;
 
                 if (shiftSummary.SignatureUpdatedOn != null)
                 {

@@ -190,6 +190,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         public void OnAppearing()
         {
             connect();
+            LoadItemId(ShiftId);
             IsBusy = true;
             SelectedItem = null;
             IsBusy = false;

@@ -216,6 +216,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 ContainerType = ContainerType,
                 MaterialType = MaterialType,
                 Qty = Qty,
+                JobCardId = (await DataStore.GetMaterialReceivedByIdAsync(EId)).JobCardId,
                 ClearedForUse = ClearedForUse,
                 CreatedBy = App.UserId,
                 CreatedOn = DateTimeOffset.Now,
@@ -228,7 +229,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 if (mr.ClearedForUse.Value)
                 {
                     mr.DateCleared = DateCleared;
-                    CleardBy = App.UserId;
+                    mr.ClearedBy = CleardBy = App.UserId;
                 }
             // save and sync
             await DataStore.AddMaterialReceivedAsync(mr);

@@ -150,6 +150,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         public async Task OnAppearing()
         {
+            // From the flyout there is no JobCardId: use the current shift's; the setter reloads the list.
+            JobCardId = JobCardId ?? App.CurrentShift.JobCardId.ToString();
         }
 
         MaterialReceived _selectedItem;

@@ -213,6 +213,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         public async Task OnAppearing()
         {
+            await LoadItems(Id);
         }
 
         MaterialUsage _selectedItem;
@@ -273,7 +274,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 mu.Qty = d;
                 mu.isDirty = true;
                 mu.UsedBy = App.UserId;
-                await DataStore.AddMaterialUsageAsync(mu);
+                await App.Database.getDatabase().InsertOrReplaceAsync(mu);
                 await App.DC.Sync2();
                 if (connection.State == HubConnectionState.Connected)
                 {

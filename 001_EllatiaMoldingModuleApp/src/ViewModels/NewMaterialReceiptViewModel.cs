@@ -277,7 +277,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 if(newItem.ClearedForUse.Value==true)
                 {
                     newItem.DateCleared = DateCleared;
-                    CleardBy=App.UserId;
+                    newItem.ClearedBy = CleardBy = App.UserId;
                 }
             }
 

@@ -158,6 +158,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 Shift = App.CurrentShift;
             }
             IsBusy = true;
+            jobCardId = jobCardId ?? (await DataStore.GetShiftAsync(ShiftId)).JobCardId.ToString();
             await Shell.Current.GoToAsync($"{nameof(MaterialsReceiptPage)}?{nameof(MaterialsReceiptViewModel.JobCardId)}={jobCardId}");
             IsBusy = false;
         }
