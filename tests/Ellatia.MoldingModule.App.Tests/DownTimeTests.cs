@@ -19,7 +19,7 @@ namespace Ellatia.MoldingModule.App.Tests
         }
 
         // J26: the shift's events in event-number order, no other shift's; Add proposes the next
-        // number after the highest.
+        // number after the highest; the list is read again when it shows again.
         [Fact]
         public void ListsTheShiftsDownTimeEvents()
         {
@@ -41,7 +41,9 @@ namespace Ellatia.MoldingModule.App.Tests
 
             device.Tap(device.Find("Add"));
             Assert.Contains("entry: \"4\"", device.Screen());
+            _app.OnMain(() => store.AddDownTimeEventItemAsync(new DownTimeEvent { Id = Guid.NewGuid(), ShiftId = shift.Id, EventNumber = 4, PrimaryReason = "Synced meanwhile" }));
             device.Tap(device.Find("Cancel"));
+            Assert.Contains("item: 4 |", device.Screen());
         }
 
         // J27: an event added with reasons from DownTimeReasons shows in the list, and edited there.
