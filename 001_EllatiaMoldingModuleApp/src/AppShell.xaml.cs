@@ -49,6 +49,7 @@ namespace Ellatia.MoldingModule.App
             Routing.RegisterRoute("MaterialsUsagePage", typeof(MaterialsUsagePage));
             Routing.RegisterRoute("NewMaterialUsagePage", typeof(NewMaterialUsagePage));
             Routing.RegisterRoute("UpdateMoldingPage", typeof(UpdateMoldingPage));
+            Routing.RegisterRoute("AllShiftDataPage", typeof(AllShiftDataPage));
             
         }
 
