@@ -264,7 +264,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             get => shiftId;
             set
             {
-                shiftId = value;
+                shiftId = value ?? shiftId;
                 LoadItemId(value);
             }
         }
