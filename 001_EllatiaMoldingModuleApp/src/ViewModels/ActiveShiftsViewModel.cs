@@ -82,6 +82,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             App.CurrentShift = item;
             Shell.Current.Items[3].IsVisible = true;
+            await Shell.Current.Items[3].CurrentItem.Navigation.PopToRootAsync(false);
             await Shell.Current.GoToAsync($"//{nameof(ShiftDetailPage)}?{nameof(ShiftDetailViewModel.ShiftId)}={item.Id}");
         }
     }
