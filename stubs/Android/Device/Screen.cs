@@ -181,7 +181,7 @@ namespace Xamarin.Forms.Platform.Android
         void Items(ItemsView items, int depth)
         {
             if (items is StructuredItemsView structured)
-                Extra(structured.Header, depth);
+                Extra(structured.HeaderTemplate == null ? structured.Header : Templated(structured.HeaderTemplate, structured.Header), depth);
 
             var list = items.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
             if (list.Count == 0)
@@ -203,6 +203,14 @@ namespace Xamarin.Forms.Platform.Android
 
             if (items is StructuredItemsView withFooter)
                 Extra(withFooter.Footer, depth);
+        }
+
+        // A header built from its template, with the header object as its BindingContext.
+        static View Templated(DataTemplate template, object content)
+        {
+            var view = (View)template.CreateContent();
+            view.BindingContext = content;
+            return view;
         }
 
         void Extra(object extra, int depth)
