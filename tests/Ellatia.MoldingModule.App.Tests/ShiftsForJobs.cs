@@ -26,9 +26,6 @@ namespace Ellatia.MoldingModule.App.Tests
             app.OnMain(() => new DataStore().AddShiftAsync(shift));
             app.LogIn();
             app.Device.Tap(app.Device.Find(date.ToString("MM/dd/yy")));
-            // Shell keeps the pages that an earlier test pushed over the dashboard.
-            for (int i = 0; i < 5 && !(app.Device.CurrentPage is ShiftDetailPage); i++)
-                app.Device.Back();
             Assert.IsType<ShiftDetailPage>(app.Device.CurrentPage);
             return shift;
         }
