@@ -335,10 +335,10 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 this.ODThickness3 = pf.ODThickness3;
                 this.ODThickness4 = pf.ODThickness4;
                 this.ODThickness5 = pf.ODThickness5;
-                this.EccentricityLocationInjectionEnd12 = pf.EccentricityLocation6NonInjectionEnd12;
-                this.EccentricityLocationInjectionEnd3 = pf.EccentricityLocation6NonInjectionEnd3;
-                this.EccentricityLocationInjectionEnd6 = pf.EccentricityLocation6NonInjectionEnd6;
-                this.EccentricityLocationInjectionEnd9 = pf.EccentricityLocation6NonInjectionEnd9;
+                this.EccentricityLocationInjectionEnd12 = pf.EccentricityLocationInjectionEnd12;
+                this.EccentricityLocationInjectionEnd3 = pf.EccentricityLocationInjectionEnd3;
+                this.EccentricityLocationInjectionEnd6 = pf.EccentricityLocationInjectionEnd6;
+                this.EccentricityLocationInjectionEnd9 = pf.EccentricityLocationInjectionEnd9;
                 this.EccentricityLocation6NonInjectionEnd12 = pf.EccentricityLocation6NonInjectionEnd12;
                 this.EccentricityLocation6NonInjectionEnd3 = pf.EccentricityLocation6NonInjectionEnd3;
                 this.EccentricityLocation6NonInjectionEnd6 = pf.EccentricityLocation6NonInjectionEnd6;
@@ -699,7 +699,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             pf.Date = this.Date ?? System.DateTime.Now;
             pf.JobCardNo = this.JobcardNo;
             pf.Customer = this.Customer;
-            pf.Thickness = selectedPipe.MinCoatingThickness.ToString() + "-" + selectedPipe.MinCoatingThickness.ToString();
+            pf.Thickness = selectedPipe.MinCoatingThickness.ToString() + "-" + selectedPipe.MaxCoatingThickness.ToString();
             pf.PipeSize = ODId;
             pf.WallSize = WTId;
             pf.Grade = selectedPipe.PipeGradeId;
@@ -767,10 +767,10 @@ namespace Ellatia.MoldingModule.App.ViewModels
             pf.ODThickness3 = ODThickness3;
             pf.ODThickness4 = ODThickness4;
             pf.ODThickness5 = ODThickness5;
-            pf.EccentricityLocationInjectionEnd12 = EccentricityLocation6NonInjectionEnd12;
-            pf.EccentricityLocationInjectionEnd3 = EccentricityLocation6NonInjectionEnd3;
-            pf.EccentricityLocationInjectionEnd6 = EccentricityLocation6NonInjectionEnd6;
-            pf.EccentricityLocationInjectionEnd9 = EccentricityLocation6NonInjectionEnd9;
+            pf.EccentricityLocationInjectionEnd12 = EccentricityLocationInjectionEnd12;
+            pf.EccentricityLocationInjectionEnd3 = EccentricityLocationInjectionEnd3;
+            pf.EccentricityLocationInjectionEnd6 = EccentricityLocationInjectionEnd6;
+            pf.EccentricityLocationInjectionEnd9 = EccentricityLocationInjectionEnd9;
             pf.EccentricityLocation6NonInjectionEnd12 = EccentricityLocation6NonInjectionEnd12;
             pf.EccentricityLocation6NonInjectionEnd3 = EccentricityLocation6NonInjectionEnd3;
             pf.EccentricityLocation6NonInjectionEnd6 = EccentricityLocation6NonInjectionEnd6;
@@ -806,7 +806,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         private async void OnSaveRepair()
         {
-            var pf = await DataStore.GetRPTProcessingQC(RptId ?? "");
+            var pf = await DataStore.GetRPTProcessingQC(Id.ToString());
             pf.isDirty = true;
             await DataStore.AddRPTProcessingQCAsync(pf);
             if (connection.State == HubConnectionState.Connected)
@@ -824,7 +824,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         }
         private async void OnSaveComplete()
         {
-            var pf = await DataStore.GetRPTProcessingQC(RptId ?? "");
+            var pf = await DataStore.GetRPTProcessingQC(Id.ToString());
             pf.isDirty = true;
             await DataStore.AddRPTProcessingQCAsync(pf);
             if (connection.State == HubConnectionState.Connected)

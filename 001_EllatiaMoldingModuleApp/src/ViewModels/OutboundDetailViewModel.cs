@@ -229,6 +229,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             connect();
             IsBusy = true;
             SelectedItem = null;
+            GetMoldTally();
         }
 
         public async void GetMoldTally()
@@ -320,7 +321,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
                 await DataStore.AddMoldItemAsync(li);
                 IsConnected = connection.State == HubConnectionState.Connected ? true : false;
-                if (IsConnected) { await connection.InvokeAsync("Send", li, "hi"); }
+                if (IsConnected) { await connection.InvokeAsync("Send", "hi"); }
                 else { connect(); }
             }
         }

@@ -100,8 +100,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
             get => page;
             set
             {
-                SetProperty(ref page, value);
-                PageEvent();
+                if (SetProperty(ref page, value))
+                    PageEvent();
             }
         }
         public Shift Shift
@@ -124,8 +124,6 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 shiftId = value;
-                
-                LoadItemId(value);
             }
         }
         public string ODId
@@ -257,6 +255,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             IsBusy = true;
             SelectedItem = null;
             IsBusy = false;
+            LoadItemId(ShiftId);
         }
 
         public async void GetMoldTally()
@@ -331,7 +330,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
                 await DataStore.AddMoldItemAsync(li);
                 IsConnected = connection.State == HubConnectionState.Connected ? true : false;
-                if (IsConnected) { await connection.InvokeAsync("Send", li, "hi"); }
+                if (IsConnected) { await connection.InvokeAsync("Send", "hi"); }
                 else { connect(); }
             }
         }

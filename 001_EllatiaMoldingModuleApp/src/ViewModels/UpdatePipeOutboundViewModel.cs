@@ -208,6 +208,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 SetProperty(ref onHold, value);
                 OnPropertyChanged("RejectEnabled");
                 OnPropertyChanged("AcceptEnabled");
+                OnPropertyChanged("OnHoldEnabled");
             }
         }
 
@@ -669,7 +670,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
             }
         }
         
-        public int IsRepairedIndex { get; set; }
+        private int isRepairedIndex;
+        public int IsRepairedIndex { get => isRepairedIndex; set => SetProperty(ref isRepairedIndex, value); }
         private bool? isRepaired;
         public Boolean? IsRepaired
         {
