@@ -79,7 +79,7 @@ namespace Ellatia.MoldingModule.App.Tests
         string WaitFor(string text)
         {
             string screen = null;
-            for (int i = 0; i < 50; i++)
+            for (int i = 0; i < 100; i++)
             {
                 screen = _app.Device.Screen();
                 if (screen.Contains(text))
@@ -90,14 +90,19 @@ namespace Ellatia.MoldingModule.App.Tests
             return screen;
         }
 
+        // Answers the dialog once it is open: the report's Save syncs before it asks.
+        void Answer(string text)
+        {
+            WaitFor("*** ALERT");
+            _app.Device.Answer(text);
+        }
+
         // The report's Save syncs and offers the review only once the hub is connected (the badge).
         void WaitForHub() => WaitFor("cloud_sync");
 
         int Row(string pipeNo) => _app.Device.Find(pipeNo + " |");
 
         static string Line(string screen, string text) => screen.Split('\n').First(l => l.Contains(text));
-
-        static int Count(string line, string text) => (line.Length - line.Replace(text, "").Length) / text.Length;
 
         // The n-th thing on the screen whose text contains text (Find gives the first).
         int Nth(string text, int n)
@@ -182,10 +187,10 @@ namespace Ellatia.MoldingModule.App.Tests
 
             device.Tap(device.Find("On Hold"));
             Assert.Contains("You must enter a remark", device.Screen());
-            device.Answer("OK");
+            Answer("OK");
             device.Tap(device.Find("Reject"));
             Assert.Contains("are rquired", device.Screen());
-            device.Answer("OK");
+            Answer("OK");
             Assert.Null(Tally(tallies[0].Id).IsAccepted);
             Assert.Null(Tally(tallies[0].Id).OnHold);
 
@@ -230,7 +235,7 @@ namespace Ellatia.MoldingModule.App.Tests
 
             device.Type(device.Find("entry: \"\""), "45");
             device.Tap(device.Find("Save"));
-            device.Answer("No");
+            Answer("No");
             device.Tab(device.Find("tab: Inspection"));
             device.Type(Nth("entry", 6), "3");
             device.Type(Nth("entry", 16), "1.1");
@@ -240,7 +245,7 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.Contains("tab: Status (selected)", device.Screen());
             device.Type(device.Find("editor"), "Good pipe");
             device.Tap(device.Find("Save"));
-            device.Answer("No");
+            Answer("No");
             device.Tap(device.Find("Complete"));
             Assert.IsType<ReportDetailPage>(device.CurrentPage);
 
@@ -270,7 +275,7 @@ namespace Ellatia.MoldingModule.App.Tests
             WaitForHub();
             device.Type(device.Find("entry: \"\""), "45");
             device.Tap(device.Find("Save"));
-            device.Answer("Yes");
+            Answer("Yes");
 
             Assert.IsType<ReviewAndSignQCReport>(device.CurrentPage);
             WaitFor("QC Pipe Processing Report: PDF");
@@ -278,8 +283,8 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Type(device.Find("Please Type Your Name"), "Ana Ortiz");
             device.Tap(device.Find("Sign here"));
             device.Tap(device.Find("Submit"));
-            device.Answer("Yes");
-            device.Answer("Yes");
+            Answer("Yes");
+            Answer("Yes");
 
             Assert.IsType<ActiveShiftsPage>(device.CurrentPage);
             var pipeId = tallies[0].PipeId;
