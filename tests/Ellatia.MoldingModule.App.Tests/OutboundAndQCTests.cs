@@ -348,9 +348,9 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.Null(rows.Single(r => r.MoldTally.Id == later.Id).RPTProcessingQC);
         }
 
-        // Both lists load again whenever they are shown again, here after the active shifts and
-        // the same shift were picked while another tablet's results came down: the outbound result
-        // and the report show, and the pipe's report opens as that report.
+        // Both lists load again whenever they are shown again, here after the flyout went to the
+        // active shifts and back to the active shift while another tablet's results came down:
+        // the outbound result and the report show, and the pipe's report opens as that report.
         [Fact]
         public void ListsLoadAgainWhenShownAgain()
         {
@@ -361,7 +361,7 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Go("//ActiveShiftsPage");
             tallies[0].IsAccepted = true;
             _app.OnMain(() => _store.AddMoldItemAsync(tallies[0]));
-            device.Tap(device.Find(shift.JobCardNo + " |"));
+            device.Menu(device.FindMenu("Active Shift"));
             Assert.IsType<OutboundDetailPage>(device.CurrentPage);
             Assert.Contains("| Accepted |", Line(WaitFor("| Accepted |"), "T2X-1 |"));
 
@@ -370,7 +370,7 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Go("//ActiveShiftsPage");
             var report = new RPTProcessingQC { Id = Guid.NewGuid(), JobCardId = shift.JobCardId, JobCardLineItemId = shift.JobCardLineItemId, ShiftId = shift.Id, MoldTallyId = tallies[0].Id, PipeId = tallies[0].PipeId, Date = new DateTime(2026, 3, 4), RHPercent = 45 };
             _app.OnMain(() => _store.AddRPTProcessingQCAsync(report));
-            device.Tap(device.Find(shift.JobCardNo + " |"));
+            device.Menu(device.FindMenu("Active Shift"));
             Assert.IsType<ReportDetailPage>(device.CurrentPage);
             Assert.EndsWith("| 03/04/2026", Line(WaitFor("03/04/2026"), "T2X-1 |"));
             device.Tap(Row("T2X-1"));
