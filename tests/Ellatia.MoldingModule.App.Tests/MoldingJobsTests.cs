@@ -143,7 +143,7 @@ namespace Ellatia.MoldingModule.App.Tests
         {
             _app.LogIn();
             var shift = NewShift(1);
-            var start = new DateTimeOffset(DateTime.Today.AddHours(10));
+            var start = new DateTimeOffset(DateTime.UtcNow.Date.AddHours(10), TimeSpan.Zero);
             var pipe = Receive(shift, mold =>
             {
                 mold.Mold = 1;
