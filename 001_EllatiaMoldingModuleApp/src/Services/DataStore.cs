@@ -915,7 +915,7 @@ namespace Ellatia.MoldingModule.App.Services
         {
             var guid = new Guid(shiftid);
             return await App.Database.getDatabase().Table<MoldTally>().Where(en => en.ShiftId == guid && en.BlastCreatedBy != null)
-               .OrderByDescending(en => en.BlastCreatedBy).FirstOrDefaultAsync()
+               .OrderByDescending(en => en.BlastCreatedOn).FirstOrDefaultAsync()
                .ConfigureAwait(false);
              
         }

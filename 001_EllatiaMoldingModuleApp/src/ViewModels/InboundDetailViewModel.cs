@@ -471,6 +471,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 }
                 if (IsMode3)
                 {
+                    Shift = await DataStore.GetShiftAsync(ShiftId);
                     if (string.IsNullOrEmpty(shift.IRGunSN) || string.IsNullOrEmpty(shift.JeepCalibrationSN))
                     {
                         await Shell.Current.GoToAsync($"UpdateInspectionHeaderPage?ShiftId={ShiftId}");

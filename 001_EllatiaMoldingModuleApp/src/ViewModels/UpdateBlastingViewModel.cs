@@ -127,6 +127,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
       set
       {
         SetProperty(ref blastWheelHertz, value);
+        Saved = false;
       }
     }
 

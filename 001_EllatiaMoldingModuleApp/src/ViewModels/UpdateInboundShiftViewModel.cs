@@ -71,7 +71,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         Shift = shift;
         JeepFirstCalibartionDate = Shift.Jeep1stCalibrationDate;
         JeepSecondCalibartionDate = Shift.Jeep2ndCalibrationDate;
-        jeepCalibrationSN = Shift.JeepCalibrationSN;
+        JeepCalibarationSN = Shift.JeepCalibrationSN;
         IRGunCalibrationDate = Shift.IRGunCalibrationDate;
         IRGunSN = Shift.IRGunSN;
         HolidayVoltageRequired = Shift.HolidayVoltageRequired;
