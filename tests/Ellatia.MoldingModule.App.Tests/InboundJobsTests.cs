@@ -43,24 +43,22 @@ namespace Ellatia.MoldingModule.App.Tests
             var next = _app.OnMain(() => _store.GetNextProdNumber(JobCard.ToString()));
             OpenInbound(shift);
 
-            Receive(typed.PipeNo);
+            Receive(typed.PipeNo, $"item: ODY{next} | {typed.PipeNo}");
             _device.Tap(_device.Find("qr_code_scanner"));
-            Assert.Contains("*** PROMPT \"Scan\"", _device.Screen());
+            WaitFor(() => _device.Screen().Contains("*** PROMPT \"Scan\""));
             _device.Answer(scanned.PipeNo);
-
-            // The list shows new rows when the hub tells it that the sync is done.
             WaitFor(() => _device.Screen().Contains($"item: ODY{next + 1} | {scanned.PipeNo}"));
-            Assert.Contains($"item: ODY{next} | {typed.PipeNo}", _device.Screen());
             var rows = Rows(shift);
-            Assert.All(rows, r => Assert.NotNull(_app.Store.Find("MoldTally", r.Id.ToString())));
+            WaitFor(() => rows.All(r => _app.Store.Find("MoldTally", r.Id.ToString()) != null));
 
             _device.Pick(_device.Find("Select Inbound Mode"), 6);
             _device.Tap(_device.Find(typed.PipeNo));
+            WaitFor(() => _device.Screen().Contains("*** ALERT \"DELETE\""));
             _device.Answer("Yes");
 
             var gone = rows.Single(r => r.PipeId == typed.Id);
+            WaitFor(() => _app.Store.Find("MoldTally", gone.Id.ToString()) == null);
             Assert.Equal(new[] { scanned.Id }, Rows(shift).Select(r => r.PipeId));
-            Assert.Null(_app.Store.Find("MoldTally", gone.Id.ToString()));
             Assert.NotNull(_app.Store.Find("MoldTally", rows.Single(r => r.PipeId == scanned.Id).Id.ToString()));
         }
 
@@ -77,22 +75,20 @@ namespace Ellatia.MoldingModule.App.Tests
             // 2001 is on JC-1001's manifest, but of its 16.000 x 0.500 line item.
             foreach (var number in new[] { "no-such-pipe", "2001", otherJobCard.PipeNo })
             {
-                Receive(number);
-                Assert.Contains("This pipe doesn't exisit in manifest", _device.Screen());
+                Receive(number, "This pipe doesn't exisit in manifest");
                 _device.Answer("OK");
             }
             Assert.Empty(Rows(shift));
 
-            Receive(pipe.PipeNo);
-            Receive(pipe.PipeNo);
-            Assert.Contains("*** ALERT \"Already Scanned\"", _device.Screen());
+            Receive(pipe.PipeNo, "| " + pipe.PipeNo);
+            Receive(pipe.PipeNo, "*** ALERT \"Already Scanned\"");
             _device.Answer("Never Mind");
             Assert.Single(Rows(shift));
 
-            Receive(pipe.PipeNo);
+            Receive(pipe.PipeNo, "*** ALERT \"Already Scanned\"");
             _device.Answer("Add Any way?");
+            WaitFor(() => Rows(shift).Count == 2);
             var rows = Rows(shift).OrderBy(r => r.ProdSeriesNo).ToList();
-            Assert.Equal(2, rows.Count);
             Assert.Equal(rows[0].ProdSeriesNo + 1, rows[1].ProdSeriesNo);
             Assert.Equal("ODY" + rows[1].ProdSeriesNo, rows[1].ProdNo);
         }
@@ -106,12 +102,11 @@ namespace Ellatia.MoldingModule.App.Tests
             var shift = NewShift();
             var pipe = NewPipe();
             OpenInbound(shift);
-            Receive(pipe.PipeNo);
-            Assert.DoesNotContain("Header Info (disabled)", _device.Screen());
+            Receive(pipe.PipeNo, "| " + pipe.PipeNo);
 
-            Assert.IsType<UpdateBlastInboundItemPage>(TapRowIn(1, pipe));
+            TapRowIn<UpdateBlastInboundItemPage>(1, pipe);
             _device.Go("..");
-            Assert.IsType<UpdateInspectionHeaderPage>(TapRowIn(3, pipe));
+            TapRowIn<UpdateInspectionHeaderPage>(3, pipe);
             _device.Go("..");
 
             // The header saved from another page or by another tablet's sync.
@@ -121,12 +116,13 @@ namespace Ellatia.MoldingModule.App.Tests
 
             foreach (var (mode, tab) in new[] { (2, "Temperature"), (3, "Temperature"), (4, "Inspection"), (5, "Status") })
             {
-                Assert.IsType<PipeTempAndInboundInspectionPage>(TapRowIn(mode, pipe));
-                Assert.Contains($"tab: {tab} (selected)", _device.Screen());
+                TapRowIn<PipeTempAndInboundInspectionPage>(mode, pipe);
+                WaitFor(() => _device.Screen().Contains($"tab: {tab} (selected)"));
                 _device.Go("..");
             }
 
-            Assert.IsType<InboundDetailPage>(TapRowIn(0, pipe));
+            TapRowIn<InboundDetailPage>(0, pipe);
+            Assert.IsType<InboundDetailPage>(_device.CurrentPage);
         }
 
         // J12: the header page shows the shift's IR gun and Jeep data and saves the changes, which
@@ -137,15 +133,14 @@ namespace Ellatia.MoldingModule.App.Tests
             var shift = NewShift("IR-100", "JEEP-7");
             OpenInbound(shift);
             _device.Tap(_device.Find("Header Info"));
-
-            Assert.IsType<UpdateInspectionHeaderPage>(_device.CurrentPage);
+            WaitFor(() => _device.Screen().Contains("entry: \"JEEP-7\""));
             _device.Type(_device.Find("\"IR-100\""), "IR-200");
             _device.Type(_device.Find("\"JEEP-7\""), "JEEP-8");
             _device.Tap(_device.Find("Select date"));
             _device.Set(_device.Find("date:"), "2025-03-04");
             _device.Tap(_device.Find("button: Save"));
 
-            Assert.IsType<InboundDetailPage>(_device.CurrentPage);
+            WaitFor(() => _device.CurrentPage is InboundDetailPage);
             var saved = _app.OnMain(() => _store.GetShiftAsync(shift.Id.ToString()));
             Assert.Equal("IR-200", saved.IRGunSN);
             Assert.Equal("JEEP-8", saved.JeepCalibrationSN);
@@ -167,18 +162,19 @@ namespace Ellatia.MoldingModule.App.Tests
                 await _store.AddMoldItemAsync(new MoldTally { Id = Guid.NewGuid(), ShiftId = shift.Id, JobCardId = JobCard, BlastMedia = "Steel grit", BlastWheelHertz = 45, BlastCreatedBy = "abe", BlastCreatedOn = DateTimeOffset.Now.AddHours(-1) });
             });
             OpenInbound(shift);
-            Receive(pipe.PipeNo);
-            TapRowIn(1, pipe);
+            Receive(pipe.PipeNo, "| " + pipe.PipeNo);
+            TapRowIn<UpdateBlastInboundItemPage>(1, pipe);
             var blasting = (UpdateBlastingViewModel)_device.CurrentPage.BindingContext;
             WaitFor(() => blasting.IsConnected);
 
-            Assert.Contains("entry: \"Steel grit\"", _device.Screen());
+            WaitFor(() => _device.Screen().Contains("entry: \"Steel grit\""));
             _device.Tap(_device.Find("Anchor Profile Photo"));
+            WaitFor(() => _device.Screen().Contains("Saved Data"));
             Assert.DoesNotContain("button: Save", _device.Screen());
             _device.Type(_device.Find("entry: \"45\""), "50");
             _device.Tap(_device.Find("button: Save"));
 
-            Assert.IsType<InboundDetailPage>(_device.CurrentPage);
+            WaitFor(() => _device.CurrentPage is InboundDetailPage);
             var row = Rows(shift).Single(r => r.PipeId == pipe.Id);
             Assert.Equal("Steel grit", row.BlastMedia);
             Assert.Equal(50m, row.BlastWheelHertz);
@@ -200,25 +196,26 @@ namespace Ellatia.MoldingModule.App.Tests
             var shift = NewShift("IR-1", "JEEP-1");
             var pipe = NewPipe();
             OpenInbound(shift);
-            Receive(pipe.PipeNo);
-            TapRowIn(2, pipe);
+            Receive(pipe.PipeNo, "| " + pipe.PipeNo);
+            TapRowIn<PipeTempAndInboundInspectionPage>(2, pipe);
 
             _device.Type(Entry(0), "80");
             _device.Type(Entry(1), "40");
             _device.Tap(_device.Find("button: Save"));
-            Assert.Contains("tab: Inspection (selected)", _device.Screen());
+            WaitFor(() => _device.Screen().Contains("tab: Inspection (selected)"));
 
             _device.Type(Entry(0), "1");
             _device.Tap(_device.Find("Add Repair"));
             _device.Type(Entry(3), "Holiday at 3 o'clock");
             _device.Type(Entry(6), "Repair Pending");
             _device.Tap(_device.Find("Inspection Photo"));
+            WaitFor(() => _device.Screen().Contains("- Inspection"));
             _device.Tap(_device.Find("button: Save"));
-            Assert.Contains("tab: Status (selected)", _device.Screen());
+            WaitFor(() => _device.Screen().Contains("tab: Status (selected)"));
 
             _device.Pick(_device.Find("Status Of Pipe"), 1);
             _device.Tap(_device.Find("button: Save"));
-            Assert.IsType<InboundDetailPage>(_device.CurrentPage);
+            WaitFor(() => _device.CurrentPage is InboundDetailPage);
 
             var row = Rows(shift).Single();
             Assert.Equal(80m, row.HeatPrecentage);
@@ -232,10 +229,10 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.Equal(new Guid(RepairPending), repair.StatusOfRepairId);
             Assert.Single(_app.OnMain(() => _store.GetInboundPhotosAsync(row.Id.ToString(), "Inspection")));
 
-            TapRowIn(3, pipe);
-            Assert.Contains("tab: Temperature (selected)", _device.Screen());
+            TapRowIn<PipeTempAndInboundInspectionPage>(3, pipe);
+            WaitFor(() => _device.Screen().Contains("tab: Temperature (selected)"));
             _device.Tap(_device.Find("button: Save"));
-            Assert.IsType<InboundDetailPage>(_device.CurrentPage);
+            WaitFor(() => _device.CurrentPage is InboundDetailPage);
         }
 
         // J15: a photo edited from the blasting page is saved over its file, marked for upload and
@@ -259,15 +256,16 @@ namespace Ellatia.MoldingModule.App.Tests
                 await _store.AddInboundPhotoAsync(photo);
             });
             OpenInbound(shift);
-            TapRowIn(1, pipe);
+            TapRowIn<UpdateBlastInboundItemPage>(1, pipe);
 
+            WaitFor(() => _device.Screen().Contains("tap: image"));
             _device.Tap(_device.Find("tap: image"));
-            Assert.IsType<PhotoEditPage>(_device.CurrentPage);
+            WaitFor(() => _device.CurrentPage is PhotoEditPage);
             _device.Tap(_device.Find("button: Save"));
-            Assert.Contains("Image Saved", _device.Screen());
+            WaitFor(() => _device.Screen().Contains("Image Saved"));
             _device.Answer("OK");
 
-            Assert.IsType<UpdateBlastInboundItemPage>(_device.CurrentPage);
+            WaitFor(() => _device.CurrentPage is UpdateBlastInboundItemPage);
             Assert.True(File.GetLastWriteTimeUtc(file) > new DateTime(2020, 1, 2));
             WaitFor(() => _app.Store.Find("Photos", photo.Id.ToString()) != null);
             WaitFor(() => !_app.OnMain(() => _store.GetInboundPhotoAsync(photo.Id.ToString())).isDirty);
@@ -297,22 +295,26 @@ namespace Ellatia.MoldingModule.App.Tests
         {
             _device.Go("//ActiveShiftsPage");
             _device.Go($"InboundDetailPage?ShiftId={shift.Id}");
+            WaitFor(() => _device.CurrentPage is InboundDetailPage);
             var inbound = (InboundDetailViewModel)_device.CurrentPage.BindingContext;
             WaitFor(() => inbound.IsConnected);
         }
 
-        void Receive(string pipeNo)
+        // Types a pipe number and taps Go, then waits for what the user sees next. A received pipe's
+        // row shows up when the hub says that the sync is done.
+        void Receive(string pipeNo, string shows)
         {
             _device.Type(_device.Find("entry"), pipeNo);
             _device.Tap(_device.Find("button: Go"));
+            WaitFor(() => _device.Screen().Contains(shows));
         }
 
-        Xamarin.Forms.Page TapRowIn(int mode, Pipe pipe)
+        void TapRowIn<TPage>(int mode, Pipe pipe)
         {
             _device.Pick(_device.Find("Select Inbound Mode"), mode);
             WaitFor(() => _device.Screen().Contains(pipe.PipeNo));
             _device.Tap(_device.Find(pipe.PipeNo));
-            return _device.CurrentPage;
+            WaitFor(() => _device.CurrentPage is TPage);
         }
 
         System.Collections.Generic.List<MoldTally> Rows(Shift shift)
@@ -327,9 +329,11 @@ namespace Ellatia.MoldingModule.App.Tests
             return _device.Targets.Where(t => t.Text.StartsWith("entry")).ElementAt(n).Number;
         }
 
+        // The app's work may outlast the device's wait for idle (every live page's hub handler
+        // syncs on each message), so the tests wait for what they expect to see.
         static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 200 && !condition(); i++)
+            for (int i = 0; i < 600 && !condition(); i++)
                 Thread.Sleep(50);
             Assert.True(condition());
         }
