@@ -15,7 +15,7 @@ namespace Ellatia.MoldingModule.App.Tests
     // J11-J15: inbound receiving, the inspection header, blasting, temperature and inspection, and
     // photo edit, from the inbound page of a shift on JC-1001's first line item (12.750 x 0.375).
     [Collection(AppCollection.Name)]
-    public class InboundJobsTests
+    public class InboundJobsTests : IDisposable
     {
         static readonly Guid JobCard = new Guid("10000000-0000-0000-0000-000000000001");
         static readonly Guid LineItem = new Guid("20000000-0000-0000-0000-000000000001");
@@ -213,7 +213,7 @@ namespace Ellatia.MoldingModule.App.Tests
             _device.Tap(_device.Find("button: Save"));
             WaitFor(() => _device.Screen().Contains("tab: Status (selected)"));
 
-            _device.Pick(_device.Find("Status Of Pipe"), 1);
+            _device.Set(_device.Find("Status Of Pipe"), "Accepted After Repair");
             _device.Tap(_device.Find("button: Save"));
             WaitFor(() => _device.CurrentPage is InboundDetailPage);
 
@@ -269,6 +269,13 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.True(File.GetLastWriteTimeUtc(file) > new DateTime(2020, 1, 2));
             WaitFor(() => _app.Store.Find("Photos", photo.Id.ToString()) != null);
             WaitFor(() => !_app.OnMain(() => _store.GetInboundPhotoAsync(photo.Id.ToString())).isDirty);
+        }
+
+        // Back to the root of the active shifts, so that no page of these tests stays on its stack.
+        public void Dispose()
+        {
+            _device.Go("//ActiveShiftsPage");
+            WaitFor(() => _device.CurrentPage is ActiveShiftsPage);
         }
 
         // A new shift on JC-1001's first line item, after a full sync brought the job cards down.
