@@ -1,6 +1,7 @@
 // Part of the text-mode device (stand-in for Android's main thread and looper): one thread runs
 // the posted work and the timers in order. It is that thread's SynchronizationContext, so the
-// app's await continuations come back to it, and it counts the app's running async void methods.
+// app's await continuations come back to it, and it counts the app's running async void methods
+// and HTTP requests.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -19,6 +20,12 @@ namespace Xamarin.Forms.Platform.Android
         long _lastWork;
         bool _running;
         int _operations;
+        static int _requests;
+
+        static MainLoop()
+        {
+            DiagnosticListener.AllListeners.Subscribe(new RequestCounter());
+        }
 
         public MainLoop()
         {
@@ -108,7 +115,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         // Waits until the app is idle: nothing queued or running for quietMs, and no async void
-        // method running (or the app waits for the user). Work that stays quiet for patienceMs
+        // method or HTTP request running (or the app waits for the user). Work that stays quiet for patienceMs
         // counts as background work. Gives up after timeoutMs and returns false.
         public bool WaitIdle(int quietMs = 150, int patienceMs = 8000, int timeoutMs = 60000)
         {
@@ -123,7 +130,8 @@ namespace Xamarin.Forms.Platform.Android
                 {
                     var quiet = Now - _lastWork;
                     var settled = _queue.Count == 0 && !_running;
-                    var waiting = Volatile.Read(ref _operations) <= 0 || (WaitingForUser?.Invoke() ?? false);
+                    var waiting = (Volatile.Read(ref _operations) <= 0 && Volatile.Read(ref _requests) <= 0)
+                        || (WaitingForUser?.Invoke() ?? false);
                     if (settled && quiet >= quietMs && waiting)
                         return true;
                     if (settled && quiet >= patienceMs)
@@ -209,6 +217,29 @@ namespace Xamarin.Forms.Platform.Android
                         _timers.Remove(timer);
                 }
             }
+        }
+
+        // Counts the HTTP requests that are under way (the app's syncs run off the main thread,
+        // started by the sync hub's messages too), from HttpClient's diagnostic events.
+        class RequestCounter : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut"));
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+                    Interlocked.Increment(ref _requests);
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                    Interlocked.Decrement(ref _requests);
+            }
+
+            public void OnCompleted() { }
+
+            public void OnError(Exception error) { }
         }
 
         class LoopTimer
