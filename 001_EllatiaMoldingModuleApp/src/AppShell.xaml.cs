@@ -5,9 +5,11 @@ using Ellatia.MoldingModule.App.Services;
 using Ellatia.MoldingModule.App.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace Ellatia.MoldingModule.App
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AppShell : Shell
     {
         public AppShell()

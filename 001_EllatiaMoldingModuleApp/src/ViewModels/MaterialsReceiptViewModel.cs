@@ -13,6 +13,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
     public class MaterialsReceiptViewModel : BaseViewModel
     {
         private string jobCardId;
+        private bool fromFlyout;
         public string JobCardId
         {
             get => jobCardId;
@@ -150,8 +151,10 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         public async Task OnAppearing()
         {
-            // From the flyout there is no JobCardId: use the current shift's; the setter reloads the list.
-            JobCardId = JobCardId ?? App.CurrentShift.JobCardId.ToString();
+            // From the flyout there is no JobCardId: use the current shift's, which may change while
+            // the flyout's page is kept; the setter reloads the list.
+            fromFlyout = fromFlyout || JobCardId == null;
+            JobCardId = fromFlyout ? App.CurrentShift.JobCardId.ToString() : JobCardId;
         }
 
         MaterialReceived _selectedItem;

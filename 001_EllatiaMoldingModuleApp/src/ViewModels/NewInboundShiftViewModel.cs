@@ -270,7 +270,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 if (connection.State == HubConnectionState.Connected)
                 {
                     IsConnected = true;
-                    var SendItems = await App.DC.GetSendItems();
+                    await App.DC.Sync2();
                     await connection.InvokeAsync("Send", "hi");
                 }
                 else

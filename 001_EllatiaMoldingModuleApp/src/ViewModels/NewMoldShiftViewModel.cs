@@ -228,6 +228,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 ShiftDayNight = ShiftDayNight,
                 Date = Date,
                 JobCardId = new Guid(JobCardId),
+                JobCardNo = JobCardNo,
                 JobCardLineItemId = new Guid(JobCardLineItemId),
                 ODId = ODId,
                 WTId = WTId,

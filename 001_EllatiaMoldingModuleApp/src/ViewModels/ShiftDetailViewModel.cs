@@ -95,7 +95,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                         await this.DataStore.AddMoldItemAsync(item);
                         moved++;
                     }
-                    App.DC.Sync2();
+                    loadcountsAgain();
                     await Shell.Current.DisplayAlert("WIP", moved.ToString()+"to this shift", "yes", "no");
 
 
