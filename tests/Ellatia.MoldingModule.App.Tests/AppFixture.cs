@@ -38,6 +38,7 @@ namespace Ellatia.MoldingModule.App.Tests
             Device = Launcher.Start(typeof(MainActivity).Assembly);
             StartPage = Device.CurrentPage;
             StartScreen = Device.Screen();
+            StartErrors = Device.Errors;
         }
 
         public TextDevice Device { get; }
@@ -46,6 +47,8 @@ namespace Ellatia.MoldingModule.App.Tests
         public Xamarin.Forms.Page StartPage { get; }
 
         public string StartScreen { get; }
+
+        public System.Collections.Generic.IReadOnlyList<string> StartErrors { get; }
 
         public string DataFolder { get; }
 

@@ -13,9 +13,11 @@ namespace Ellatia.MoldingModule.App.Tests
         readonly AppFixture _app;
         readonly DataStore _store = new DataStore();
 
+        // The syncs that earlier tests started have ended, so that none cleans the rows read here.
         public DataStoreTests(AppFixture app)
         {
             _app = app;
+            _app.Device.WaitIdle();
         }
 
         [Fact]

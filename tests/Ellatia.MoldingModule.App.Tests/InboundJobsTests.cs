@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
+using System.Text.RegularExpressions;
 using Ellatia.MoldingModule.App.Models;
 using Ellatia.MoldingModule.App.Services;
 using Ellatia.MoldingModule.App.ViewModels;
@@ -9,6 +9,7 @@ using Ellatia.MoldingModule.App.Views;
 using SkiaSharp;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static Ellatia.MoldingModule.App.Tests.ShiftsForJobs;
 
 namespace Ellatia.MoldingModule.App.Tests
 {
@@ -33,7 +34,9 @@ namespace Ellatia.MoldingModule.App.Tests
         }
 
         // J11: pipes received by number and by the scanner get the next production numbers and go
-        // up to the server; in delete mode a row goes after the user confirms, on the server too.
+        // up to the server; another tablet's message refills the list once, on the main thread, also
+        // after the page appeared again; in delete mode a row goes after the user confirms, on the
+        // server too.
         [Fact]
         public void ReceivesByNumberAndByScanAndDeletesARow()
         {
@@ -50,6 +53,11 @@ namespace Ellatia.MoldingModule.App.Tests
             WaitFor(() => _device.Screen().Contains($"item: ODY{next + 1} | {scanned.PipeNo}"));
             var rows = Rows(shift);
             WaitFor(() => rows.All(r => _app.Store.Find("MoldTally", r.Id.ToString()) != null));
+            TapRowIn<UpdateBlastInboundItemPage>(1, typed);
+            _device.Go("..");
+            WaitFor(() => _device.CurrentPage is InboundDetailPage);
+            Assert.Equal((1, true), Refills(_app, ((InboundDetailViewModel)_device.CurrentPage.BindingContext).InboundLineItems));
+            Assert.Single(Regex.Matches(_device.Screen(), "\\| " + scanned.PipeNo));
 
             _device.Pick(_device.Find("Select Inbound Mode"), 6);
             _device.Tap(_device.Find(typed.PipeNo));
@@ -148,14 +156,15 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.Equal("JEEP-8", (string)_app.Store.Find("Shifts", shift.Id.ToString())["JeepCalibrationSN"]);
         }
 
-        // J13: a pipe not blasted yet starts from the shift's newest blasted pipe; the camera's
-        // photo is kept as a half-size JPEG, a change of the wheel speed alone can be saved, and
-        // the save sends the settings and the photo up.
+        // J13: a pipe not blasted yet starts from the shift's newest blasted pipe and shows the mill
+        // before blasting of the manifest pipe (seed pipe 1001); the camera's photo is kept as a
+        // half-size JPEG, a change of the wheel speed alone can be saved, and the save sends the
+        // settings and the photo up.
         [Fact]
         public void BlastingSavesTheSettingsAndUploadsTheShrunkAnchorPhoto()
         {
             var shift = NewShift();
-            var pipe = NewPipe();
+            var pipe = _app.OnMain(() => App.Database.getDatabase().Table<Pipe>().Where(p => p.PipeNo == "1001").FirstAsync());
             _app.OnMain(async () =>
             {
                 await _store.AddMoldItemAsync(new MoldTally { Id = Guid.NewGuid(), ShiftId = shift.Id, JobCardId = JobCard, BlastMedia = "Old grit", BlastWheelHertz = 30, BlastCreatedBy = "zoe", BlastCreatedOn = DateTimeOffset.Now.AddHours(-2) });
@@ -168,6 +177,7 @@ namespace Ellatia.MoldingModule.App.Tests
             WaitFor(() => blasting.IsConnected);
 
             WaitFor(() => _device.Screen().Contains("entry: \"Steel grit\""));
+            Assert.Contains("entry: \"2.5-4", _device.Screen());
             _device.Tap(_device.Find("Anchor Profile Photo"));
             WaitFor(() => _device.Screen().Contains("Saved Data"));
             Assert.DoesNotContain("button: Save", _device.Screen());
@@ -189,7 +199,8 @@ namespace Ellatia.MoldingModule.App.Tests
         }
 
         // J14: with ReturnUrl=Next the saves go from temperature to inspection (a repair row edited
-        // in the grid and a photo) to status and then back; with Pop a save goes straight back.
+        // in the grid and a photo, whose edit keeps the typed values) to status and then back; with
+        // Pop a save goes straight back.
         [Fact]
         public void TemperatureInspectionAndStatusFollowTheReturnUrl()
         {
@@ -210,6 +221,10 @@ namespace Ellatia.MoldingModule.App.Tests
             _device.Type(Entry(6), "Repair Pending");
             _device.Tap(_device.Find("Inspection Photo"));
             WaitFor(() => _device.Screen().Contains("- Inspection"));
+            _device.Tap(_device.Find("tap/tap2: image"));
+            WaitFor(() => _device.CurrentPage is PhotoEditPage);
+            _device.Tap(_device.Find("Cancel"));
+            WaitFor(() => _device.CurrentPage is PipeTempAndInboundInspectionPage);
             _device.Tap(_device.Find("button: Save"));
             WaitFor(() => _device.Screen().Contains("tab: Status (selected)"));
 
@@ -334,15 +349,6 @@ namespace Ellatia.MoldingModule.App.Tests
         {
             _device.Screen();
             return _device.Targets.Where(t => t.Text.StartsWith("entry")).ElementAt(n).Number;
-        }
-
-        // The app's work may outlast the device's wait for idle (every live page's hub handler
-        // syncs on each message), so the tests wait for what they expect to see.
-        static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 600 && !condition(); i++)
-                Thread.Sleep(50);
-            Assert.True(condition());
         }
     }
 }

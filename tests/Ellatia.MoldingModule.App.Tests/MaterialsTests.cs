@@ -114,14 +114,15 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.Matches(lot.LotNumber + @"[^\n]*\| 500 lbs \| 95 lbs", device.Screen());
         }
 
-        // J31: a lot is cleared for use by editing it, and stays in its job card's list.
+        // J31: a lot is cleared for use by editing it, and stays in its job card's list (opened
+        // from the menu).
         [Fact]
         public void ClearsAReceiptForUseByEditingIt()
         {
             Open(_app, JobCard1, LineItem1, new DateTime(2023, 2, 8));
             var lot = Lot(JobCard1, null, NextYear);
             var device = _app.Device;
-            device.Tap(device.Find("Materials"));
+            device.Menu(device.FindMenu("Material Received"));
             device.Tap(device.Find(lot.LotNumber));
             Assert.Contains("Not Cleared", device.Screen());
 
@@ -138,14 +139,15 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.Matches(lot.LotNumber + @"[^\n]*\| True", device.Screen());
         }
 
-        // J32: a usage added to a cleared lot shows in its list and in the lot's used quantity.
+        // J32: a usage added to a cleared lot shows in its list and in the lot's used quantity
+        // (opened from the menu).
         [Fact]
         public void AddsAUsageToAClearedLot()
         {
             Open(_app, JobCard1, LineItem1, new DateTime(2023, 2, 9));
             var lot = Lot(JobCard1, true, NextYear);
             var device = _app.Device;
-            device.Tap(device.Find("Materials"));
+            device.Menu(device.FindMenu("Material Received"));
             device.Tap(device.Find(lot.LotNumber));
 
             device.Tap(device.Find("Add Material Usage"));

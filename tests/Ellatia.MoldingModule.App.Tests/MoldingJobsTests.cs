@@ -25,12 +25,15 @@ namespace Ellatia.MoldingModule.App.Tests
         }
 
         // J16: the board shows a synced shift and its fields; the number of molds and the injection
-        // head operator are saved on the shift and go up with the next sync; the hub is connected.
+        // head operator are saved on the shift and go up with the next sync; the hub is connected,
+        // and another tablet's message refills the board once, on the main thread, also after the
+        // board appeared again.
         [Fact]
         public void BoardSavesTheShiftFieldsForTheNextSync()
         {
             _app.LogIn();
             var shift = NewShift(2);
+            var molded = Receive(shift, m => m.MoldingCreatedOn = DateTimeOffset.Now);
             _app.OnMain(() => App.DC.Sync2());
             var device = _app.Device;
             device.Go($"MoldingDetailPage?ShiftId={shift.Id}");
@@ -41,6 +44,10 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.Contains($"[{NumberAfter(screen, "Number of Molds", 2)}] entry: \"2\"", screen);
             Assert.True(device.Loop.Invoke(() => ((MoldingDetailViewModel)device.CurrentPage.BindingContext).IsConnected));
             Assert.DoesNotContain(device.Targets, t => t.Text.Contains("cloud_sync"));
+            device.Tap(device.Find("Start Mold"));
+            device.Back();
+            Assert.Equal((1, true), ShiftsForJobs.Refills(_app, ((MoldingDetailViewModel)device.CurrentPage.BindingContext).MoldLineItems));
+            Assert.Single(Regex.Matches(device.Screen(), molded.PipeNo));
 
             device.Tap(NumberAfter(screen, "Number of Molds", 3));
             device.Type(NumberAfter(device.Screen(), "Injection Head Oper", 1), "Omar Ruiz");

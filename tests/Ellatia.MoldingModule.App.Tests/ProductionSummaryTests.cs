@@ -26,14 +26,16 @@ namespace Ellatia.MoldingModule.App.Tests
             return (AddProductionSummaryViewModel)Assert.IsType<AddProductionSummaryPage>(_app.Device.CurrentPage).BindingContext;
         }
 
-        // J25: labor and comments, Continue through the tabs, the review PDF from the server, sign
-        // and End Shift: the server ends the shift and after a sync the active shifts drop it.
+        // J25: the hub is connected; labor and comments, Continue through the tabs, the review PDF
+        // from the server, sign and End Shift: the server ends the shift and after a sync the
+        // active shifts drop it.
         [Fact]
         public void EndsTheShiftFromTheProductionSummary()
         {
             var shift = Open(_app, JobCard1, LineItem1, new DateTime(2023, 2, 1));
             var device = _app.Device;
-            OpenSummary();
+            var summary = OpenSummary();
+            WaitFor(() => summary.IsConnected);
             Assert.Contains("JC-1001", device.Screen());
 
             device.Tap(device.Find("Continue"));
@@ -52,10 +54,10 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Answer("Go Back to Start");
 
             Assert.False((bool)_app.Store.Find("Shifts", shift.Id.ToString())["isActive"]);
-            var summary = _app.Store.All("ProdSummaries").OfType<JsonObject>().Single(s => (string)s["InboundShiftId"] == shift.Id.ToString());
-            Assert.Equal("Mia Manager", (string)summary["MgrOnShift"]);
-            Assert.NotNull(summary["Signature"]);
-            var labor = _app.Store.All("ProdSummaryLaborUsages").OfType<JsonObject>().Single(l => (string)l["ProductionCardSummaryId"] == (string)summary["Id"] && (string)l["LaborType"] == "Operator");
+            var stored = _app.Store.All("ProdSummaries").OfType<JsonObject>().Single(s => (string)s["InboundShiftId"] == shift.Id.ToString());
+            Assert.Equal("Mia Manager", (string)stored["MgrOnShift"]);
+            Assert.NotNull(stored["Signature"]);
+            var labor = _app.Store.All("ProdSummaryLaborUsages").OfType<JsonObject>().Single(l => (string)l["ProductionCardSummaryId"] == (string)stored["Id"] && (string)l["LaborType"] == "Operator");
             Assert.Equal(24m, (decimal)labor["LaborActualHrs"]);
             Assert.IsType<ActiveShiftsPage>(device.CurrentPage);
             device.Refresh(device.Find("refresh"));

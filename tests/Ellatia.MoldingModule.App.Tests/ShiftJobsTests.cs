@@ -7,6 +7,7 @@ using Ellatia.MoldingModule.App.Models;
 using Ellatia.MoldingModule.App.Services;
 using Ellatia.MoldingModule.App.ViewModels;
 using Ellatia.MoldingModule.App.Views;
+using Microsoft.AspNetCore.SignalR.Client;
 using Xunit;
 
 namespace Ellatia.MoldingModule.App.Tests
@@ -135,23 +136,35 @@ namespace Ellatia.MoldingModule.App.Tests
         }
 
         // J07: Add New Shift -> Sync with Server -> job card -> line item -> new inbound shift ->
-        // Save lists it among the active shifts; the same shift again is refused, the day shift
-        // of the same date is not.
+        // Save lists it among the active shifts and puts it on the server before the hub tells the
+        // other tablets; the same shift again is refused, the day shift of the same date is not.
         [Fact]
         public void NewShiftIsSavedOnceAndListed()
         {
             var device = _app.Device;
             var (no, lineItemId) = ServerJobCard("Violet");
+            var onServerWhenHeard = new System.Collections.Generic.List<bool>();
+            var otherTablet = ShiftsForJobs.OtherTablet(_app);
+            otherTablet.On<string, string>("ReceiveMessage", (_, __) =>
+            {
+                lock (onServerWhenHeard)
+                    onServerWhenHeard.Add(_app.Store.All("Shifts").Any(s => (string)s["JobCardLineItemId"] == lineItemId.ToString()));
+            });
             device.Go("//ActiveShiftsPage");
             device.Tap(device.Find("Add New Shift"));
             device.Tap(device.Find("Sync with Server"));
             device.Tap(device.Find(no));
             device.Tap(device.Find("Violet"));
             Assert.IsType<NewInboundShiftPage>(device.CurrentPage);
+            var newShift = (NewInboundShiftViewModel)device.CurrentPage.BindingContext;
+            ShiftsForJobs.WaitFor(() => newShift.IsConnected);
             device.Tap(device.Find("Night"));
             device.Tap(device.Find("Save"));
             Assert.IsType<ActiveShiftsPage>(device.CurrentPage);
             Assert.Contains(no + " | Night", device.Screen());
+            ShiftsForJobs.WaitFor(() => onServerWhenHeard.Count > 0);
+            Assert.True(onServerWhenHeard[0]);
+            otherTablet.DisposeAsync().AsTask().Wait();
 
             device.Tap(device.Find("Add New Shift"));
             device.Tap(device.Find(no));
@@ -194,6 +207,8 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Answer("yes");
             device.Answer("yes");
             Assert.Equal(shift.Id, _app.OnMain(() => _store.GetMoldItemAsync(wip.Id.ToString())).ShiftId);
+            ShiftsForJobs.WaitFor(() => device.Screen().Contains("Pipes in WIP from other shifts: 0"));
+            Assert.DoesNotContain("Move WIP", device.Screen());
 
             device.Tap(device.Find("Molding"));
             device.Tap(device.Find("Start Mold"));
@@ -233,6 +248,7 @@ namespace Ellatia.MoldingModule.App.Tests
 
             var shifts = _app.OnMain(() => _store.GetShiftsAsync(lineItemId.ToString()));
             Assert.Equal(new[] { "Inbound Day", "Molding Night" }, shifts.Select(s => s.Action + " " + s.ShiftDayNight).OrderBy(s => s));
+            Assert.All(shifts, s => Assert.Equal(no, s.JobCardNo));
         }
 
         // J10: AllShiftDataPage lists the rows of the picked shift; Header Info opens the header.

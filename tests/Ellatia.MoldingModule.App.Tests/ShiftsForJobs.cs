@@ -1,15 +1,19 @@
 using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
+using System.Threading;
 using System.Text.RegularExpressions;
 using Ellatia.MoldingModule.App.Models;
 using Ellatia.MoldingModule.App.Services;
 using Ellatia.MoldingModule.App.Views;
+using Microsoft.AspNetCore.SignalR.Client;
 using Xunit;
 
 namespace Ellatia.MoldingModule.App.Tests
 {
-    // Shared by the production summary, down-time and materials tests: a new shift picked on the
-    // active shifts page, and targets found by their kind.
+    // Shared by the job tests: a new shift picked on the active shifts page, targets found by
+    // their kind, the wait for what the user sees, and another tablet on the hub.
     static class ShiftsForJobs
     {
         public static readonly Guid JobCard1 = new Guid("10000000-0000-0000-0000-000000000001");
@@ -37,6 +41,45 @@ namespace Ellatia.MoldingModule.App.Tests
             var screen = app.Device.Screen();
             var rest = screen.Substring(screen.IndexOf(below, StringComparison.Ordinal));
             return int.Parse(Regex.Matches(rest, @"\[(\d+)\] " + kind)[n].Groups[1].Value);
+        }
+
+        // The app's work may outlast the device's wait for idle (every live page's hub handler
+        // syncs on each message), so the tests wait for what they expect to see.
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 600 && !condition(); i++)
+                Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        // Another tablet, connected to the server's hub.
+        public static HubConnection OtherTablet(AppFixture app)
+        {
+            var hub = new HubConnectionBuilder().WithUrl(app.Server.Urls.First() + "/hubs/sync").Build();
+            hub.StartAsync().Wait();
+            return hub;
+        }
+
+        // Another tablet's hub message, then the page's refill of its list: how many times the
+        // list was cleared, and whether every change of it ran on the main thread.
+        public static (int, bool) Refills<T>(AppFixture app, ObservableCollection<T> list)
+        {
+            int clears = 0;
+            bool onMain = true;
+            NotifyCollectionChangedEventHandler changed = (_, e) =>
+            {
+                onMain &= app.Device.Loop.IsMainThread;
+                if (e.Action == NotifyCollectionChangedAction.Reset)
+                    Interlocked.Increment(ref clears);
+            };
+            list.CollectionChanged += changed;
+            var hub = OtherTablet(app);
+            hub.InvokeAsync("Send", "hi").Wait();
+            WaitFor(() => clears > 0);
+            app.Device.WaitIdle();
+            list.CollectionChanged -= changed;
+            hub.DisposeAsync().AsTask().Wait();
+            return (clears, onMain);
         }
     }
 }

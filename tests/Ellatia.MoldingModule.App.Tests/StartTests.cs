@@ -13,10 +13,12 @@ namespace Ellatia.MoldingModule.App.Tests
             _app = app;
         }
 
-        // J01: the app opens on the login page, with the PIN entry and the login button.
+        // J01: the app opens on the login page, with the PIN entry and the login button, and
+        // without an error.
         [Fact]
         public void OpensOnTheLoginPage()
         {
+            Assert.Empty(_app.StartErrors);
             Assert.IsType<LoginPage>(_app.StartPage);
             Assert.Contains("--- //LoginPage ---", _app.StartScreen);
             Assert.Matches(@"\[\d+\] entry ""PIN""", _app.StartScreen);

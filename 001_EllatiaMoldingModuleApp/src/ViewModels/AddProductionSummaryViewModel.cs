@@ -53,12 +53,6 @@ namespace Ellatia.MoldingModule.App.ViewModels
             connection = new HubConnectionBuilder().WithUrl($"{DataConnection.host}/hubs/sync").WithAutomaticReconnect().Build();
             connection.Closed += connection_Closed;
             connection.Reconnected += Connection_Reconnected;
-
-            ShiftId = App.CurrentShift.Id.ToString();
-        }
-        
-        async void connect()
-        {
             connection.On<string, string>("ReceiveMessage", (ili, message) =>
             {
                 _ = Task.Run(async () =>
@@ -67,6 +61,17 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 });
 
             });
+
+            ShiftId = App.CurrentShift.Id.ToString();
+        }
+
+        public void OnAppearing()
+        {
+            connect();
+        }
+        
+        async void connect()
+        {
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)

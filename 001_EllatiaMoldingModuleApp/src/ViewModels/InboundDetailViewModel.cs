@@ -74,25 +74,14 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 await connection.StartAsync();
                 IsConnected = connection.State == HubConnectionState.Connected;
             };
+            connection.On<string, string>("ReceiveMessage", (ili, message) =>
+            {
+                Device.BeginInvokeOnMainThread(Sync);
+            });
         }
 
         private async void connect()
         {
-            connection.On<string, string>("ReceiveMessage", (ili, message) =>
-            {
-                Task.Run(async () =>
-                {
-                    await App.DC.Sync2();
-                    InboundLineItems.Clear();
-                    foreach (var li in (await DataStore.GetShiftLineItemsAsync(ShiftId)).ToList())
-                    {
-                        if (InboundLineItems.Count(en => en.Id == li.Id) == 0)
-                        {
-                            InboundLineItems.Add(li);
-                        }
-                    }
-                });
-            });
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)

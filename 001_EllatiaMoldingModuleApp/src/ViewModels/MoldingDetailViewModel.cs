@@ -95,6 +95,10 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 await connection.StartAsync();
                 IsConnected = connection.State == HubConnectionState.Connected;
             };
+            connection.On<string, string>("ReceiveMessage", (ili, message) =>
+            {
+                Device.BeginInvokeOnMainThread(Sync);
+            });
         }
 
         public async void Sync()
@@ -120,24 +124,6 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         private async void connect()
         {
-            connection.On<string, string>("ReceiveMessage", (ili, message) =>
-            {
-                Task.Run(async () =>
-                {
-                    IsBusy = true;
-                    await App.DC.Sync2();
-                    if (!string.IsNullOrEmpty(ShiftId))
-                    {
-                        var Inbound = await DataStore.GetShiftLineItemsMoldedAsync(ShiftId);
-                        MoldLineItems.Clear();
-                        foreach (var li in Inbound)
-                        {
-                            MoldLineItems.Add(li);
-                        }
-                    }
-                    IsBusy = false;
-                });
-            });
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)

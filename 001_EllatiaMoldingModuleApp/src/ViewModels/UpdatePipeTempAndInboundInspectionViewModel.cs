@@ -196,8 +196,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
             get => inboundId;
             set
             {
-                SetProperty(ref inboundId, value);
-                LoadItemId(value);
+                if (SetProperty(ref inboundId, value))
+                    LoadItemId(value);
             }
         }
 

@@ -50,6 +50,12 @@ namespace Ellatia.MoldingModule.App.Views
             pdfViewer.Source = new UriDocumentSource(new Uri(uri3));
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            _viewModel.OnAppearing();
+        }
+
 
         async void RadSignaturePad_StrokeCompleted(object sender, EventArgs e)
         {
