@@ -167,6 +167,7 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.True((bool)row["IsMaintenanceRequired"]);
             Assert.True((bool)row["IsRepaired"]);
 
+            WaitFor("T21-1 |");
             device.Tap(Row("T21-1"));
             device.Tab(device.Find("tab: Maintenance"));
             var maintenance = WaitFor("OD Repair");

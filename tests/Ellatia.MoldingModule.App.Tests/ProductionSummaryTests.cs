@@ -34,8 +34,8 @@ namespace Ellatia.MoldingModule.App.Tests
         {
             var shift = Open(_app, JobCard1, LineItem1, new DateTime(2023, 2, 1));
             var device = _app.Device;
-            var summary = OpenSummary();
-            WaitFor(() => summary.IsConnected);
+            var viewModel = OpenSummary();
+            WaitFor(() => viewModel.IsConnected);
             Assert.Contains("JC-1001", device.Screen());
 
             device.Tap(device.Find("Continue"));
@@ -54,10 +54,10 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Answer("Go Back to Start");
 
             Assert.False((bool)_app.Store.Find("Shifts", shift.Id.ToString())["isActive"]);
-            var stored = _app.Store.All("ProdSummaries").OfType<JsonObject>().Single(s => (string)s["InboundShiftId"] == shift.Id.ToString());
-            Assert.Equal("Mia Manager", (string)stored["MgrOnShift"]);
-            Assert.NotNull(stored["Signature"]);
-            var labor = _app.Store.All("ProdSummaryLaborUsages").OfType<JsonObject>().Single(l => (string)l["ProductionCardSummaryId"] == (string)stored["Id"] && (string)l["LaborType"] == "Operator");
+            var summary = _app.Store.All("ProdSummaries").OfType<JsonObject>().Single(s => (string)s["InboundShiftId"] == shift.Id.ToString());
+            Assert.Equal("Mia Manager", (string)summary["MgrOnShift"]);
+            Assert.NotNull(summary["Signature"]);
+            var labor = _app.Store.All("ProdSummaryLaborUsages").OfType<JsonObject>().Single(l => (string)l["ProductionCardSummaryId"] == (string)summary["Id"] && (string)l["LaborType"] == "Operator");
             Assert.Equal(24m, (decimal)labor["LaborActualHrs"]);
             Assert.IsType<ActiveShiftsPage>(device.CurrentPage);
             device.Refresh(device.Find("refresh"));
