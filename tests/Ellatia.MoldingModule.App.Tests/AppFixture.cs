@@ -69,6 +69,7 @@ namespace Ellatia.MoldingModule.App.Tests
             Device.Go("//LoginPage");
             Device.Type(Device.Find("PIN"), pin);
             Device.Tap(Device.Find("Login"));
+            ShiftsForJobs.WaitForPage<Views.ActiveShiftsPage>(this);
         }
 
         public WebApplication Server { get; private set; }

@@ -34,16 +34,16 @@ namespace Ellatia.MoldingModule.App.Tests
             var device = _app.Device;
 
             device.Tap(device.Find("Down Time"));
-            var screen = device.Screen();
-            Assert.IsType<DownTimeEventsPage>(device.CurrentPage);
+            WaitForPage<DownTimeEventsPage>(_app);
+            var screen = WaitFor(_app, "item: 3 |");
             Assert.True(screen.IndexOf("item: 1 |") < screen.IndexOf("item: 3 |"), screen);
             Assert.DoesNotContain("Other shift", screen);
 
             device.Tap(device.Find("Add"));
-            Assert.Contains("entry: \"4\"", device.Screen());
+            WaitFor(_app, "entry: \"4\"");
             _app.OnMain(() => store.AddDownTimeEventItemAsync(new DownTimeEvent { Id = Guid.NewGuid(), ShiftId = shift.Id, EventNumber = 4, PrimaryReason = "Synced meanwhile" }));
             device.Tap(device.Find("Cancel"));
-            Assert.Contains("item: 4 |", device.Screen());
+            WaitFor(_app, "item: 4 |");
         }
 
         // J27: an event added with reasons from DownTimeReasons shows in the list, and edited there.
@@ -55,21 +55,22 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tap(device.Find("Down Time"));
 
             device.Tap(device.Find("Add"));
-            Assert.Contains("0 Mechanical | 1 Electrical | 2 Material Shortage | 3 Weather | 4 Safety | 5 Other", device.Screen());
+            WaitFor(_app, "0 Mechanical | 1 Electrical | 2 Material Shortage | 3 Weather | 4 Safety | 5 Other");
             device.Set(Target(_app, "time", 0), "08:15");
             device.Set(Target(_app, "time", 1), "09:40");
             device.Pick(Target(_app, "picker", 0), 0);
             device.Pick(Target(_app, "picker", 1), 2);
             device.Type(Target(_app, "entry", 1), "Pump seal leak");
             device.Tap(device.Find("Save"));
-            Assert.Contains("item: 1 | 08:15 | 09:40 | Mechanical | Material Shortage | Pump seal leak", device.Screen());
+            WaitFor(_app, "item: 1 | 08:15 | 09:40 | Mechanical | Material Shortage | Pump seal leak");
 
             device.Tap(device.Find("Pump seal leak"));
+            WaitFor(_app, "Edit");
             device.Tap(device.Find("Edit"));
             device.Set(Target(_app, "time", 1), "10:05");
             device.Type(Target(_app, "entry", 1), "Pump seal replaced");
             device.Tap(device.Find("Save"));
-            Assert.Contains("item: 1 | 08:15 | 10:05 | Mechanical | Material Shortage | Pump seal replaced", device.Screen());
+            WaitFor(_app, "item: 1 | 08:15 | 10:05 | Mechanical | Material Shortage | Pump seal replaced");
             var stored = Assert.Single(_app.OnMain(() => new DataStore().GetDownTimeEventsAsync(shift.Id.ToString())));
             Assert.Equal(("Mechanical", "Material Shortage", "Pump seal replaced"), (stored.PrimaryReason, stored.SecondaryReason, stored.AddtionalComments));
         }

@@ -153,7 +153,7 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.Equal("IR-200", saved.IRGunSN);
             Assert.Equal("JEEP-8", saved.JeepCalibrationSN);
             Assert.Equal(new DateTime(2025, 3, 4), saved.IRGunCalibrationDate?.Date);
-            Assert.Equal("JEEP-8", (string)_app.Store.Find("Shifts", shift.Id.ToString())["JeepCalibrationSN"]);
+            WaitFor(() => (string)_app.Store.Find("Shifts", shift.Id.ToString())["JeepCalibrationSN"] == "JEEP-8");
         }
 
         // J13: a pipe not blasted yet starts from the shift's newest blasted pipe and shows the mill
@@ -328,11 +328,12 @@ namespace Ellatia.MoldingModule.App.Tests
         {
             _device.Type(_device.Find("entry"), pipeNo);
             _device.Tap(_device.Find("button: Go"));
-            WaitFor(() => _device.Screen().Contains(shows));
+            WaitFor(_app, shows);
         }
 
         void TapRowIn<TPage>(int mode, Pipe pipe)
         {
+            WaitFor(() => _device.CurrentPage is InboundDetailPage);
             _device.Pick(_device.Find("Select Inbound Mode"), mode);
             WaitFor(() => _device.Screen().Contains(pipe.PipeNo));
             _device.Tap(_device.Find(pipe.PipeNo));

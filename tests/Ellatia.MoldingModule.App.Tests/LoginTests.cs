@@ -22,15 +22,15 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Go("//LoginPage");
 
             device.Tap(device.Find("Login"));
-            Assert.Contains("Must Enter Pin", device.Screen());
+            ShiftsForJobs.WaitFor(_app, "Must Enter Pin");
 
             device.Type(device.Find("PIN"), "9999");
             device.Tap(device.Find("Login"));
-            Assert.Contains("User not found", device.Screen());
+            ShiftsForJobs.WaitFor(_app, "User not found");
 
             device.Type(device.Find("PIN"), "2222");
             device.Tap(device.Find("Login"));
-            Assert.IsType<ActiveShiftsPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<ActiveShiftsPage>(_app);
             Assert.Equal("ben.carter@plant.example", App.UserId);
         }
     }

@@ -48,9 +48,8 @@ namespace Ellatia.MoldingModule.App.Tests
             var device = _app.Device;
             void AssertListed()
             {
-                var screen = device.Screen();
-                Assert.IsType<MaterialsReceiptPage>(device.CurrentPage);
-                Assert.Matches(lot.LotNumber + @"[^\n]*\| 500 lbs \| 75 lbs", screen);
+                WaitForPage<MaterialsReceiptPage>(_app);
+                var screen = WaitForMatch(_app, lot.LotNumber + @"[^\n]*\| 500 lbs \| 75 lbs");
                 Assert.DoesNotContain(other.LotNumber, screen);
             }
 
@@ -79,14 +78,14 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tap(device.Find("Materials"));
 
             device.Tap(device.Find("Add Material Received"));
-            Assert.IsType<NewMaterialReceiptPage>(device.CurrentPage);
+            WaitForPage<NewMaterialReceiptPage>(_app);
             device.Pick(Target(_app, "picker", 0), 2);
             device.Pick(Target(_app, "picker", 1), 2);
             device.Type(Target(_app, "entry", 0), lotNumber);
             device.Type(Target(_app, "entry", 1), "20");
             device.Tap(device.Find("Save"));
 
-            Assert.Matches(lotNumber + @" \| Pail \| Dye \| 20 lbs \| 0 lbs", device.Screen());
+            WaitForMatch(_app, lotNumber + @" \| Pail \| Dye \| 20 lbs \| 0 lbs");
             var stored = _app.OnMain(() => _store.GetMaterialReceivedAsync(JobCard1.ToString())).Single(m => m.LotNumber == lotNumber);
             Assert.Null(stored.ClearedForUse);
             device.Back();
@@ -102,16 +101,18 @@ namespace Ellatia.MoldingModule.App.Tests
             var usages = _app.OnMain(() => _store.GetMaterialUsageAsync(lot.Id.ToString())).OrderBy(u => u.Date).ToList();
             var device = _app.Device;
             device.Tap(device.Find("Materials"));
+            WaitFor(_app, lot.LotNumber);
             device.Tap(device.Find(lot.LotNumber));
 
+            WaitFor(_app, "30 lbs");
             device.Tap(device.Find("30 lbs"));
             device.Answer("50");
 
-            Assert.Contains("50 lbs", device.Screen());
+            WaitFor(_app, "50 lbs");
             Assert.Equal(50m, _app.OnMain(() => _store.GetMaterialUsageByIdAsync(usages[0].Id.ToString())).Qty);
             Assert.Null(_app.OnMain(() => _store.GetMaterialUsageByIdAsync(usages[1].Id.ToString())).DateEnd);
             device.Back();
-            Assert.Matches(lot.LotNumber + @"[^\n]*\| 500 lbs \| 95 lbs", device.Screen());
+            WaitForMatch(_app, lot.LotNumber + @"[^\n]*\| 500 lbs \| 95 lbs");
         }
 
         // J31: a lot is cleared for use by editing it, and stays in its job card's list (opened
@@ -123,20 +124,21 @@ namespace Ellatia.MoldingModule.App.Tests
             var lot = Lot(JobCard1, null, NextYear);
             var device = _app.Device;
             device.Menu(device.FindMenu("Material Received"));
+            WaitFor(_app, lot.LotNumber);
             device.Tap(device.Find(lot.LotNumber));
-            Assert.Contains("Not Cleared", device.Screen());
+            WaitFor(_app, "Not Cleared");
 
             device.Tap(device.Find("Edit"));
             device.Set(Target(_app, "switch"), "on");
             device.Tap(device.Find("Select date"));
             device.Tap(device.Find("Save"));
 
-            Assert.IsType<MaterialsUsagePage>(device.CurrentPage);
-            Assert.DoesNotContain("Not Cleared", device.Screen());
+            WaitForPage<MaterialsUsagePage>(_app);
+            WaitFor(() => !device.Screen().Contains("Not Cleared"));
             var stored = _app.OnMain(() => _store.GetMaterialReceivedByIdAsync(lot.Id.ToString()));
             Assert.Equal((true, App.UserId, JobCard1), (stored.ClearedForUse, stored.ClearedBy, stored.JobCardId));
             device.Back();
-            Assert.Matches(lot.LotNumber + @"[^\n]*\| True", device.Screen());
+            WaitForMatch(_app, lot.LotNumber + @"[^\n]*\| True");
         }
 
         // J32: a usage added to a cleared lot shows in its list and in the lot's used quantity
@@ -148,18 +150,20 @@ namespace Ellatia.MoldingModule.App.Tests
             var lot = Lot(JobCard1, true, NextYear);
             var device = _app.Device;
             device.Menu(device.FindMenu("Material Received"));
+            WaitFor(_app, lot.LotNumber);
             device.Tap(device.Find(lot.LotNumber));
 
+            WaitFor(_app, lot.MaterialType);
             device.Tap(device.Find("Add Material Usage"));
-            Assert.IsType<NewMaterialUsagePage>(device.CurrentPage);
+            WaitForPage<NewMaterialUsagePage>(_app);
             device.Type(Target(_app, "entry"), "12");
             device.Tap(device.Find("Save"));
 
-            Assert.Contains("| 12 lbs", device.Screen());
+            WaitFor(_app, "| 12 lbs");
             var usage = Assert.Single(_app.OnMain(() => _store.GetMaterialUsageAsync(lot.Id.ToString())));
             Assert.Equal((12m, JobCard1, App.UserId), (usage.Qty, usage.JobCardId, usage.UsedBy));
             device.Back();
-            Assert.Matches(lot.LotNumber + @"[^\n]*\| 500 lbs \| 12 lbs", device.Screen());
+            WaitForMatch(_app, lot.LotNumber + @"[^\n]*\| 500 lbs \| 12 lbs");
         }
 
         // A new usage is refused for a lot that is not cleared, expired, or has no expiry date.
@@ -171,15 +175,18 @@ namespace Ellatia.MoldingModule.App.Tests
             foreach (var lot in new[] { Lot(JobCard1, null, NextYear), Lot(JobCard1, false, NextYear), Lot(JobCard1, true, DateTime.Today.AddDays(-1)), Lot(JobCard1, true, null) })
             {
                 device.Go($"MaterialsUsagePage?Id={lot.Id}&JobCardId={JobCard1}");
+                WaitFor(_app, lot.MaterialType);
                 device.Tap(device.Find("Add Material Usage"));
-                Assert.Contains("cannot be used", device.Screen());
+                WaitFor(_app, "cannot be used");
                 device.Answer("ok");
                 device.Back();
             }
 
-            device.Go($"MaterialsUsagePage?Id={Lot(JobCard1, true, NextYear).Id}&JobCardId={JobCard1}");
+            var cleared = Lot(JobCard1, true, NextYear);
+            device.Go($"MaterialsUsagePage?Id={cleared.Id}&JobCardId={JobCard1}");
+            WaitFor(_app, cleared.MaterialType);
             device.Tap(device.Find("Add Material Usage"));
-            Assert.IsType<NewMaterialUsagePage>(device.CurrentPage);
+            WaitForPage<NewMaterialUsagePage>(_app);
             device.Tap(device.Find("Cancel"));
             device.Back();
         }

@@ -36,21 +36,21 @@ namespace Ellatia.MoldingModule.App.Tests
             var molded = Receive(shift, m => m.MoldingCreatedOn = DateTimeOffset.Now);
             _app.OnMain(() => App.DC.Sync2());
             var device = _app.Device;
-            device.Go($"MoldingDetailPage?ShiftId={shift.Id}");
+            var board = (MoldingDetailViewModel)Board(shift).BindingContext;
 
-            var screen = device.Screen();
+            var screen = ShiftsForJobs.WaitFor(_app, "12.750 OD x 0.375");
             Assert.Contains("JC-1001", screen);
-            Assert.Contains("12.750 OD x 0.375", screen);
             Assert.Contains($"[{NumberAfter(screen, "Number of Molds", 2)}] entry: \"2\"", screen);
-            Assert.True(device.Loop.Invoke(() => ((MoldingDetailViewModel)device.CurrentPage.BindingContext).IsConnected));
-            Assert.DoesNotContain(device.Targets, t => t.Text.Contains("cloud_sync"));
+            ShiftsForJobs.WaitFor(() => !device.Screen().Contains("tap: image baseline_cloud_sync"));
+            Assert.True(device.Loop.Invoke(() => board.IsConnected));
             device.Tap(device.Find("Start Mold"));
             device.Back();
             Assert.Equal((1, true), ShiftsForJobs.Refills(_app, ((MoldingDetailViewModel)device.CurrentPage.BindingContext).MoldLineItems));
             Assert.Single(Regex.Matches(device.Screen(), molded.PipeNo));
 
-            device.Tap(NumberAfter(screen, "Number of Molds", 3));
+            device.Tap(NumberAfter(device.Screen(), "Number of Molds", 3));
             device.Type(NumberAfter(device.Screen(), "Injection Head Oper", 1), "Omar Ruiz");
+            ShiftsForJobs.WaitFor(() => _app.OnMain(() => _store.GetShiftAsync(shift.Id.ToString())).InjectionHeadOperator == "Omar Ruiz");
             _app.OnMain(() => App.DC.Sync2());
 
             var up = _app.Store.Find("Shifts", shift.Id.ToString());
@@ -70,24 +70,23 @@ namespace Ellatia.MoldingModule.App.Tests
             var a = Receive(shift);
             var b = Receive(shift);
             var device = _app.Device;
-            device.Go($"MoldingDetailPage?ShiftId={shift.Id}");
+            Board(shift);
             var screen = device.Screen();
             device.Type(NumberAfter(screen, "Ambiant Temp", 2), "22");
             device.Type(NumberAfter(screen, "Fast", 2), "5");
             device.Type(NumberAfter(screen, "Slow", 5), "2");
             device.Tap(device.Find("Start Mold"));
-            Assert.IsType<SelectPipeToMoldPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<SelectPipeToMoldPage>(_app);
 
+            ShiftsForJobs.WaitFor(_app, a.PipeNo);
             device.Tap(device.Find(a.PipeNo));
             device.Tap(device.Find(b.PipeNo));
             Assert.Contains($"{a.PipeNo} | 1 |", device.Screen());
             Assert.Contains($"{b.PipeNo} | 2 |", device.Screen());
             device.Tap(device.Find("Ready"));
 
-            Assert.IsType<AddMoldItemPage>(device.CurrentPage);
-            screen = device.Screen();
-            Assert.Contains("Mold 1", screen);
-            Assert.Contains("Mold 2", screen);
+            ShiftsForJobs.WaitForPage<AddMoldItemPage>(_app);
+            Assert.Contains("Mold 1", ShiftsForJobs.WaitFor(_app, "Mold 2"));
             var ma = Row(a.Id);
             var mb = Row(b.Id);
             Assert.Equal(1, ma.Mold);
@@ -111,25 +110,24 @@ namespace Ellatia.MoldingModule.App.Tests
             var shift = NewShift(1);
             var pipe = Receive(shift);
             var device = _app.Device;
-            device.Go($"MoldingDetailPage?ShiftId={shift.Id}");
+            Board(shift);
             device.Tap(device.Find("Start Mold"));
+            ShiftsForJobs.WaitFor(_app, pipe.PipeNo);
             device.Tap(device.Find(pipe.PipeNo));
             device.Tap(device.Find("Ready"));
 
+            ShiftsForJobs.WaitForPage<AddMoldItemPage>(_app);
             device.Type(device.Find("North mold"), "31.5");
             device.Type(device.Find("South mold"), "32");
             device.Type(device.Find("North pipe"), "40");
             device.Type(device.Find("Remarks"), "first pour");
             device.Tap(device.Find("Next"));
-            device.Run("wait 1");
             foreach (var record in new[] { "Start injection", "Start slow injection", "End injection", "Pipe removal" })
-            {
                 device.Tap(device.Find(record));
-                device.Run("wait 1");
-            }
             Assert.Matches(@"Total pipe\r?\n\d+' \d+""", device.Screen());
             device.Tap(device.Find("Save"));
 
+            ShiftsForJobs.WaitFor(() => _app.Store.Find("MoldTally", pipe.Id.ToString())?["EndPull"] != null);
             var up = _app.Store.Find("MoldTally", pipe.Id.ToString());
             Assert.Equal(31.5m, (decimal)up["NorthMoldTemp"]);
             Assert.Equal(32m, (decimal)up["SouthMoldTemp"]);
@@ -165,13 +163,14 @@ namespace Ellatia.MoldingModule.App.Tests
                 mold.EndPull = start.AddSeconds(735);
             });
             var device = _app.Device;
-            device.Go($"MoldingDetailPage?ShiftId={shift.Id}");
+            Board(shift);
+            ShiftsForJobs.WaitFor(_app, pipe.PipeNo);
             device.Tap(device.Find(pipe.PipeNo));
+            ShiftsForJobs.WaitForPage<AddMoldItemPage>(_app);
             device.Tap(device.Find("Next"));
-            device.Run("wait 1");
             device.Tap(device.Find("Override"));
 
-            var page = Assert.IsType<UpdateMoldingPage>(device.CurrentPage);
+            var page = ShiftsForJobs.WaitForPage<UpdateMoldingPage>(_app);
             var vm = (UpdateMoldingViewModel)page.BindingContext;
             Assert.Equal(new[] { 0, 40, 1, 30, 10, 5 }, device.Loop.Invoke(() => new[] { vm.Min1, vm.Sec1, vm.Min2, vm.Sec2, vm.Min3, vm.Sec3 }));
             Assert.Equal(start.LocalDateTime, device.Loop.Invoke(() => vm.StartInjection));
@@ -180,8 +179,8 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Type(NumberAfter(screen, "Time in mold After", 1), "12");
             device.Tap(device.Find("Save"));
 
-            Assert.IsType<AddMoldItemPage>(device.CurrentPage);
-            screen = device.Screen();
+            ShiftsForJobs.WaitForPage<AddMoldItemPage>(_app);
+            screen = ShiftsForJobs.WaitFor(_app, "10:14:25");
             Assert.Single(Regex.Matches(screen, "Mold 1"));
             Assert.Contains("10:00:50", screen);
             Assert.Contains("10:02:20", screen);
@@ -231,9 +230,10 @@ namespace Ellatia.MoldingModule.App.Tests
             var b = Receive(shift);
             var c = Receive(shift);
             var device = _app.Device;
-            device.Go($"MoldingDetailPage?ShiftId={shift.Id}");
+            Board(shift);
             device.Tap(device.Find("Start Mold"));
 
+            ShiftsForJobs.WaitFor(_app, a.PipeNo);
             device.Tap(device.Find(a.PipeNo));
             device.Tap(device.Find(b.PipeNo));
             device.Tap(device.Find(c.PipeNo));
@@ -242,7 +242,7 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.Contains($"{a.PipeNo} | {a.ProdNo}", device.Screen());
 
             device.Tap(device.Find("Ready"));
-            Assert.IsType<SelectPipeToMoldPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<SelectPipeToMoldPage>(_app);
             Assert.Null(Row(b.Id).Session);
 
             device.Tap(device.Find(c.PipeNo));
@@ -266,7 +266,7 @@ namespace Ellatia.MoldingModule.App.Tests
             var device = _app.Device;
             device.Go($"UpdateMoldingPage?Id={mold.Id}");
 
-            var vm = (UpdateMoldingViewModel)device.CurrentPage.BindingContext;
+            var vm = (UpdateMoldingViewModel)ShiftsForJobs.WaitForPage<UpdateMoldingPage>(_app).BindingContext;
             Assert.Equal(new[] { 1, 15, 0, 0, 0, 0 }, device.Loop.Invoke(() => new[] { vm.Min1, vm.Sec1, vm.Min2, vm.Sec2, vm.Min3, vm.Sec3 }));
             var screen = device.Screen();
             device.Type(NumberAfter(screen, "Slow Injection", 2), "95");
@@ -274,12 +274,12 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Type(NumberAfter(screen, "Time in mold After", 2), "30");
             device.Tap(device.Find("Save"));
 
+            ShiftsForJobs.WaitFor(() => !(device.CurrentPage is UpdateMoldingPage));
             var saved = Row(mold.Id);
             Assert.Equal(start, saved.StartInjection);
             Assert.Equal(start.AddSeconds(75), saved.StartSlowInjection);
             Assert.Equal(start.AddSeconds(170), saved.EndInjection);
             Assert.Equal(start.AddSeconds(320), saved.EndPull);
-            Assert.IsNotType<UpdateMoldingPage>(device.CurrentPage);
         }
 
         // A molding shift on JC-1001's first line item.
@@ -320,6 +320,13 @@ namespace Ellatia.MoldingModule.App.Tests
             change?.Invoke(pipe);
             _app.OnMain(() => _store.AddMoldItemAsync(pipe));
             return pipe;
+        }
+
+        // The shift's molding board, as the shift's Molding button opens it.
+        MoldingDetailPage Board(Shift shift)
+        {
+            _app.Device.Go($"MoldingDetailPage?ShiftId={shift.Id}");
+            return ShiftsForJobs.WaitForPage<MoldingDetailPage>(_app);
         }
 
         MoldTally Row(Guid id) => _app.OnMain(() => _store.GetMoldItemAsync(id.ToString()));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Ellatia.MoldingModule.App.Models;
 using Ellatia.MoldingModule.App.Services;
 using Ellatia.MoldingModule.App.Views;
@@ -63,7 +62,9 @@ namespace Ellatia.MoldingModule.App.Tests
         {
             var device = _app.Device;
             Leave();
+            WaitFor(shift.JobCardNo + " |");
             device.Tap(device.Find(shift.JobCardNo + " |"));
+            ShiftsForJobs.WaitForDashboard(_app);
             device.Tap(device.Find(button));
         }
 
@@ -76,19 +77,7 @@ namespace Ellatia.MoldingModule.App.Tests
         }
 
         // The screen once it shows `text` (the app loads some values from SQLite off the main loop).
-        string WaitFor(string text)
-        {
-            string screen = null;
-            for (int i = 0; i < 100; i++)
-            {
-                screen = _app.Device.Screen();
-                if (screen.Contains(text))
-                    return screen;
-                Thread.Sleep(100);
-            }
-            Assert.Contains(text, screen);
-            return screen;
-        }
+        string WaitFor(string text) => ShiftsForJobs.WaitFor(_app, text);
 
         // Answers the dialog once it is open: the report's Save syncs before it asks.
         void Answer(string text)
@@ -100,7 +89,12 @@ namespace Ellatia.MoldingModule.App.Tests
         // The report's Save syncs and offers the review only once the hub is connected (the badge).
         void WaitForHub() => WaitFor("cloud_sync");
 
-        int Row(string pipeNo) => _app.Device.Find(pipeNo + " |");
+        // The pipe's row once the list shows it.
+        int Row(string pipeNo)
+        {
+            WaitFor(pipeNo + " |");
+            return _app.Device.Find(pipeNo + " |");
+        }
 
         static string Line(string screen, string text) => screen.Split('\n').First(l => l.Contains(text));
 
@@ -146,28 +140,27 @@ namespace Ellatia.MoldingModule.App.Tests
             var device = _app.Device;
             Open(shift, "Outbound");
             device.Tap(Row("T21-1"));
-            Assert.IsType<UpdateOutboundItemPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<UpdateOutboundItemPage>(_app);
 
             device.Type(Nth("entry", 1), "30");
             device.Tap(device.Find("Continue"));
-            Assert.Contains("== Maintenance ==", device.Screen());
+            WaitFor("== Maintenance ==");
             device.Tap(Nth("Yes", 1));
             device.Tap(Nth("Yes", 2));
             device.Pick(device.Find("picker"), 2);
             device.Tap(device.Find("Continue"));
-            Assert.Contains("== Photos ==", device.Screen());
+            WaitFor("== Photos ==");
             device.Tap(device.Find("Pipe Outbound Photo"));
             device.Tap(device.Find("Pipe Stencil Photo"));
             device.Tap(device.Find("Accept"));
 
-            Assert.IsType<OutboundDetailPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<OutboundDetailPage>(_app);
             var row = _app.Store.Find("MoldTally", tallies[0].Id.ToString());
             Assert.True((bool)row["IsAccepted"]);
             Assert.Equal(30m, (decimal)row["ChamberAngleNorth"]);
             Assert.True((bool)row["IsMaintenanceRequired"]);
             Assert.True((bool)row["IsRepaired"]);
 
-            WaitFor("T21-1 |");
             device.Tap(Row("T21-1"));
             device.Tab(device.Find("tab: Maintenance"));
             var maintenance = WaitFor("OD Repair");
@@ -187,17 +180,17 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tab(device.Find("tab: Photos"));
 
             device.Tap(device.Find("On Hold"));
-            Assert.Contains("You must enter a remark", device.Screen());
+            WaitFor("You must enter a remark");
             Answer("OK");
             device.Tap(device.Find("Reject"));
-            Assert.Contains("are rquired", device.Screen());
+            WaitFor("are rquired");
             Answer("OK");
             Assert.Null(Tally(tallies[0].Id).IsAccepted);
             Assert.Null(Tally(tallies[0].Id).OnHold);
 
             device.Type(device.Find("editor"), "Bubble at the north end");
             device.Tap(device.Find("On Hold"));
-            Assert.IsType<OutboundDetailPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<OutboundDetailPage>(_app);
             Assert.True(Tally(tallies[0].Id).OnHold);
 
             device.Tap(Row("T21R-1"));
@@ -209,7 +202,7 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tap(device.Find("Pipe Outbound Photo"));
             device.Tap(device.Find("Pipe Stencil Photo"));
             device.Tap(device.Find("Reject"));
-            Assert.IsType<OutboundDetailPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<OutboundDetailPage>(_app);
             Assert.False(Tally(tallies[0].Id).IsAccepted);
             Assert.False(Tally(tallies[0].Id).OnHold);
 
@@ -231,7 +224,7 @@ namespace Ellatia.MoldingModule.App.Tests
             var device = _app.Device;
             Open(shift, "QC Report");
             device.Tap(Row("T23-1"));
-            Assert.IsType<AddRPTProccessingPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<AddRPTProccessingPage>(_app);
             WaitForHub();
 
             device.Type(device.Find("entry: \"\""), "45");
@@ -243,12 +236,12 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Type(Nth("entry", 20), "2.2");
             device.Tap(device.Find("Anchor Profile Photo"));
             device.Tap(device.Find("Save Repairs"));
-            Assert.Contains("tab: Status (selected)", device.Screen());
+            WaitFor("tab: Status (selected)");
             device.Type(device.Find("editor"), "Good pipe");
             device.Tap(device.Find("Save"));
             Answer("No");
             device.Tap(device.Find("Complete"));
-            Assert.IsType<ReportDetailPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<ReportDetailPage>(_app);
 
             device.Tap(Row("T23-1"));
             var temperature = WaitFor("Size 12.750");
@@ -260,7 +253,7 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.Contains("\"1.1\"", device.Targets[Nth("entry", 16) - 1].Text);
             Assert.Contains("\"2.2\"", device.Targets[Nth("entry", 20) - 1].Text);
             device.Tab(device.Find("tab: Status"));
-            Assert.Contains("editor: \"Good pipe\"", device.Screen());
+            WaitFor("editor: \"Good pipe\"");
             Leave();
         }
 
@@ -278,7 +271,7 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tap(device.Find("Save"));
             Answer("Yes");
 
-            Assert.IsType<ReviewAndSignQCReport>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<ReviewAndSignQCReport>(_app);
             WaitFor("QC Pipe Processing Report: PDF");
             device.Tab(device.Find("tab: Complete"));
             device.Type(device.Find("Please Type Your Name"), "Ana Ortiz");
@@ -287,7 +280,7 @@ namespace Ellatia.MoldingModule.App.Tests
             Answer("Yes");
             Answer("Yes");
 
-            Assert.IsType<ActiveShiftsPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<ActiveShiftsPage>(_app);
             var pipeId = tallies[0].PipeId;
             var report = _app.OnMain(() => App.Database.getDatabase().Table<RPTProcessingQC>().FirstAsync(r => r.PipeId == pipeId));
             var row = _app.Store.Find("RPTProcessingQCs", report.Id.ToString());
@@ -363,7 +356,7 @@ namespace Ellatia.MoldingModule.App.Tests
             tallies[0].IsAccepted = true;
             _app.OnMain(() => _store.AddMoldItemAsync(tallies[0]));
             device.Menu(device.FindMenu("Active Shift"));
-            Assert.IsType<OutboundDetailPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<OutboundDetailPage>(_app);
             Assert.Contains("| Accepted |", Line(WaitFor("| Accepted |"), "T2X-1 |"));
 
             Open(shift, "QC Report");
@@ -372,7 +365,7 @@ namespace Ellatia.MoldingModule.App.Tests
             var report = new RPTProcessingQC { Id = Guid.NewGuid(), JobCardId = shift.JobCardId, JobCardLineItemId = shift.JobCardLineItemId, ShiftId = shift.Id, MoldTallyId = tallies[0].Id, PipeId = tallies[0].PipeId, Date = new DateTime(2026, 3, 4), RHPercent = 45 };
             _app.OnMain(() => _store.AddRPTProcessingQCAsync(report));
             device.Menu(device.FindMenu("Active Shift"));
-            Assert.IsType<ReportDetailPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<ReportDetailPage>(_app);
             Assert.EndsWith("| 03/04/2026", Line(WaitFor("03/04/2026"), "T2X-1 |"));
             device.Tap(Row("T2X-1"));
             WaitFor("entry: \"45\"");

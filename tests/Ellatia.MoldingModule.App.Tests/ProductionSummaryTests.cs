@@ -22,8 +22,9 @@ namespace Ellatia.MoldingModule.App.Tests
 
         AddProductionSummaryViewModel OpenSummary()
         {
+            WaitFor(_app, "Production Summary");
             _app.Device.Tap(_app.Device.Find("Production Summary"));
-            return (AddProductionSummaryViewModel)Assert.IsType<AddProductionSummaryPage>(_app.Device.CurrentPage).BindingContext;
+            return (AddProductionSummaryViewModel)WaitForPage<AddProductionSummaryPage>(_app).BindingContext;
         }
 
         // J25: the hub is connected; labor and comments, Continue through the tabs, the review PDF
@@ -36,32 +37,34 @@ namespace Ellatia.MoldingModule.App.Tests
             var device = _app.Device;
             var viewModel = OpenSummary();
             WaitFor(() => viewModel.IsConnected);
-            Assert.Contains("JC-1001", device.Screen());
+            WaitFor(_app, "JC-1001");
 
             device.Tap(device.Find("Continue"));
-            Assert.Contains("tab: Labor (selected)", device.Screen());
+            WaitFor(_app, "tab: Labor (selected)");
             device.Type(Target(_app, "entry", 0, "- Operator"), "2");
             device.Tap(device.Find("Continue"));
+            WaitFor(_app, "tab: Comments (selected)");
             device.Type(Target(_app, "editor"), "No incidents");
             device.Type(Target(_app, "entry", 0, "Manager on Shift"), "Mia Manager");
             device.Tap(device.Find("Continue"));
-            Assert.Contains("Inbound Receipt: PDF, ", device.Screen());
+            WaitFor(_app, "Inbound Receipt: PDF, ");
             device.Tap(device.Find("Select Report"));
             device.Answer("Production Card");
-            Assert.Contains("Production Card: PDF, ", device.Screen());
+            WaitFor(_app, "Production Card: PDF, ");
             device.Tap(device.Find("Sign here"));
             device.Tap(device.Find("Sign and End Shift"));
+            WaitFor(_app, "This Shift is complete");
             device.Answer("Go Back to Start");
 
+            WaitForPage<ActiveShiftsPage>(_app);
             Assert.False((bool)_app.Store.Find("Shifts", shift.Id.ToString())["isActive"]);
             var summary = _app.Store.All("ProdSummaries").OfType<JsonObject>().Single(s => (string)s["InboundShiftId"] == shift.Id.ToString());
             Assert.Equal("Mia Manager", (string)summary["MgrOnShift"]);
             Assert.NotNull(summary["Signature"]);
             var labor = _app.Store.All("ProdSummaryLaborUsages").OfType<JsonObject>().Single(l => (string)l["ProductionCardSummaryId"] == (string)summary["Id"] && (string)l["LaborType"] == "Operator");
             Assert.Equal(24m, (decimal)labor["LaborActualHrs"]);
-            Assert.IsType<ActiveShiftsPage>(device.CurrentPage);
             device.Refresh(device.Find("refresh"));
-            Assert.DoesNotContain("02/01/23", device.Screen());
+            WaitFor(() => !device.Screen().Contains("02/01/23"));
         }
 
         // The figures come from the shift's rows (footage by pull and outbound time, joints by
@@ -130,6 +133,7 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tab(device.Find("tab: Comments"));
             device.Type(Target(_app, "entry", 0, "Manager on Shift"), "Kim Lee");
             device.Tap(device.Find("Continue"));
+            WaitFor(_app, "tab: Review (selected)");
             device.Back();
 
             vm = OpenSummary();

@@ -38,24 +38,24 @@ namespace Ellatia.MoldingModule.App.Tests
             });
             device.Go("//LoginPage");
             device.Back();
-            Assert.Contains("Are you Sure you want to exit", device.Screen());
+            ShiftsForJobs.WaitFor(_app, "Are you Sure you want to exit");
             device.Answer("No");
-            Assert.IsType<LoginPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<LoginPage>(_app);
 
             device.Go("//ActiveShiftsPage");
             Assert.DoesNotContain("Active Shift", device.Menu());
             device.Back();
             device.Back();
-            Assert.Contains("Are you Sure you want to log out", device.Screen());
+            ShiftsForJobs.WaitFor(_app, "Are you Sure you want to log out");
             device.Answer("Yes");
-            Assert.IsType<LoginPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<LoginPage>(_app);
 
             OpenDashboard(AddShift(new DateTime(2031, 2, 3)));
             device.Back();
             Assert.Contains("flyout (menu N):", device.Screen());
             Assert.Contains("Active Shift", device.Menu());
             device.Back();
-            Assert.IsType<ShiftDetailPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<ShiftDetailPage>(_app);
         }
 
         // J04: the flyout's Web Portal opens the server address in the browser.
@@ -93,7 +93,7 @@ namespace Ellatia.MoldingModule.App.Tests
 
             device.Tap(device.Find("Reset Mobile Database"));
             device.Answer("reset");
-            Assert.Contains("Mobile Database Reset Complete", device.Screen());
+            ShiftsForJobs.WaitFor(_app, "Mobile Database Reset Complete");
             device.Answer("OK");
             Assert.Null(_app.OnMain(() => _store.GetShiftAsync(localOnly.Id.ToString())));
             Assert.NotNull(_app.OnMain(() => _store.GetShiftAsync("50000000-0000-0000-0000-000000000001")));
@@ -128,11 +128,12 @@ namespace Ellatia.MoldingModule.App.Tests
             });
             Assert.DoesNotContain(no, device.Screen());
             device.Refresh(device.Find("refresh"));
+            ShiftsForJobs.WaitFor(_app, no);
 
             device.Tap(device.Find(no));
-            var page = Assert.IsType<ShiftDetailPage>(device.CurrentPage);
+            var page = ShiftsForJobs.WaitForDashboard(_app);
             Assert.Equal(id.ToString(), ((ShiftDetailViewModel)page.BindingContext).ShiftId);
-            Assert.Contains("Riverbend Gas", device.Screen());
+            ShiftsForJobs.WaitFor(_app, "Riverbend Gas");
         }
 
         // J07: Add New Shift -> Sync with Server -> job card -> line item -> new inbound shift ->
@@ -153,15 +154,15 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Go("//ActiveShiftsPage");
             device.Tap(device.Find("Add New Shift"));
             device.Tap(device.Find("Sync with Server"));
+            ShiftsForJobs.WaitFor(_app, no);
             device.Tap(device.Find(no));
             device.Tap(device.Find("Violet"));
-            Assert.IsType<NewInboundShiftPage>(device.CurrentPage);
-            var newShift = (NewInboundShiftViewModel)device.CurrentPage.BindingContext;
+            var newShift = (NewInboundShiftViewModel)ShiftsForJobs.WaitForPage<NewInboundShiftPage>(_app).BindingContext;
             ShiftsForJobs.WaitFor(() => newShift.IsConnected);
             device.Tap(device.Find("Night"));
             device.Tap(device.Find("Save"));
-            Assert.IsType<ActiveShiftsPage>(device.CurrentPage);
-            Assert.Contains(no + " | Night", device.Screen());
+            ShiftsForJobs.WaitForPage<ActiveShiftsPage>(_app);
+            ShiftsForJobs.WaitFor(_app, no + " | Night");
             ShiftsForJobs.WaitFor(() => onServerWhenHeard.Count > 0);
             Assert.True(onServerWhenHeard[0]);
             otherTablet.DisposeAsync().AsTask().Wait();
@@ -171,11 +172,11 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tap(device.Find("Violet"));
             device.Tap(device.Find("Night"));
             device.Tap(device.Find("Save"));
-            Assert.Contains("this shift already exists", device.Screen());
+            ShiftsForJobs.WaitFor(_app, "this shift already exists");
             device.Answer("OK");
             device.Tap(device.Find("Day"));
             device.Tap(device.Find("Save"));
-            Assert.IsType<ActiveShiftsPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<ActiveShiftsPage>(_app);
 
             var shifts = _app.OnMain(() => _store.GetShiftsAsync(lineItemId.ToString()));
             Assert.Equal(new[] { "Day", "Night" }, shifts.Select(s => s.ShiftDayNight).OrderBy(s => s));
@@ -206,9 +207,8 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tap(device.Find("Move WIP"));
             device.Answer("yes");
             device.Answer("yes");
+            Assert.DoesNotContain("Move WIP", ShiftsForJobs.WaitFor(_app, "Pipes in WIP from other shifts: 0"));
             Assert.Equal(shift.Id, _app.OnMain(() => _store.GetMoldItemAsync(wip.Id.ToString())).ShiftId);
-            ShiftsForJobs.WaitFor(() => device.Screen().Contains("Pipes in WIP from other shifts: 0"));
-            Assert.DoesNotContain("Move WIP", device.Screen());
 
             device.Tap(device.Find("Molding"));
             device.Tap(device.Find("Start Mold"));
@@ -216,7 +216,8 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Back();
             device.Back();
             device.Tap(device.Find("Refresh"));
-            Assert.Equal((2, 0), (vm.InboundCount, vm.Wipcnt));
+            ShiftsForJobs.WaitFor(() => vm.InboundCount == 2);
+            Assert.Equal(0, vm.Wipcnt);
             Assert.Contains("Pipes in WIP from other shifts: 0", device.Screen());
         }
 
@@ -231,20 +232,20 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Refresh(device.Find("refresh"));
 
             device.Go($"InboundListPage?LineItemId={lineItemId}");
-            Assert.Contains("There are no shift recorded yet", device.Screen());
+            ShiftsForJobs.WaitFor(_app, "There are no shift recorded yet");
             device.Tap(device.Find("Add New Shift"));
-            Assert.IsType<NewInboundShiftPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<NewInboundShiftPage>(_app);
             device.Tap(device.Find("Day"));
             device.Tap(device.Find("Save"));
-            Assert.Contains(no + " | Day", device.Screen());
+            ShiftsForJobs.WaitFor(_app, no + " | Day");
 
             device.Go($"MoldingListPage?LineItemId={lineItemId}");
             device.Tap(device.Find("Add New Shift"));
-            Assert.IsType<NewMoldShiftPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<NewMoldShiftPage>(_app);
             device.Tap(device.Find("Night"));
             device.Tap(device.Find("Save"));
-            Assert.IsType<MoldingListPage>(device.CurrentPage);
-            Assert.Contains("| Night", device.Screen());
+            ShiftsForJobs.WaitForPage<MoldingListPage>(_app);
+            ShiftsForJobs.WaitFor(_app, "| Night");
 
             var shifts = _app.OnMain(() => _store.GetShiftsAsync(lineItemId.ToString()));
             Assert.Equal(new[] { "Inbound Day", "Molding Night" }, shifts.Select(s => s.Action + " " + s.ShiftDayNight).OrderBy(s => s));
@@ -263,13 +264,13 @@ namespace Ellatia.MoldingModule.App.Tests
             OpenDashboard(shift);
 
             device.Go("AllShiftDataPage");
-            Assert.IsType<AllShiftDataPage>(device.CurrentPage);
-            Assert.Contains(row.PipeNo, device.Screen());
+            ShiftsForJobs.WaitForPage<AllShiftDataPage>(_app);
+            ShiftsForJobs.WaitFor(_app, row.PipeNo);
             device.Tap(device.Find("Header Info"));
-            Assert.IsType<UpdateInspectionHeaderPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<UpdateInspectionHeaderPage>(_app);
             device.Back();
             device.Back();
-            Assert.IsType<ShiftDetailPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForPage<ShiftDetailPage>(_app);
         }
 
         // The dashboard's counts: the inbound count takes the shift's rows; the footages and the
@@ -404,8 +405,9 @@ namespace Ellatia.MoldingModule.App.Tests
             var device = _app.Device;
             device.Go("//ActiveShiftsPage");
             device.Refresh(device.Find("refresh"));
+            ShiftsForJobs.WaitFor(_app, shift.JobCardNo);
             device.Tap(device.Find(shift.JobCardNo));
-            Assert.IsType<ShiftDetailPage>(device.CurrentPage);
+            ShiftsForJobs.WaitForDashboard(_app);
         }
     }
 }

@@ -29,8 +29,9 @@ namespace Ellatia.MoldingModule.App.Tests
             app.OnMain(() => App.DC.SyncAll());
             app.OnMain(() => new DataStore().AddShiftAsync(shift));
             app.LogIn();
+            WaitFor(app, date.ToString("MM/dd/yy"));
             app.Device.Tap(app.Device.Find(date.ToString("MM/dd/yy")));
-            Assert.IsType<ShiftDetailPage>(app.Device.CurrentPage);
+            WaitForDashboard(app);
             return shift;
         }
 
@@ -50,6 +51,35 @@ namespace Ellatia.MoldingModule.App.Tests
             for (int i = 0; i < 600 && !condition(); i++)
                 Thread.Sleep(50);
             Assert.True(condition());
+        }
+
+        // The screen once it shows text.
+        public static string WaitFor(AppFixture app, string text) => WaitForMatch(app, Regex.Escape(text));
+
+        // The screen once it matches pattern.
+        public static string WaitForMatch(AppFixture app, string pattern)
+        {
+            string screen = null;
+            for (int i = 0; i < 600 && !Regex.IsMatch(screen = app.Device.Screen(), pattern); i++)
+                Thread.Sleep(50);
+            Assert.True(Regex.IsMatch(screen, pattern), screen);
+            return screen;
+        }
+
+        // The current page once it is a T (a save or a sync may come before the navigation).
+        public static T WaitForPage<T>(AppFixture app) where T : Xamarin.Forms.Page
+        {
+            for (int i = 0; i < 600 && !(app.Device.CurrentPage is T); i++)
+                Thread.Sleep(50);
+            return Assert.IsType<T>(app.Device.CurrentPage);
+        }
+
+        // The shift's dashboard once its buttons are enabled (they are off while it opens a page).
+        public static ShiftDetailPage WaitForDashboard(AppFixture app)
+        {
+            var page = WaitForPage<ShiftDetailPage>(app);
+            WaitFor(() => !app.Device.Screen().Contains("(disabled)"));
+            return page;
         }
 
         // Another tablet, connected to the server's hub.

@@ -45,6 +45,9 @@ namespace Xamarin.Forms.Platform.Android
 
         public bool IsMainThread => Thread.CurrentThread == _thread;
 
+        // Set while an animation runs (its frames come from a timer): the loop is not idle then.
+        public bool Animating { get; set; }
+
         long Now => _clock.ElapsedMilliseconds;
 
         public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
@@ -114,7 +117,7 @@ namespace Xamarin.Forms.Platform.Android
             return result;
         }
 
-        // Waits until the app is idle: nothing queued or running for quietMs, and no async void
+        // Waits until the app is idle: nothing queued or running (an animation counts) for quietMs, and no async void
         // method or HTTP request running (or the app waits for the user). Work that stays quiet for patienceMs
         // counts as background work. Gives up after timeoutMs and returns false.
         public bool WaitIdle(int quietMs = 150, int patienceMs = 8000, int timeoutMs = 60000)
@@ -129,7 +132,7 @@ namespace Xamarin.Forms.Platform.Android
                 lock (_lock)
                 {
                     var quiet = Now - _lastWork;
-                    var settled = _queue.Count == 0 && !_running;
+                    var settled = _queue.Count == 0 && !_running && !Animating;
                     var waiting = (Volatile.Read(ref _operations) <= 0 && Volatile.Read(ref _requests) <= 0)
                         || (WaitingForUser?.Invoke() ?? false);
                     if (settled && quiet >= quietMs && waiting)

@@ -95,6 +95,7 @@ namespace Xamarin.Forms.Platform.Android
             protected override void EnableTimer()
             {
                 var generation = ++_generation;
+                _loop.Animating = true;
                 _loop.StartTimer(TimeSpan.FromMilliseconds(16), () =>
                 {
                     if (generation != _generation)
@@ -107,6 +108,7 @@ namespace Xamarin.Forms.Platform.Android
             protected override void DisableTimer()
             {
                 _generation++;
+                _loop.Animating = false;
             }
         }
     }
