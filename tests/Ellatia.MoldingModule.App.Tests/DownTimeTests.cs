@@ -65,7 +65,6 @@ namespace Ellatia.MoldingModule.App.Tests
             WaitFor(_app, "item: 1 | 08:15 | 09:40 | Mechanical | Material Shortage | Pump seal leak");
 
             device.Tap(device.Find("Pump seal leak"));
-            WaitFor(_app, "Edit");
             device.Tap(device.Find("Edit"));
             device.Set(Target(_app, "time", 1), "10:05");
             device.Type(Target(_app, "entry", 1), "Pump seal replaced");

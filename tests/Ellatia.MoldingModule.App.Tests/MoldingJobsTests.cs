@@ -41,8 +41,8 @@ namespace Ellatia.MoldingModule.App.Tests
             var screen = ShiftsForJobs.WaitFor(_app, "12.750 OD x 0.375");
             Assert.Contains("JC-1001", screen);
             Assert.Contains($"[{NumberAfter(screen, "Number of Molds", 2)}] entry: \"2\"", screen);
-            ShiftsForJobs.WaitFor(() => !device.Screen().Contains("tap: image baseline_cloud_sync"));
             Assert.True(device.Loop.Invoke(() => board.IsConnected));
+            Assert.DoesNotContain(device.Targets, t => t.Text.Contains("cloud_sync"));
             device.Tap(device.Find("Start Mold"));
             device.Back();
             Assert.Equal((1, true), ShiftsForJobs.Refills(_app, ((MoldingDetailViewModel)device.CurrentPage.BindingContext).MoldLineItems));
@@ -322,11 +322,14 @@ namespace Ellatia.MoldingModule.App.Tests
             return pipe;
         }
 
-        // The shift's molding board, as the shift's Molding button opens it.
+        // The shift's molding board, as the shift's Molding button opens it, once its hub is
+        // connected (the badge is no longer a tap target).
         MoldingDetailPage Board(Shift shift)
         {
             _app.Device.Go($"MoldingDetailPage?ShiftId={shift.Id}");
-            return ShiftsForJobs.WaitForPage<MoldingDetailPage>(_app);
+            var page = ShiftsForJobs.WaitForPage<MoldingDetailPage>(_app);
+            ShiftsForJobs.WaitFor(() => !_app.Device.Screen().Contains("tap: image baseline_cloud_sync"));
+            return page;
         }
 
         MoldTally Row(Guid id) => _app.OnMain(() => _store.GetMoldItemAsync(id.ToString()));

@@ -22,7 +22,7 @@ namespace Ellatia.MoldingModule.App.Tests
 
         AddProductionSummaryViewModel OpenSummary()
         {
-            WaitFor(_app, "Production Summary");
+            WaitForDashboard(_app);
             _app.Device.Tap(_app.Device.Find("Production Summary"));
             return (AddProductionSummaryViewModel)WaitForPage<AddProductionSummaryPage>(_app).BindingContext;
         }

@@ -117,9 +117,9 @@ namespace Xamarin.Forms.Platform.Android
             return result;
         }
 
-        // Waits until the app is idle: nothing queued or running (an animation counts) for quietMs, and no async void
-        // method or HTTP request running (or the app waits for the user). Work that stays quiet for patienceMs
-        // counts as background work. Gives up after timeoutMs and returns false.
+        // Waits until the app is idle: nothing queued or running (an animation counts) for quietMs,
+        // and no async void method or HTTP request running (or the app waits for the user). Work that
+        // stays quiet for patienceMs counts as background work. Gives up after timeoutMs and returns false.
         public bool WaitIdle(int quietMs = 150, int patienceMs = 8000, int timeoutMs = 60000)
         {
             if (IsMainThread)
