@@ -140,7 +140,7 @@ namespace Ellatia.MoldingModule.App.Tests
         // Save lists it among the active shifts and puts it on the server before the hub tells the
         // other tablets; the same shift again is refused, the day shift of the same date is not.
         [Fact]
-        public void NewShiftIsSavedOnceAndListed()
+        public async Task NewShiftIsSavedOnceAndListed()
         {
             var device = _app.Device;
             var (no, lineItemId) = ServerJobCard("Violet");
@@ -165,7 +165,7 @@ namespace Ellatia.MoldingModule.App.Tests
             ShiftsForJobs.WaitFor(_app, no + " | Night");
             ShiftsForJobs.WaitFor(() => onServerWhenHeard.Count > 0);
             Assert.True(onServerWhenHeard[0]);
-            otherTablet.DisposeAsync().AsTask().Wait();
+            await otherTablet.DisposeAsync();
 
             device.Tap(device.Find("Add New Shift"));
             device.Tap(device.Find(no));
