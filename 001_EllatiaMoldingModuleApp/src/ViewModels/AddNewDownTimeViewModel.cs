@@ -50,7 +50,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         public async void GetShift(string eId)
         {
             Shift result = await DataStore.GetShiftAsync(eId);
-            if (result != null)
+            if (result != null && downTimeEvent.Id == Guid.Empty)
             {
                 sItem.Start = result.Date;
                 sItem.End = result.Date;
