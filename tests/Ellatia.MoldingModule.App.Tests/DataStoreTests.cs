@@ -63,6 +63,25 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.True(deleted.Single().isDirty);
         }
 
+        // J25: the WIP footage of a shift counts its job card's unaccepted molds only.
+        [Fact]
+        public void WipFootageCountsTheShiftsJobCardOnly()
+        {
+            var shift = new Shift { Id = Guid.NewGuid(), JobCardId = Guid.NewGuid(), Date = new DateTime(2001, 1, 1) };
+            var pipe = new Pipe { Id = Guid.NewGuid(), CurrentLength = 40.5m };
+            var otherPipe = new Pipe { Id = Guid.NewGuid(), CurrentLength = 38m };
+            _app.OnMain(async () =>
+            {
+                await App.Database.getDatabase().InsertOrReplaceAsync(shift);
+                await App.Database.getDatabase().InsertOrReplaceAsync(pipe);
+                await App.Database.getDatabase().InsertOrReplaceAsync(otherPipe);
+                await _store.AddMoldItemAsync(new MoldTally { Id = Guid.NewGuid(), JobCardId = shift.JobCardId, PipeId = pipe.Id });
+                await _store.AddMoldItemAsync(new MoldTally { Id = Guid.NewGuid(), JobCardId = Guid.NewGuid(), PipeId = otherPipe.Id });
+            });
+
+            Assert.Equal(40.5m, _app.OnMain(() => _store.WIPFootage(shift.Id.ToString())));
+        }
+
         [Fact]
         public void NextProductionNumberFollowsTheJobCardsHighest()
         {

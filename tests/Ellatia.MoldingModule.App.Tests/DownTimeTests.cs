@@ -1,7 +1,10 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using Microsoft.AspNetCore.SignalR.Client;
 using Ellatia.MoldingModule.App.Models;
 using Ellatia.MoldingModule.App.Services;
+using Ellatia.MoldingModule.App.ViewModels;
 using Ellatia.MoldingModule.App.Views;
 using Xunit;
 using static Ellatia.MoldingModule.App.Tests.ShiftsForJobs;
@@ -56,6 +59,7 @@ namespace Ellatia.MoldingModule.App.Tests
 
             device.Tap(device.Find("Add"));
             WaitFor(_app, "0 Mechanical | 1 Electrical | 2 Material Shortage | 3 Weather | 4 Safety | 5 Other");
+            var form = (AddNewDownTimeViewModel)device.CurrentPage.BindingContext;
             device.Set(Target(_app, "time", 0), "08:15");
             device.Set(Target(_app, "time", 1), "09:40");
             device.Pick(Target(_app, "picker", 0), 0);
@@ -63,6 +67,9 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Type(Target(_app, "entry", 1), "Pump seal leak");
             device.Tap(device.Find("Save"));
             WaitFor(_app, "item: 1 | 08:15 | 09:40 | Mechanical | Material Shortage | Pump seal leak");
+            // The closed form's hub connection is stopped, not left running and restarting.
+            var hub = (HubConnection)typeof(AddNewDownTimeViewModel).GetField("connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            WaitFor(() => hub.State == HubConnectionState.Disconnected);
 
             device.Tap(device.Find("Pump seal leak"));
             device.Tap(device.Find("Edit"));

@@ -257,6 +257,33 @@ namespace Ellatia.MoldingModule.App.Tests
             Leave();
         }
 
+        // J23: Save Repairs on a report never saved before stores the report with the repair
+        // fields and goes on to Status; Complete likewise stores the status comment.
+        [Fact]
+        public void SaveRepairsAndCompleteStoreANewReport()
+        {
+            var (shift, tallies) = NewShift("T23S", 1, 1);
+            var device = _app.Device;
+            var errors = device.Errors.Count;
+            Open(shift, "QC Report");
+            device.Tap(Row("T23S-1"));
+            ShiftsForJobs.WaitForPage<AddRPTProccessingPage>(_app);
+            WaitForHub();
+            device.Tab(device.Find("tab: Inspection"));
+            device.Type(ShiftsForJobs.Target(_app, "entry", 0, "Repair Status"), "Patched");
+            device.Tap(device.Find("Save Repairs"));
+            WaitFor("tab: Status (selected)");
+            device.Type(device.Find("editor"), "Ready");
+            device.Tap(device.Find("Complete"));
+            ShiftsForJobs.WaitForPage<ReportDetailPage>(_app);
+
+            var tally = tallies[0].Id;
+            var stored = _app.OnMain(() => App.Database.getDatabase().Table<RPTProcessingQC>().FirstAsync(r => r.MoldTallyId == tally));
+            Assert.Equal(("Patched", "Ready"), (stored.RepairStatus, stored.Comments));
+            Assert.Equal(errors, device.Errors.Count);
+            Leave();
+        }
+
         // J24: Save, review the report's PDF from the server, sign, submit: the signature reaches
         // the server, the QC report ends there, and the app goes back to the active shifts.
         [Fact]

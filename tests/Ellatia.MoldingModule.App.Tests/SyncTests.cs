@@ -1,6 +1,7 @@
 using System;
 using System.Text.Json.Nodes;
 using Ellatia.MoldingModule.App.Models;
+using Ellatia.MoldingModule.App.Services;
 using Xunit;
 
 namespace Ellatia.MoldingModule.App.Tests
@@ -30,6 +31,40 @@ namespace Ellatia.MoldingModule.App.Tests
             Assert.Equal("Inbound", (string)_app.Store.Find("Shifts", mine.Id.ToString())["Action"]);
             Assert.False(_app.OnMain(() => App.Database.getDatabase().FindAsync<Shift>(mine.Id)).isDirty);
             Assert.Equal("Molding", _app.OnMain(() => App.Database.getDatabase().FindAsync<Shift>(theirs)).Action);
+        }
+
+        // J33: a job card request that fails reports the failure and keeps the local job cards.
+        [Fact]
+        public void FailedJobCardRequestKeepsTheJobCards()
+        {
+            var before = _app.OnMain(() => App.DC.getJobCards());
+            var url = DataConnection.JobCardsUrl;
+            DataConnection.JobCardsUrl = DataConnection.host + "/sync/missing";
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => _app.OnMain(() => App.DC.getJobCards()));
+            }
+            finally
+            {
+                DataConnection.JobCardsUrl = url;
+            }
+
+            Assert.True(before > 0);
+            Assert.Equal(before, _app.OnMain(() => App.Database.getDatabase().Table<Jobcard>().CountAsync()));
+        }
+
+        // J33: a dirty photo whose file is gone still goes up and comes back clean, so it blocks
+        // no later photo sync.
+        [Fact]
+        public void PhotoWhoseFileIsGoneStillSyncs()
+        {
+            var photo = new InboundPhoto { Id = Guid.NewGuid(), PipeId = Guid.NewGuid(), localPath = "/nonexistent/photo.jpg", CreatedOn = new DateTimeOffset(2001, 1, 1, 0, 0, 0, TimeSpan.Zero), isDirty = true };
+            _app.OnMain(() => App.Database.getDatabase().InsertAsync(photo));
+
+            _app.OnMain(() => App.DC.PostPhotos());
+
+            Assert.NotNull(_app.Store.Find("Photos", photo.Id.ToString()));
+            Assert.False(_app.OnMain(() => App.Database.getDatabase().FindAsync<InboundPhoto>(photo.Id)).isDirty);
         }
     }
 }

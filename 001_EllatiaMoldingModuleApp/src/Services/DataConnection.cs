@@ -68,7 +68,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-                     
+                    throw;
                 }
                 finally
                 {
@@ -131,7 +131,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-                     
+                    throw;
                 }
                 finally
                 {
@@ -192,7 +192,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-                     
+                    throw;
                 }
                 finally
                 {
@@ -253,7 +253,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-                     
+                    throw;
                 }
                 finally
                 {
@@ -314,7 +314,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-                     
+                    throw;
                 }
                 finally
                 {
@@ -375,7 +375,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-                     
+                    throw;
                 }
                 finally
                 {
@@ -433,7 +433,7 @@ namespace Ellatia.MoldingModule.App.Services
             }
             catch (Exception e)
             {
-                 
+                throw;
             }
             finally
             {
@@ -498,7 +498,7 @@ namespace Ellatia.MoldingModule.App.Services
             }
             catch (Exception e)
             {
-                 
+                throw;
             }
             finally
             {
@@ -527,10 +527,10 @@ namespace Ellatia.MoldingModule.App.Services
 
             await App.Database.getDatabase().InsertOrReplaceAsync(vv);
 
-            sync.Pipes.ForEach(async x => await App.Database.getDatabase().InsertOrReplaceAsync(x));
-            sync.MoldTally.ForEach(async x => { x.isDirty = false; await App.Database.getDatabase().InsertOrReplaceAsync(x); });
-            sync.Shifts.ForEach(async x => { x.isDirty = false; await App.Database.getDatabase().InsertOrReplaceAsync(x); });
-            sync.Users.ForEach(async x => await App.Database.getDatabase().InsertOrReplaceAsync(x));
+            foreach (var x in sync.Pipes) await App.Database.getDatabase().InsertOrReplaceAsync(x);
+            foreach (var x in sync.MoldTally) { x.isDirty = false; await App.Database.getDatabase().InsertOrReplaceAsync(x); }
+            foreach (var x in sync.Shifts) { x.isDirty = false; await App.Database.getDatabase().InsertOrReplaceAsync(x); }
+            foreach (var x in sync.Users) await App.Database.getDatabase().InsertOrReplaceAsync(x);
         }
 
         public async Task<int> GetStatusOfPipe()
@@ -562,7 +562,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-                     
+                    throw;
                 }
                 finally
                 {
@@ -701,7 +701,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-                     
+                    throw;
                 }
                 finally
                 {
@@ -761,7 +761,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-                     
+                    throw;
                 }
                 finally
                 {
@@ -820,7 +820,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-                     
+                    throw;
                 }
                 finally
                 {
@@ -1023,7 +1023,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-                     
+                    return false;
                 }
                 finally
                 {
@@ -1073,7 +1073,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
                 catch (Exception e)
                 {
-
+                    return false;
                 }
                 finally
                 {
@@ -1324,7 +1324,7 @@ namespace Ellatia.MoldingModule.App.Services
 
                         foreach (var p in photos)
                         {
-                            if (!string.IsNullOrEmpty(p.localPath))
+                            if (!string.IsNullOrEmpty(p.localPath) && File.Exists(p.localPath))
                             {
                                 p.Data = File.ReadAllBytes(p.localPath);
                             }
@@ -1367,7 +1367,7 @@ namespace Ellatia.MoldingModule.App.Services
                         }
                         catch (Exception e)
                         {
-
+                            return 0;
                         }
                         finally
                         {

@@ -740,7 +740,7 @@ namespace Ellatia.MoldingModule.App.Services
 
                 //wip is pipes immaterial of what shift stuff was inducted
                 footage = await App.Database.getDatabase()
-                 .ExecuteScalarAsync<decimal>("select sum(pipe.CurrentLength) from MoldTally join pipe on MoldTally.PipeId = Pipe.Id and MoldTally.IsAccepted is null ", shift.JobCardId, date, enddate);
+                 .ExecuteScalarAsync<decimal>("select sum(pipe.CurrentLength) from MoldTally join pipe on MoldTally.PipeId = Pipe.Id and MoldTally.IsAccepted is null where Moldtally.jobcardid = ? ", shift.JobCardId, date, enddate);
             }
             catch (Exception)
             {

@@ -46,8 +46,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
                         Items.Add(item);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
             finally
             {

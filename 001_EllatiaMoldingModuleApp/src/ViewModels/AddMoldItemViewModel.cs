@@ -124,7 +124,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         {
             connection.On<string, string>("ReceiveMessage", (ili,message) =>
             {
-                System.Threading.Tasks.Task.Run(async () =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     if (sendid.ToString() != message)
                     { RefreshRemoteData(); }
@@ -167,8 +167,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 MoldRemarks = mitem.MoldRemarks;
                 Remarks = mitem.Remarks;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
         }
 
@@ -568,13 +569,14 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 Remarks = mitem.Remarks;
                 MixingMethodRatio = mitem.MoldMixRatio;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
         }
         public async void Save()
         {
-            if (CanSave())
+            if (CanSave() && mitem != null)
             {
 
                 mitem.isDirty = true;

@@ -273,11 +273,13 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 WTId = li.PipeWTId;
                 ColorBand = li.Color;
                 Jobcard jc = await DataStore.GetJobcardAsync(jobCardId);
-                this.JobcardNo = jc.JobCardNo;
-                this.Customer = jc.Customer;
+                this.JobcardNo = jc?.JobCardNo;
+                this.Customer = jc?.Customer;
             }
             catch (Exception ex)
             {
+                if (shiftId != null)
+                    await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
         }
 
@@ -291,8 +293,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     this.MoldablePipes.Add(new AddMoldItemViewModel(ShiftId, LineItemId, jobCardId, ODId, WTId, ColorBand, mt.Id.ToString(),this.FastGPM,this.SlowGPM,this.AmbiantTemp));
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                if (session != null)
+                    await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
+            }
         }
 
         public async void Save()

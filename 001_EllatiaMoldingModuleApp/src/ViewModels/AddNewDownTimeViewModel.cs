@@ -97,11 +97,23 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             connection.Closed += async (error) =>
             {
+                if (error == null) // stopped when the page disappears
+                    return;
                 IsConnected = connection.State == HubConnectionState.Connected;
                 await Task.Delay(new Random().Next(0, 5) * 1000);
                 await connection.StartAsync();
                 IsConnected = connection.State == HubConnectionState.Connected;
             };
+            connection.On<string, string>("ReceiveMessage", (ili, message) =>
+            {
+                Task.Run(async () =>
+                {
+
+                    await App.DC.Sync2();
+
+                });
+
+            });
         }
 
         public bool IsConnected
@@ -156,17 +168,6 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         private async void connect()
         {
-            connection.On<string, string>("ReceiveMessage", (ili, message) =>
-            {
-                Task.Run(async () =>
-                {
-
-                    await App.DC.Sync2();
-
-                });
-
-            });
-
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)
@@ -188,6 +189,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
         public void OnAppearing()
         {
             connect();
+        }
+
+        public async void OnDisappearing()
+        {
+            await connection.StopAsync();
         }
     }
 
@@ -281,7 +287,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             if (key.ToString() == "DownTimeReasons")
             {
                 Models.SystemVariable reasonObjects = App.Database.getDatabase().FindAsync<Models.SystemVariable>("DownTimeReasons").Result;
-                string[] reasonStrings = reasonObjects.strValue.Split(',');
+                string[] reasonStrings = reasonObjects?.strValue.Split(',');
 
                 return reasonStrings;
             }

@@ -921,8 +921,13 @@ namespace Ellatia.MoldingModule.App.ViewModels
             Saved = true;
             await App.DC.SyncAll();
 
-           await App.DC.EndShift(productionSummary.InboundShiftId.Value);
+           var ended = await App.DC.EndShift(productionSummary.InboundShiftId.Value);
             IsBusy = false;
+            if (!ended)
+            {
+                await Shell.Current.DisplayAlert("Error", "The shift could not be ended. Please try again.", "OK");
+                return;
+            }
 
            await Shell.Current.DisplayAlert("Done", "This Shift is complete. you can review your reports in web portal. Thank you for your input", "Go Back to Start");
             await Shell.Current.Navigation.PopToRootAsync();

@@ -806,6 +806,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         private async void OnSaveRepair()
         {
+            await Save();
             var pf = await DataStore.GetRPTProcessingQC(Id.ToString());
             pf.isDirty = true;
             await DataStore.AddRPTProcessingQCAsync(pf);
@@ -824,6 +825,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         }
         private async void OnSaveComplete()
         {
+            await Save();
             var pf = await DataStore.GetRPTProcessingQC(Id.ToString());
             pf.isDirty = true;
             await DataStore.AddRPTProcessingQCAsync(pf);

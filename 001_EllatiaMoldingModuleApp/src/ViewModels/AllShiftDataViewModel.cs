@@ -60,13 +60,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             };
 
-            ShiftId = App.CurrentShift.Id.ToString();
-        }
-
-        private async void connect()
-        {
             connection.On<string, string>("ReceiveMessage", (ili, message) =>
-              Task.Run(async () =>
+              Device.BeginInvokeOnMainThread(async () =>
               {
                   await App.DC.Sync2();
                   InboundLineItems.Clear();
@@ -81,7 +76,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
                   }
               }));
 
+            ShiftId = App.CurrentShift.Id.ToString();
+        }
 
+        private async void connect()
+        {
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)
@@ -199,7 +198,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             await App.DC.Sync2();
 
             InboundLineItems.Clear();
-            var items = await DataStore.GetShiftLineItemsAsync(Shift.Id.ToString());
+            var items = await DataStore.GetShiftLineItemsAsync(ShiftId);
             foreach (var li in items)
             {
                 int count = InboundLineItems.Count(en => en.Id == li.Id);
@@ -216,7 +215,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             IsBusy = true;
             await App.DC.Sync2();
             InboundLineItems.Clear();
-            var items = await DataStore.GetShiftLineItemsAsync(Shift.Id.ToString());
+            var items = await DataStore.GetShiftLineItemsAsync(ShiftId);
             foreach (var li in items)
             {
                 int count = InboundLineItems.Count(en => en.Id == li.Id);

@@ -64,13 +64,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             };
 
-            ShiftId = App.CurrentShift.Id.ToString();
-        }
-
-        private async void connect()
-        {
             connection.On<string, string>("ReceiveMessage", (ili, message) =>
-              Task.Run(async () =>
+              Device.BeginInvokeOnMainThread(async () =>
               {
                   await App.DC.Sync2();
                   DownTimeEvents.Clear();
@@ -85,7 +80,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
                   }
               }));
 
+            ShiftId = App.CurrentShift.Id.ToString();
+        }
 
+        private async void connect()
+        {
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)
@@ -204,7 +203,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             await App.DC.Sync2();
 
             DownTimeEvents.Clear();
-            var items = await DataStore.GetDownTimeEventsAsync(Shift.Id.ToString());
+            var items = await DataStore.GetDownTimeEventsAsync(ShiftId);
             foreach (var li in items)
             {
                 int count = DownTimeEvents.Count(en => en.Id == li.Id);

@@ -113,8 +113,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     DateCleared = mr.DateCleared?.ToLocalTime().DateTime;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
             finally
             {
@@ -141,6 +142,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
             };
             connection.Closed += async (error) =>
             {
+                if (error == null) // stopped once the page is done
+                    return;
                 IsConnected = connection.State == HubConnectionState.Connected;
                 await Task.Delay(new Random().Next(0, 5) * 1000);
                 await connection.StartAsync();
@@ -210,7 +213,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             MaterialReceived mr = new MaterialReceived
             {
                 Id = new Guid(EId),
-                Date = DateTime.SpecifyKind(Date, DateTimeKind.Utc),
+                Date = DateTime.SpecifyKind(Date, DateTimeKind.Local),
                 LotNumber = LotNumber,
                 Expire = Expire,
                 ContainerType = ContainerType,
@@ -244,6 +247,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             }
             // This will pop the current page off the navigation stack
             await Shell.Current.GoToAsync("..");
+            await connection.StopAsync();
         }
     }
 }

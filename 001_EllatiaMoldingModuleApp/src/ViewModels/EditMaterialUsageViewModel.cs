@@ -52,6 +52,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
             };
             connection.Closed += async (error) =>
             {
+                if (error == null) // stopped once the page is done
+                    return;
                 IsConnected = connection.State == HubConnectionState.Connected;
                 await Task.Delay(new Random().Next(0, 5) * 1000);
                 await connection.StartAsync();
@@ -121,7 +123,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             MaterialUsage mu = new MaterialUsage
             {
                 Id = Guid.NewGuid(),
-                Date = DateTime.SpecifyKind(Date, DateTimeKind.Utc),
+                Date = DateTime.SpecifyKind(Date, DateTimeKind.Local),
                 MaterialReceived=new Guid(MrId),
                 Qty = Qty,
                 CreatedBy = App.UserId,
@@ -143,6 +145,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             }
             // This will pop the current page off the navigation stack
             await Shell.Current.GoToAsync("..");
+            await connection.StopAsync();
         }
     }
 }

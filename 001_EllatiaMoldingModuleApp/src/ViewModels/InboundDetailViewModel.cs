@@ -262,8 +262,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 JobcardNo = jc.JobCardNo;
                 Customer = jc.Customer;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
         }
         public void OnAppearing()
@@ -279,7 +280,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             await App.DC.Sync2();
             InboundLineItems.Clear();
 
-            foreach (var li in await DataStore.GetShiftLineItemsAsync(this.Shift.Id.ToString()))
+            foreach (var li in await DataStore.GetShiftLineItemsAsync(ShiftId))
             {
                 if (InboundLineItems.Count(en => en.Id == li.Id) == 0)
                 {
@@ -295,7 +296,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             await App.DC.Sync2();
             InboundLineItems.Clear();
 
-            foreach (var li in await DataStore.GetShiftLineItemsAsync(this.Shift.Id.ToString()))
+            foreach (var li in await DataStore.GetShiftLineItemsAsync(ShiftId))
             {
                 if (InboundLineItems.Count(en => en.Id == li.Id) == 0)
                 {
@@ -348,6 +349,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
         private async void OnSave()
         {
             
+            if (Shift == null)
+                return;
             bool CanAdd = true;
             if (await FindPipe()) //find if it's actually on the manifest
             {
@@ -378,7 +381,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             {
                 PipeNoEntry = "";
                 Id = Guid.NewGuid();
-                var prodNumber = NextProdNumber();
+                var prodNumber = await NextProdNumber();
                 MoldTally itm = new MoldTally()
                 {
                     Id = Id,
@@ -413,10 +416,10 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 }
             }
         }
-        private int NextProdNumber()
+        private async Task<int> NextProdNumber()
         {
             var result = DataStore.GetNextProdNumber(Shift.JobCardId.ToString());
-            return result.Result;
+            return await result;
 
 
         }

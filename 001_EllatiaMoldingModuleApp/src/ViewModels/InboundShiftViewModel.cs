@@ -73,8 +73,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
         }
 
@@ -93,8 +94,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
             finally
             {

@@ -74,7 +74,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         {
             connection.On<string, string>("ReceiveMessage", (ili, message) =>
             {
-                Task.Run(async () =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     var id = sendid;
 

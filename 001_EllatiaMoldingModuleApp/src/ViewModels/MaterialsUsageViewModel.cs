@@ -112,6 +112,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 IsConnected = connection.State == HubConnectionState.Connected;
             };
 
+            connection.On<string, string>("ReceiveMessage", (ili, message) =>
+            {
+                Device.BeginInvokeOnMainThread(RefreshRemoteData);
+            });
+
             RefreshRemoteDataCommand = new Command(RefreshRemoteData);
         }
         public Command RefreshRemoteDataCommand { get; }
@@ -127,15 +132,6 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         private async void connect()
         {
-            connection.On<string, string>("ReceiveMessage", (ili, message) =>
-            {
-                Task.Run(async () =>
-                {
-                    RefreshRemoteData();
-
-                });
-
-            });
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)
@@ -230,12 +226,12 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         async void AddMaterialUsage()
         {
-            if (Id == Guid.NewGuid().ToString() || string.IsNullOrEmpty(Id))
+            if (Id == Guid.Empty.ToString() || string.IsNullOrEmpty(Id))
             {
             }
             else
             {
-                if (MaterialReceived.ClearedForUse.HasValue)
+                if (MaterialReceived?.ClearedForUse.HasValue == true)
                 {
                     if (MaterialReceived.ClearedForUse.Value)
                     {

@@ -50,6 +50,12 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 await Task.Delay(new Random().Next(0, 5) * 1000);
                 await connection.StartAsync();
             };
+            connection.On<MoldTally, string>("ReceiveMessage", (ili, message) =>
+            {
+                Task.Run(async () => {
+                    await App.DC.Sync2();
+                });
+            });
         }
 
         public void OnAppearing()
@@ -58,12 +64,6 @@ namespace Ellatia.MoldingModule.App.ViewModels
         }
         private async void connect()
         {
-            connection.On<MoldTally, string>("ReceiveMessage", (ili, message) =>
-            {
-                Task.Run(async () => {
-                    await App.DC.Sync2();
-                });
-            });
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)

@@ -130,6 +130,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             connection.Closed += async (error) =>
             {
+                if (error == null) // stopped once the page is done
+                    return;
                 IsConnected = connection.State == HubConnectionState.Connected;
                 await Task.Delay(new Random().Next(0, 5) * 1000);
                 await connection.StartAsync();
@@ -255,7 +257,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             MaterialReceived newItem = new MaterialReceived()
             {
                 Id = Guid.NewGuid(),
-                Date = DateTime.SpecifyKind(Date, DateTimeKind.Utc),
+                Date = DateTime.SpecifyKind(Date, DateTimeKind.Local),
                 LotNumber = LotNumber,
                 Expire = Expire,
                 ContainerType = ContainerType,
@@ -293,6 +295,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 this.connect();
             }
             await Shell.Current.GoToAsync("..");
+            await connection.StopAsync();
         }
     }
 }

@@ -198,7 +198,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     MaterialUsage newItem = new MaterialUsage()
                     {
                         Id = Guid.NewGuid(),
-                        Date = DateTime.SpecifyKind(Date, DateTimeKind.Utc),
+                        Date = DateTime.SpecifyKind(Date, DateTimeKind.Local),
                         MaterialReceived = new Guid(MrId),
                         Qty=Qty,
                         UsedBy=App.UserId,

@@ -263,6 +263,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     }
                 }
             }
+            IsBusy = false;
         }
 
         public async void ScanBarcode()
@@ -299,7 +300,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             if (await FindPipe()) {
                 Id = System.Guid.NewGuid();
-                int num = NextProdNumber();
+                int num = await NextProdNumber();
                 var li = new MoldTally()
                 {
                     Id = Id,
@@ -325,10 +326,10 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 else { connect(); }
             }
         }
-        int NextProdNumber()
+        async Task<int> NextProdNumber()
         {
 
-           int i = DataStore.GetNextProdNumber(Shift.JobCardId.ToString()).Result; 
+           int i = await DataStore.GetNextProdNumber(Shift.JobCardId.ToString()); 
             return i;
 
         }

@@ -69,11 +69,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 await connection.StartAsync();
                 IsConnected = connection.State == HubConnectionState.Connected ? true : false;
             };
+            connection.On<MoldTally, string>("ReceiveMessage", (ili, message) => { Task.Run(async () => { await App.DC.Sync2(); }); });
 
         }
         async void connect()
         {
-            connection.On<MoldTally, string>("ReceiveMessage", (ili, message) => { Task.Run(async () => { await App.DC.Sync2(); }); });
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)
@@ -308,7 +308,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             if (await FindPipe())
             {
                 Id = System.Guid.NewGuid();
-                int num = NextProdNumber();
+                int num = await NextProdNumber();
                 var li = new MoldTally()
                 {
                     Id = Id,
@@ -334,10 +334,10 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 else { connect(); }
             }
         }
-        int NextProdNumber()
+        async Task<int> NextProdNumber()
         {
 
-            int i = DataStore.GetNextProdNumber(Shift.JobCardId.ToString()).Result;
+            int i = await DataStore.GetNextProdNumber(Shift.JobCardId.ToString());
             return i;
 
         }

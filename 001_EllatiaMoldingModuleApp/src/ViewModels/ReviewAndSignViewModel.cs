@@ -119,7 +119,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 await App.Database.getDatabase().InsertOrReplaceAsync(ps);
                 await App.DC.Sync2();
 
-                await App.DC.EndQC(ps.Id);
+                if (!await App.DC.EndQC(ps.Id))
+                {
+                    await Shell.Current.DisplayAlert("Error", "The report could not be marked complete. Please try again.", "OK");
+                    return;
+                }
                 await Shell.Current.DisplayAlert("Done", "your report is complete click the back to reture to previous screen", "Yes");
 
 

@@ -308,8 +308,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 WTId = li.PipeWTId;
                 ColorBand = li.Color;
                 var jc = await DataStore.GetJobcardAsync(jobCardId);
-                JobcardNo = jc.JobCardNo;
-                Customer = jc.Customer;
+                JobcardNo = jc?.JobCardNo;
+                Customer = jc?.Customer;
 
                 foreach (var z in (await DataStore.GetMoldablePipes(shiftId)))
                 {
@@ -326,6 +326,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             }
             catch (Exception ex)
             {
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
         }
 

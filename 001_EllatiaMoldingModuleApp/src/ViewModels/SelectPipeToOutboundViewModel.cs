@@ -162,6 +162,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             item.Mold = null;
             OnPropertyChanged("MoldablePipes");
+            IsSelectedComplete();
         }
 
         public string LineItemId
@@ -223,6 +224,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             }
             catch (Exception ex)
             {
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
         }
 

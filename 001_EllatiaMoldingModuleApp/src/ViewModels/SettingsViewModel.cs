@@ -23,9 +23,17 @@ namespace Ellatia.MoldingModule.App.ViewModels
             if (result == "reset")
             {
                 IsBusy = true;
-                
-                await DataStore.ResetDatabase();
-                await App.DC.Sync2();
+                try
+                {
+                    await DataStore.ResetDatabase();
+                    await App.DC.Sync2();
+                }
+                catch (Exception ex)
+                {
+                    IsBusy = false;
+                    await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
+                    return;
+                }
                 IsBusy = false;
                 await Shell.Current.DisplayAlert("Mobile Database", "Mobile Database Reset Complete ", "OK");
             }

@@ -347,13 +347,14 @@ namespace Ellatia.MoldingModule.App.ViewModels
                         Customer = jc.Customer;
                     }
 
+                    calculated = false;
                     loadcounts();
 
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
         }
     }
 
@@ -387,7 +388,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         }
         public async void OnAppearing()
         {
-            if (ShiftId != null)
+            if (ShiftId != null && Shift?.Id.ToString() == ShiftId)
             {
                 calculated = false;
                 loadcounts();

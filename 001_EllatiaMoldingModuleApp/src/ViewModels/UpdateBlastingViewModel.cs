@@ -71,6 +71,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
       connection.Reconnected += async (hi) => { IsConnected = connection.State == HubConnectionState.Connected; };
       connection.Closed += async (error) =>
       {
+        if (error == null) // stopped when the page disappears
+          return;
         if (connection.State == HubConnectionState.Connected)
         {
           IsConnected = true;
@@ -79,7 +81,14 @@ namespace Ellatia.MoldingModule.App.ViewModels
         await connection.StartAsync();
         IsConnected = connection.State == HubConnectionState.Connected;
       };
-
+      connection.On<MoldTally, string>("ReceiveMessage", (ili, message) =>
+      {
+        Task.Run(async () =>
+        {
+          await App.DC.Sync2();
+        }
+        );
+      });
     }
 
     public MoldTally ili { get; set; }
@@ -231,15 +240,6 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
     private async void connect()
     {
-      connection.On<MoldTally, string>("ReceiveMessage", (ili, message) =>
-      {
-        Task.Run(async () =>
-        {
-          await App.DC.Sync2();
-        }
-        );
-      });
-
       try
       {
         if (connection.State == HubConnectionState.Disconnected)
@@ -259,6 +259,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
     public void OnAppearing()
     {
       connect();
+    }
+
+    public async void OnDisappearing()
+    {
+      await connection.StopAsync();
     }
     public async void LoadItemId(Guid itemid)
     {
@@ -308,7 +313,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
       }
       catch (Exception ex)
       {
-
+        await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
       }
 
       IsBusy = false;
@@ -478,7 +483,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
       }
       catch (Exception ex)
       {
-
+        await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
       }
 
       IsBusy = false;

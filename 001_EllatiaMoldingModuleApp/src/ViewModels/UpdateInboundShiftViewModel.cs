@@ -80,6 +80,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
       }
       catch (Exception ex)
       {
+        await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
       }
       IsBusy = false;
     }
@@ -103,14 +104,21 @@ namespace Ellatia.MoldingModule.App.ViewModels
     private async void PopulateData(string value)
     {
       IsBusy = true;
-      var lineitem = await DataStore.GetLineItemAsync(value);
-      ODId = lineitem.PipeODId;
-      WTId = lineitem.PipeWTId;
-      ColorBand = lineitem.Color;
-      JobCardId = lineitem.JobCardId.ToString();
-      var jobCard = await DataStore.GetJobcardAsync(JobCardId);
-      JobCardNo = jobCard.JobCardNo;
-      Customer = jobCard.Customer;
+      try
+      {
+        var lineitem = await DataStore.GetLineItemAsync(value);
+        ODId = lineitem.PipeODId;
+        WTId = lineitem.PipeWTId;
+        ColorBand = lineitem.Color;
+        JobCardId = lineitem.JobCardId.ToString();
+        var jobCard = await DataStore.GetJobcardAsync(JobCardId);
+        JobCardNo = jobCard?.JobCardNo;
+        Customer = jobCard?.Customer;
+      }
+      catch (Exception ex)
+      {
+        await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
+      }
       IsBusy = false;
     }
     public string ODId { get => oDId; set { SetProperty(ref oDId, value); OnPropertyChanged(nameof(Description)); } }
@@ -161,7 +169,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
       }
       catch (Exception ex)
       {
-
+        await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
       }
 
       IsBusy = false;

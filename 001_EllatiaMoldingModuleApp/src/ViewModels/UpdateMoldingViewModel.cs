@@ -118,6 +118,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
             };
             connection.Closed += async (error) =>
             {
+                if (error == null) // stopped once the page is done
+                    return;
                 IsConnected = connection.State == HubConnectionState.Connected;
                 await Task.Delay(new Random().Next(0, 5) * 1000);
                 await connection.StartAsync();
@@ -179,6 +181,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
         public async Task OnAppearing()
         {
             MoldTally c = await DataStore.GetMoldItemAsync(Id);
+            if (c == null)
+                return;
             StartInjection = c.StartInjection?.LocalDateTime ?? StartInjection;
             var fast = (c.StartSlowInjection - c.StartInjection) ?? TimeSpan.Zero;
             var slow = (c.EndInjection - c.StartSlowInjection) ?? TimeSpan.Zero;
@@ -206,6 +210,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
         private async void OnSave()
         {
             MoldTally c = await DataStore.GetMoldItemAsync(Id);
+            if (c == null)
+                return;
 
             c.StartInjection = StartInjection;
             c.StartSlowInjection = StartInjection.AddMinutes(Min1).AddSeconds(Sec1);
@@ -230,6 +236,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             }
 
             await Shell.Current.GoToAsync("..");
+            await connection.StopAsync();
         }
 
 

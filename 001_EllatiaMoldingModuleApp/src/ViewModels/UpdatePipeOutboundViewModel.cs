@@ -123,7 +123,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             }
             catch (Exception ex)
             {
-
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
 
             IsBusy = false;
@@ -851,6 +851,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine($"CapturePhotoAsync THREW: {ex.Message}");
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
             IsBusy = false;
         }
@@ -1077,6 +1078,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     {
                         IsAccepted = null;
                         item.IsAccepted = null;
+                        item.AcceptedCreatedOn = null;
+                        item.AcceptedCreatedBy = null;
                         await Shell.Current.DisplayAlert("Take Photos", "Pipe Outbound Photo and Pipe Stencil Photo are rquired", "OK");
                     }
                 }
@@ -1085,7 +1088,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 

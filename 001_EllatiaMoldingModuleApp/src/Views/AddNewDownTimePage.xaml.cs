@@ -29,5 +29,11 @@ namespace Ellatia.MoldingModule.App.Views
             base.OnAppearing();
             this._viewModel.OnAppearing();
         }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            this._viewModel.OnDisappearing();
+        }
     }
 }

@@ -21,7 +21,7 @@ namespace Ellatia.MoldingModule.App.Views
 
         void dataGrid_SelectionChanged(object sender, DataGridSelectionChangedEventArgs e)
         {
-            _viewModel.SelectedItem = (Models.MoldTally)e.AddedItems.ToList().First();
+            _viewModel.SelectedItem = (Models.MoldTally)e.AddedItems.ToList().FirstOrDefault();
         }
         async void Entry_Unfocused(object sender, FocusEventArgs e)
         {            

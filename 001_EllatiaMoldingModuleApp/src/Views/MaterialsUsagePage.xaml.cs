@@ -28,7 +28,7 @@ namespace Ellatia.MoldingModule.App.Views
         void dataGrid_SelectionChanged(object sender, Telerik.XamarinForms.DataGrid.DataGridSelectionChangedEventArgs e)
         {
             // item selected, pass it to the view model
-            _viewModel.SelectedItem = (MaterialUsage)e.AddedItems.ToList().First();
+            _viewModel.SelectedItem = (MaterialUsage)e.AddedItems.ToList().FirstOrDefault();
         }
     }
 }

@@ -44,6 +44,8 @@ namespace Ellatia.MoldingModule.App.Views
             try
             {
                 base.OnBindingContextChanged();
+                if (vm != null)
+                    vm.PropertyChanged -= Vm_PropertyChanged;
                 vm = (AddMoldItemViewModel)BindingContext;
                 if (vm != null)
                 {

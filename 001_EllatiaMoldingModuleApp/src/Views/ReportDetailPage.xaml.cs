@@ -20,7 +20,7 @@ namespace Ellatia.MoldingModule.App.Views
         }
         private void dataGrid_SelectionChanged(object sender, DataGridSelectionChangedEventArgs e)
         {
-            _viewModel.SelectedItem = (RPTMoldTallyViewModel)e.AddedItems.ToList().First();
+            _viewModel.SelectedItem = (RPTMoldTallyViewModel)e.AddedItems.ToList().FirstOrDefault();
         }
         protected override void OnAppearing()
         {

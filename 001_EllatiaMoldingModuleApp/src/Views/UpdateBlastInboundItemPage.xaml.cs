@@ -26,5 +26,11 @@ namespace Ellatia.MoldingModule.App.Views
             // again.
             _viewModel.OnAppearing();
         }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _viewModel.OnDisappearing();
+        }
     }
 }

@@ -152,11 +152,14 @@ namespace Xamarin.Forms.Platform.Android
 
             // As Android's platform does: the page under a modal page that opens disappears, and
             // appears again when the modal page closes (Shell's ".." from a modal page sends none).
+            // Under the first modal page is the top of Shell's stack (Shell itself would pass it on
+            // to the modal page).
             var modals = main.Navigation.ModalStack;
+            var under = main is Shell top ? top.Navigation.NavigationStack.LastOrDefault() ?? ((IShellContentController)top.CurrentItem?.CurrentItem?.CurrentItem)?.Page : main;
             if (modals.Count > _modals)
-                (modals.Count > 1 ? modals[modals.Count - 2] : main).SendDisappearing();
+                (modals.Count > 1 ? modals[modals.Count - 2] : under)?.SendDisappearing();
             else if (modals.Count < _modals)
-                (modals.Count > 0 ? modals[modals.Count - 1] : main).SendAppearing();
+                (modals.Count > 0 ? modals[modals.Count - 1] : under)?.SendAppearing();
             _modals = modals.Count;
 
             for (var page = TopPage(); page is IPageContainer<Page> container; page = container.CurrentPage)

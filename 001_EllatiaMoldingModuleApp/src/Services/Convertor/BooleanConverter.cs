@@ -23,7 +23,7 @@ namespace Ellatia.MoldingModule.App.Services.Convertor
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return bool.Parse((string)parameter);
+            return (bool)value ? bool.Parse((string)parameter) : Binding.DoNothing;
         }
     }
 }
