@@ -192,11 +192,6 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 await connection.StartAsync();
                 IsConnected = connection.State == HubConnectionState.Connected;
             };
-        }
-
-
-        private async void connect()
-        {
             // set up SignalR hub connection
             connection.On<string, string>("ReceiveMessage", (ili, message) =>
             {
@@ -207,6 +202,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     await App.DC.Sync2();
                 });
             });
+        }
+
+
+        private async void connect()
+        {
             // connect to the real-time hub     
             try
             {

@@ -65,11 +65,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 await connection.StartAsync();
                 IsConnected = connection.State == HubConnectionState.Connected ? true : false;
             };
+            connection.On<MoldTally, string>("ReceiveMessage", (ili, message) =>{ Task.Run(async () => {await App.DC.Sync2();}); });
 
         }
         async void connect()
         {
-            connection.On<MoldTally, string>("ReceiveMessage", (ili, message) =>{ Task.Run(async () => {await App.DC.Sync2();}); });
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)

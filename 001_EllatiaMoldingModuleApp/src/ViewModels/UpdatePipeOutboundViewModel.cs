@@ -101,6 +101,10 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     await connection.StartAsync();
                     IsConnected = connection.State == HubConnectionState.Connected;
                 };
+                connection.On<MoldTally, string>("ReceiveMessage", async (ili, message) =>
+                {
+                    Task.Run(async () => { await App.DC.Sync2(); });
+                });
                 #endregion
                 IsMaintenanceRequiredIndex = 0;
                 IsRepairedIndex = 0;
@@ -131,12 +135,6 @@ namespace Ellatia.MoldingModule.App.ViewModels
         #region SignalR
         async void connect()
         {
-            connection.On<MoldTally, string>("ReceiveMessage", async (ili, message) =>
-            {
-                Task.Run(async () => { await App.DC.Sync2(); });
-            });
-
-
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)

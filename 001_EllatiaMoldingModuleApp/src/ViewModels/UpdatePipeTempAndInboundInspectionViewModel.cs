@@ -74,10 +74,6 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 await connection.StartAsync();
                 IsConnected = connection.State == HubConnectionState.Connected;
             };
-        }
-
-        private async void connect()
-        {
             connection.On<string, string>("ReceiveMessage", (ili, message) =>
             {
                 _ = Task.Run(async () =>
@@ -85,6 +81,10 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     await App.DC.Sync2();
                 });
             });
+        }
+
+        private async void connect()
+        {
             try
             {
                 if (connection.State == HubConnectionState.Disconnected)

@@ -15,10 +15,11 @@ namespace Ellatia.MoldingModule.App.Views
             this.BindingContext = this._viewModel = new AddNewDownTimeViewModel();
 
             this.dataForm.RegisterEditor(nameof(this._viewModel.EventNumber), Telerik.XamarinForms.Input.EditorType.IntegerEditor);
-            this.dataForm.RegisterEditor("Start", Telerik.XamarinForms.Input.EditorType.TimeEditor);
-            this.dataForm.RegisterEditor("End", Telerik.XamarinForms.Input.EditorType.TimeEditor);
             this.dataForm.RegisterEditor("Start", Telerik.XamarinForms.Input.EditorType.DateEditor);
             this.dataForm.RegisterEditor("End", Telerik.XamarinForms.Input.EditorType.DateEditor);
+            // Registered last, the time editors are the ones a property keeps.
+            this.dataForm.RegisterEditor("Start", Telerik.XamarinForms.Input.EditorType.TimeEditor);
+            this.dataForm.RegisterEditor("End", Telerik.XamarinForms.Input.EditorType.TimeEditor);
             this.dataForm.RegisterEditor(nameof(SourceItem.PrimaryReason), Telerik.XamarinForms.Input.EditorType.PickerEditor);
             this.dataForm.RegisterEditor(nameof(SourceItem.SecondaryReason), Telerik.XamarinForms.Input.EditorType.PickerEditor);
             this.dataForm.RegisterEditor(nameof(SourceItem.AddtionalComments), Telerik.XamarinForms.Input.EditorType.TextEditor);
