@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
-using Microsoft.AspNetCore.SignalR.Client;
 using Ellatia.MoldingModule.App.Models;
 using Ellatia.MoldingModule.App.Services;
 using Ellatia.MoldingModule.App.ViewModels;
@@ -47,6 +45,8 @@ namespace Ellatia.MoldingModule.App.Tests
             _app.OnMain(() => store.AddDownTimeEventItemAsync(new DownTimeEvent { Id = Guid.NewGuid(), ShiftId = shift.Id, EventNumber = 4, PrimaryReason = "Synced meanwhile" }));
             device.Tap(device.Find("Cancel"));
             WaitFor(_app, "item: 4 |");
+            // Shown twice, the list is refilled once per hub message, on the main thread.
+            Assert.Equal((1, true), Refills(_app, ((DownTimeEventViewModel)device.CurrentPage.BindingContext).DownTimeEvents));
         }
 
         // J27: an event added with reasons from DownTimeReasons shows in the list, and edited there.
@@ -67,9 +67,7 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Type(Target(_app, "entry", 1), "Pump seal leak");
             device.Tap(device.Find("Save"));
             WaitFor(_app, "item: 1 | 08:15 | 09:40 | Mechanical | Material Shortage | Pump seal leak");
-            // The closed form's hub connection is stopped, not left running and restarting.
-            var hub = (HubConnection)typeof(AddNewDownTimeViewModel).GetField("connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-            WaitFor(() => hub.State == HubConnectionState.Disconnected);
+            WaitForHubStopped(form);
 
             device.Tap(device.Find("Pump seal leak"));
             device.Tap(device.Find("Edit"));

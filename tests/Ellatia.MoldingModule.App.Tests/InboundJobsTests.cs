@@ -185,6 +185,7 @@ namespace Ellatia.MoldingModule.App.Tests
             _device.Tap(_device.Find("button: Save"));
 
             WaitFor(() => _device.CurrentPage is InboundDetailPage);
+            WaitForHubStopped(blasting);
             var row = Rows(shift).Single(r => r.PipeId == pipe.Id);
             Assert.Equal("Steel grit", row.BlastMedia);
             Assert.Equal(50m, row.BlastWheelHertz);

@@ -78,7 +78,7 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tap(device.Find("Materials"));
 
             device.Tap(device.Find("Add Material Received"));
-            WaitForPage<NewMaterialReceiptPage>(_app);
+            var form = WaitForPage<NewMaterialReceiptPage>(_app).BindingContext;
             device.Pick(Target(_app, "picker", 0), 2);
             device.Pick(Target(_app, "picker", 1), 2);
             device.Type(Target(_app, "entry", 0), lotNumber);
@@ -86,6 +86,7 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tap(device.Find("Save"));
 
             WaitForMatch(_app, lotNumber + @" \| Pail \| Dye \| 20 lbs \| 0 lbs");
+            WaitForHubStopped(form);
             var stored = _app.OnMain(() => _store.GetMaterialReceivedAsync(JobCard1.ToString())).Single(m => m.LotNumber == lotNumber);
             Assert.Null(stored.ClearedForUse);
             device.Back();
@@ -129,12 +130,14 @@ namespace Ellatia.MoldingModule.App.Tests
             WaitFor(_app, "Not Cleared");
 
             device.Tap(device.Find("Edit"));
+            var form = WaitForPage<EditMaterialReceiptPage>(_app).BindingContext;
             device.Set(Target(_app, "switch"), "on");
             device.Tap(device.Find("Select date"));
             device.Tap(device.Find("Save"));
 
             WaitForPage<MaterialsUsagePage>(_app);
             WaitFor(() => !device.Screen().Contains("Not Cleared"));
+            WaitForHubStopped(form);
             var stored = _app.OnMain(() => _store.GetMaterialReceivedByIdAsync(lot.Id.ToString()));
             Assert.Equal((true, App.UserId, JobCard1), (stored.ClearedForUse, stored.ClearedBy, stored.JobCardId));
             device.Back();

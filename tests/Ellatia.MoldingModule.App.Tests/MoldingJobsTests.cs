@@ -180,6 +180,7 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tap(device.Find("Save"));
 
             ShiftsForJobs.WaitForPage<AddMoldItemPage>(_app);
+            ShiftsForJobs.WaitForHubStopped(vm);
             screen = ShiftsForJobs.WaitFor(_app, "10:14:25");
             Assert.Single(Regex.Matches(screen, "Mold 1"));
             Assert.Contains("10:00:50", screen);

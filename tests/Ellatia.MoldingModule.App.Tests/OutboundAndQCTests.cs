@@ -303,6 +303,21 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tab(device.Find("tab: Complete"));
             device.Type(device.Find("Please Type Your Name"), "Ana Ortiz");
             device.Tap(device.Find("Sign here"));
+            // A submit whose EndQC request fails says so and stays.
+            var endQc = DataConnection.EndQCUrl;
+            DataConnection.EndQCUrl = DataConnection.host + "/sync/missing";
+            try
+            {
+                device.Tap(device.Find("Submit"));
+                Answer("Yes");
+                WaitFor("*** ALERT \"Error\"");
+                Answer("OK");
+            }
+            finally
+            {
+                DataConnection.EndQCUrl = endQc;
+            }
+            ShiftsForJobs.WaitForPage<ReviewAndSignQCReport>(_app);
             device.Tap(device.Find("Submit"));
             Answer("Yes");
             Answer("Yes");

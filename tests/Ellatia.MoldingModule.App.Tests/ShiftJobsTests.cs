@@ -113,6 +113,20 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Go("AllShiftDataPage");
             device.Go("//ActiveShiftsPage");
 
+            // A refresh whose sync fails says so.
+            var lineItems = DataConnection.JobCardLineItemsUrl;
+            DataConnection.JobCardLineItemsUrl = DataConnection.host + "/sync/missing";
+            try
+            {
+                device.Refresh(device.Find("refresh"));
+                ShiftsForJobs.WaitFor(_app, "*** ALERT \"Error\"");
+                device.Answer("OK");
+            }
+            finally
+            {
+                DataConnection.JobCardLineItemsUrl = lineItems;
+            }
+
             var id = Guid.NewGuid();
             var no = "JS-" + id.ToString("N").Substring(0, 6);
             _app.Store.Put("Shifts", new JsonObject
@@ -269,6 +283,9 @@ namespace Ellatia.MoldingModule.App.Tests
             device.Tap(device.Find("Header Info"));
             ShiftsForJobs.WaitForPage<UpdateInspectionHeaderPage>(_app);
             device.Back();
+            // Shown twice, the grid is refilled once per hub message, on the main thread.
+            var rows = ((AllShiftDataViewModel)ShiftsForJobs.WaitForPage<AllShiftDataPage>(_app).BindingContext).InboundLineItems;
+            Assert.Equal((1, true), ShiftsForJobs.Refills(_app, rows));
             device.Back();
             ShiftsForJobs.WaitForPage<ShiftDetailPage>(_app);
         }

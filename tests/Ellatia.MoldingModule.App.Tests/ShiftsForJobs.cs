@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Ellatia.MoldingModule.App.Models;
@@ -80,6 +81,13 @@ namespace Ellatia.MoldingModule.App.Tests
             var page = WaitForPage<ShiftDetailPage>(app);
             WaitFor(() => !app.Device.Screen().Contains("(disabled)"));
             return page;
+        }
+
+        // Whether a page's view model has stopped its hub connection once the page is done.
+        public static void WaitForHubStopped(object viewModel)
+        {
+            var hub = (HubConnection)viewModel.GetType().GetField("connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewModel);
+            WaitFor(() => hub.State == HubConnectionState.Disconnected);
         }
 
         // Another tablet, connected to the server's hub.
