@@ -93,8 +93,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             try
             {
                 LineItems.Clear();
-                var jc = await DataStore.GetJobcardAsync(itemId);
-                JC = jc;
+                JC = await DataStore.GetJobcardAsync(itemId);
                 foreach (var li in (await DataStore.GetLineItemsAsync(itemId, true)))
                 {
                     if (!LineItems.Contains(li))

@@ -36,8 +36,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
             IsBusy = true;
             try
             {
-                var shiftAll = await DataStore.GetJobcardsAsync(true);
-                foreach (var item in shiftAll)
+                var jobcards = await DataStore.GetJobcardsAsync(true);
+                foreach (var item in jobcards)
                 {
                     if (Items.Count(en => en.Id == item.Id) == 0)
                     {

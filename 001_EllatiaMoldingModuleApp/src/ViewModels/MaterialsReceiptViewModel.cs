@@ -76,9 +76,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    var id = sendid;
-
-                    if (id.ToString() != message) {
+                    if (sendid.ToString() != message) {
                         RefreshRemoteData();
                     }
 

@@ -262,12 +262,12 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 return;
 
             var result = await Shell.Current.DisplayPromptAsync("Edit Qty", "Edit Quntity used, If you are using more please use the add button", "Fix", "Cancel");
-            decimal d;
-            if (decimal.TryParse(result, out d))
+            decimal newQty;
+            if (decimal.TryParse(result, out newQty))
             {
 
                 MaterialUsage mu = await DataStore.GetMaterialUsageByIdAsync(item.Id.ToString() ?? "");
-                mu.Qty = d;
+                mu.Qty = newQty;
                 mu.isDirty = true;
                 mu.UsedBy = App.UserId;
                 await App.Database.getDatabase().InsertOrReplaceAsync(mu);

@@ -107,9 +107,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
             await App.DC.Sync2();
             if (!string.IsNullOrEmpty(ShiftId))
             {
-                var Inbound = await DataStore.GetShiftLineItemsMoldedAsync(ShiftId);
+                var moldedTallies = await DataStore.GetShiftLineItemsMoldedAsync(ShiftId);
                 MoldLineItems.Clear();
-                foreach (var li in Inbound)
+                foreach (var li in moldedTallies)
                 {
                     if (MoldLineItems.Count(en => en.Id == li.Id) == 0)
                     {
@@ -296,10 +296,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
             try
             {
                 MoldLineItems.Clear();
-                var s = await DataStore.GetShiftAsync(itemId);
-                Shift = s;
-                var ilis = await DataStore.GetShiftLineItemsMoldedAsync(itemId);
-                foreach (var li in ilis)
+                Shift = await DataStore.GetShiftAsync(itemId);
+                var moldedTallies = await DataStore.GetShiftLineItemsMoldedAsync(itemId);
+                foreach (var li in moldedTallies)
                 {
                     if (MoldLineItems.Count(en => en.Id == li.Id) == 0)
                     {
@@ -365,9 +364,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 await DataStore.AddShiftAsync(Shift);
             }
         }
-        public async void UpdateInbound(MoldTally ili)
+        public async void UpdateInbound(MoldTally moldTally)
         {
-            if (ili != null)
+            if (moldTally != null)
             {
                 SaveShift();
                 await Shell.Current.GoToAsync($"./{nameof(AddMoldItemPage)}?" +
@@ -377,11 +376,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 $"{nameof(AddMoldItemViewModel.ODId)}={oDId}&" +
                 $"{nameof(AddMoldItemViewModel.WTId)}={wTId}&" +
                 $"{nameof(AddMoldItemViewModel.ColorBand)}={ColorBand}&" +
-                $"{nameof(AddMoldItemViewModel.Session)}={ili.Session}&" +
-                $"{nameof(AddMoldItemViewModel.FastGPM)}={ili.FastGPM}&" +
-                $"{nameof(AddMoldItemViewModel.SlowGPM)}={ili.SlowGPM}&" +
-                $"{nameof(AddMoldItemViewModel.MixingMethodRatio)}={ili.MoldMixRatio}&" +
-                $"{nameof(AddMoldItemViewModel.AmbiantTemp)}={ili.AmbiantTemp}&" +
+                $"{nameof(AddMoldItemViewModel.Session)}={moldTally.Session}&" +
+                $"{nameof(AddMoldItemViewModel.FastGPM)}={moldTally.FastGPM}&" +
+                $"{nameof(AddMoldItemViewModel.SlowGPM)}={moldTally.SlowGPM}&" +
+                $"{nameof(AddMoldItemViewModel.MixingMethodRatio)}={moldTally.MoldMixRatio}&" +
+                $"{nameof(AddMoldItemViewModel.AmbiantTemp)}={moldTally.AmbiantTemp}&" +
                 $"{nameof(AddMoldItemViewModel.InjectionHeadOperator)}={InjectionHeadOperator}&" +
                 $"{nameof(AddMoldItemViewModel.NumberOfMolds)}={NumberOfMolds}");
             }

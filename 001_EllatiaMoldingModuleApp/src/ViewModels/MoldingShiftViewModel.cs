@@ -53,16 +53,14 @@ namespace Ellatia.MoldingModule.App.ViewModels
         {
             try
             {
-                var jlineItem = await DataStore.GetLineItemAsync(itemId);
-                LineItem = jlineItem;
-                var jc = await DataStore.GetJobcardAsync(LineItem.JobCardId.ToString());
-                JC = jc;
-                var ilis = await DataStore.GetShiftsAsync(itemId, true);
-                foreach (var li in ilis.OrderByDescending(en => en.Date))
+                LineItem = await DataStore.GetLineItemAsync(itemId);
+                JC = await DataStore.GetJobcardAsync(LineItem.JobCardId.ToString());
+                var shifts = await DataStore.GetShiftsAsync(itemId, true);
+                foreach (var shift in shifts.OrderByDescending(en => en.Date))
                 {
-                    if (Shifts.Count(en => en.Id == li.Id) == 0)
+                    if (Shifts.Count(en => en.Id == shift.Id) == 0)
                     {
-                        Shifts.Add(li);
+                        Shifts.Add(shift);
                     }
                 }
 

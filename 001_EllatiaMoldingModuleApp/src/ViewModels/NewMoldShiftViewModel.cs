@@ -70,8 +70,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             {
                 // Built from three fields, e.g. ODId "12", WTId "3", ColorBand "Red" gives "12 OD
                 // x 3   Colorband: Red".
-                string description = $"{ ODId} OD x {WTId}   Colorband: { ColorBand}";
-                return description;
+                return $"{ ODId} OD x {WTId}   Colorband: { ColorBand}";
             }
         }
 

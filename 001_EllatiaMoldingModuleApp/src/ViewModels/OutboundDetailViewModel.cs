@@ -207,8 +207,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
 
                 //load new data
-                var item = await DataStore.GetShiftAsync(itemId);
-                Shift = item;
+                Shift = await DataStore.GetShiftAsync(itemId);
                 GetMoldTally();
                 JobcardLineItem li = await DataStore.GetLineItemAsync(Shift.JobCardLineItemId.ToString());
                 lineItemId = li.Id.ToString();
@@ -300,7 +299,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             if (await FindPipe()) {
                 Id = System.Guid.NewGuid();
-                int num = await NextProdNumber();
+                int prodSeriesNo = await NextProdNumber();
                 var li = new MoldTally()
                 {
                     Id = Id,
@@ -314,8 +313,8 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     ShiftId = Shift.Id,
                     JobCardLineItemId = Shift.JobCardLineItemId,
                     JobCardId = Shift.JobCardId,
-                    ProdNo= "ODY"+num,
-                    ProdSeriesNo = num
+                    ProdNo= "ODY"+prodSeriesNo,
+                    ProdSeriesNo = prodSeriesNo
                 };
 
 
@@ -329,8 +328,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         async Task<int> NextProdNumber()
         {
 
-           int i = await DataStore.GetNextProdNumber(Shift.JobCardId.ToString()); 
-            return i;
+           return await DataStore.GetNextProdNumber(Shift.JobCardId.ToString()); 
 
         }
         bool ValidateSave()

@@ -92,8 +92,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         {
 
             string rpts = await DataStore.GetStringSV("PlantManagerReviewList");
-            var pickedReport = await Shell.Current.DisplayActionSheet("Report To View", "Cancel", null, rpts.Split(','));
-            return pickedReport;
+            return await Shell.Current.DisplayActionSheet("Report To View", "Cancel", null, rpts.Split(','));
         }
         public DateTime ToDay
         {
@@ -108,18 +107,18 @@ namespace Ellatia.MoldingModule.App.ViewModels
             var yes = await Shell.Current.DisplayAlert("Sure?", "Are you sure you want to sign and mark as complete", "Yes", "No");
             if (yes)
             {
-                RPTProcessingQC ps = await DataStore.GetRPTProcessingQC(RPTId);
-                ps.TechName = TypeName;
-                ps.TechSignature = Signature;
-                ps.UpdatedOn = DateTime.Now;
-                ps.UpdatedBy = App.UserId;
+                RPTProcessingQC report = await DataStore.GetRPTProcessingQC(RPTId);
+                report.TechName = TypeName;
+                report.TechSignature = Signature;
+                report.UpdatedOn = DateTime.Now;
+                report.UpdatedBy = App.UserId;
 
-                ps.isDirty = true;
+                report.isDirty = true;
 
-                await App.Database.getDatabase().InsertOrReplaceAsync(ps);
+                await App.Database.getDatabase().InsertOrReplaceAsync(report);
                 await App.DC.Sync2();
 
-                if (!await App.DC.EndQC(ps.Id))
+                if (!await App.DC.EndQC(report.Id))
                 {
                     await Shell.Current.DisplayAlert("Error", "The report could not be marked complete. Please try again.", "OK");
                     return;
