@@ -41,7 +41,7 @@ namespace Ellatia.MoldingModule.App.Services
 
         public async Task<int> getJobCards()
         {
-            int x = 0;
+            int count = 0;
             if (DoIHaveInternet())
             {
                 string result = "";
@@ -94,17 +94,17 @@ namespace Ellatia.MoldingModule.App.Services
 
                 foreach (var card in cards)
                 {
-                    x++;
+                    count++;
                     await App.Database.getDatabase().InsertOrReplaceAsync(card);
                 }
             }
 
-            return x;
+            return count;
         }
 
         public async Task<int> getJobCardLineItems()
         {
-            int x = 0;
+            int count = 0;
             if (DoIHaveInternet())
             {
                 string result = "";
@@ -155,17 +155,17 @@ namespace Ellatia.MoldingModule.App.Services
 
                 foreach (var item in items)
                 {
-                    x++;
+                    count++;
                     await App.Database.getDatabase().InsertOrReplaceAsync(item);
                 }
             }
 
-            return x;
+            return count;
         }
 
         public async Task<int> getJobCardLineItemMaterials()
         {
-            int x = 0;
+            int count = 0;
             if (DoIHaveInternet())
             {
                 string result = "";
@@ -216,17 +216,17 @@ namespace Ellatia.MoldingModule.App.Services
 
                 foreach (var item in items)
                 {
-                    x++;
+                    count++;
                     await App.Database.getDatabase().InsertOrReplaceAsync(item);
                 }
             }
 
-            return x;
+            return count;
         }
 
         public async Task<int> getJobCardLabors()
         {
-            int x = 0;
+            int count = 0;
             if (DoIHaveInternet())
             {
                 string result = "";
@@ -277,17 +277,17 @@ namespace Ellatia.MoldingModule.App.Services
 
                 foreach (var item in items)
                 {
-                    x++;
+                    count++;
                     await App.Database.getDatabase().InsertOrReplaceAsync(item);
                 }
             }
 
-            return x;
+            return count;
         }
 
         public async Task<int> getProductionLabors()
         {
-            int x = 0;
+            int count = 0;
             if (DoIHaveInternet())
             {
                 string result = "";
@@ -338,17 +338,17 @@ namespace Ellatia.MoldingModule.App.Services
 
                 foreach (var item in items)
                 {
-                    x++;
+                    count++;
                     await App.Database.getDatabase().InsertOrReplaceAsync(item);
                 }
             }
 
-            return x;
+            return count;
         }
 
         public async Task<int> getSystemVariables()
         {
-            int x = 0;
+            int count = 0;
             if (DoIHaveInternet())
             {
                 string result = "";
@@ -399,12 +399,12 @@ namespace Ellatia.MoldingModule.App.Services
 
                 foreach (var item in items)
                 {
-                    x++;
+                    count++;
                     await App.Database.getDatabase().InsertOrReplaceAsync(item);
                 }
             }
 
-            return x;
+            return count;
         }
 
         public async Task GetPipe()
@@ -519,13 +519,13 @@ namespace Ellatia.MoldingModule.App.Services
 
             SyncItems sync = JsonConvert.DeserializeObject<SyncItems>(result);
 
-            var vv = new SyncVersion
+            var newVersion = new SyncVersion
             {
                 VersionNumber = sync.SyncVersion,
                 DateEntered = DateTime.Now
             };
 
-            await App.Database.getDatabase().InsertOrReplaceAsync(vv);
+            await App.Database.getDatabase().InsertOrReplaceAsync(newVersion);
 
             foreach (var x in sync.Pipes) await App.Database.getDatabase().InsertOrReplaceAsync(x);
             foreach (var x in sync.MoldTally) { x.isDirty = false; await App.Database.getDatabase().InsertOrReplaceAsync(x); }
@@ -535,7 +535,7 @@ namespace Ellatia.MoldingModule.App.Services
 
         public async Task<int> GetStatusOfPipe()
         {
-            int x = 0;
+            int count = 0;
             if (DoIHaveInternet())
             {
                 string result = "";
@@ -584,13 +584,13 @@ namespace Ellatia.MoldingModule.App.Services
                 //deserialize what was retrieved from the api
                 List<StatusOfPipe> statusOfPipe = JsonConvert.DeserializeObject<List<StatusOfPipe>>(result);
 
-                foreach (var card in statusOfPipe)
+                foreach (var status in statusOfPipe)
                 {
-                    x++;
-                    await App.Database.getDatabase().InsertOrReplaceAsync(card);
+                    count++;
+                    await App.Database.getDatabase().InsertOrReplaceAsync(status);
                 }
             }
-            return x;
+            return count;
         }
 
         public async Task<OperationStatus> SubmitLogin(string pin)
@@ -604,7 +604,7 @@ namespace Ellatia.MoldingModule.App.Services
             HttpWebResponse wres = null;
             Stream rStream = null;
             StreamReader rReader = null;
-            string x = Newtonsoft.Json.JsonConvert.SerializeObject(new { pin });
+            string body = Newtonsoft.Json.JsonConvert.SerializeObject(new { pin });
             if (DoIHaveInternet())
             {
                 try
@@ -618,12 +618,12 @@ namespace Ellatia.MoldingModule.App.Services
 
 
                     req.ContentType = "application/json";
-                    req.ContentLength = Encoding.UTF8.GetByteCount(x);
+                    req.ContentLength = Encoding.UTF8.GetByteCount(body);
                     req.CookieContainer = new CookieContainer();
 
                     Stream writeStream = req.GetRequestStream();
                     UTF8Encoding encoding = new UTF8Encoding();
-                    byte[] bytes = encoding.GetBytes(x);
+                    byte[] bytes = encoding.GetBytes(body);
                     writeStream.Write(bytes, 0, bytes.Length);
                     writeStream.Close();
 
@@ -674,7 +674,7 @@ namespace Ellatia.MoldingModule.App.Services
 
         public async Task<int> GetStatusOfRepair()
         {
-            int x = 0;
+            int count = 0;
             if (DoIHaveInternet())
             {
                 string result = "";
@@ -723,18 +723,18 @@ namespace Ellatia.MoldingModule.App.Services
                 //deserialize what was retrieved from the api
                 List<StatusOfRepair> statusOfRepair = JsonConvert.DeserializeObject<List<StatusOfRepair>>(result);
 
-                foreach (var card in statusOfRepair)
+                foreach (var status in statusOfRepair)
                 {
-                    x++;
-                    await App.Database.getDatabase().InsertOrReplaceAsync(card);
+                    count++;
+                    await App.Database.getDatabase().InsertOrReplaceAsync(status);
                 }
             }
-            return x;
+            return count;
         }
 
         public async Task<int> GetInboundTally()
         {
-            int x = 0;
+            int count = 0;
             if (DoIHaveInternet())
             {
                 string result = "";
@@ -781,15 +781,15 @@ namespace Ellatia.MoldingModule.App.Services
                 }
 
                 //deserialize what was retrieved from the api
-                List<MoldTally> statusOfRepair = JsonConvert.DeserializeObject<List<MoldTally>>(result);
+                List<MoldTally> tallies = JsonConvert.DeserializeObject<List<MoldTally>>(result);
 
-                foreach (var card in statusOfRepair)
+                foreach (var tally in tallies)
                 {
-                    x++;
-                    await App.Database.getDatabase().InsertOrReplaceAsync(card);
+                    count++;
+                    await App.Database.getDatabase().InsertOrReplaceAsync(tally);
                 }
             }
-            return x;
+            return count;
         }
 
         public async Task GetShift()
@@ -840,12 +840,12 @@ namespace Ellatia.MoldingModule.App.Services
                 }
 
                 //deserialize what was retrieved from the api
-                List<Shift> statusOfRepair = JsonConvert.DeserializeObject<List<Shift>>(result);
+                List<Shift> shifts = JsonConvert.DeserializeObject<List<Shift>>(result);
 
-                foreach (var card in statusOfRepair)
+                foreach (var shift in shifts)
                 {
-                    card.isDirty = false;
-                    await App.Database.getDatabase().InsertOrReplaceAsync(card);
+                    shift.isDirty = false;
+                    await App.Database.getDatabase().InsertOrReplaceAsync(shift);
                 }
             }
         }
@@ -865,7 +865,7 @@ namespace Ellatia.MoldingModule.App.Services
 
                 var updatedShifts = await App.Database.getDatabase().Table<Shift>().Where(en => en.isDirty == true).ToListAsync();
 
-                string x = Newtonsoft.Json.JsonConvert.SerializeObject(updatedShifts);
+                string body = Newtonsoft.Json.JsonConvert.SerializeObject(updatedShifts);
 
 
                 try
@@ -875,11 +875,11 @@ namespace Ellatia.MoldingModule.App.Services
                     req.Method = "POST";
 
                     req.ContentType = "application/json";
-                    req.ContentLength = Encoding.UTF8.GetByteCount(x);
+                    req.ContentLength = Encoding.UTF8.GetByteCount(body);
 
                     Stream writeStream = req.GetRequestStream();
                     UTF8Encoding encoding = new UTF8Encoding();
-                    byte[] bytes = encoding.GetBytes(x);
+                    byte[] bytes = encoding.GetBytes(body);
                     writeStream.Write(bytes, 0, bytes.Length);
                     writeStream.Close();
 
@@ -929,7 +929,7 @@ namespace Ellatia.MoldingModule.App.Services
 
                 var updatedShifts = await App.Database.getDatabase().Table<Shift>().Where(en => en.isDirty == true).ToListAsync();
 
-                string x = Newtonsoft.Json.JsonConvert.SerializeObject(updatedShifts);
+                string body = Newtonsoft.Json.JsonConvert.SerializeObject(updatedShifts);
 
 
                 try
@@ -939,11 +939,11 @@ namespace Ellatia.MoldingModule.App.Services
                     req.Method = "POST";
 
                     req.ContentType = "application/json";
-                    req.ContentLength = Encoding.UTF8.GetByteCount(x);
+                    req.ContentLength = Encoding.UTF8.GetByteCount(body);
 
                     Stream writeStream = req.GetRequestStream();
                     UTF8Encoding encoding = new UTF8Encoding();
-                    byte[] bytes = encoding.GetBytes(x);
+                    byte[] bytes = encoding.GetBytes(body);
                     writeStream.Write(bytes, 0, bytes.Length);
                     writeStream.Close();
 
@@ -1124,7 +1124,7 @@ namespace Ellatia.MoldingModule.App.Services
                     }
                     SendItems sendobj = await GetSendItems();
                     sendobj.Ver = hhVersion;
-                    string x = Newtonsoft.Json.JsonConvert.SerializeObject(sendobj);
+                    string body = Newtonsoft.Json.JsonConvert.SerializeObject(sendobj);
 
                     try
                     {
@@ -1137,11 +1137,11 @@ namespace Ellatia.MoldingModule.App.Services
 
 
                         req.ContentType = "application/json";
-                        req.ContentLength = Encoding.UTF8.GetByteCount(x);
+                        req.ContentLength = Encoding.UTF8.GetByteCount(body);
 
                         Stream writeStream = req.GetRequestStream();
                         UTF8Encoding encoding = new UTF8Encoding();
-                        byte[] bytes = encoding.GetBytes(x);
+                        byte[] bytes = encoding.GetBytes(body);
                         writeStream.Write(bytes, 0, bytes.Length);
                         writeStream.Close();
 
@@ -1286,13 +1286,13 @@ namespace Ellatia.MoldingModule.App.Services
                             }
                         }
 
-                    var vv = new SyncVersion
+                    var newVersion = new SyncVersion
                     {
                         VersionNumber = sync.SyncVersion,
                         DateEntered = DateTime.Now
                     };
 
-                    await App.Database.getDatabase().InsertOrReplaceAsync(vv);
+                    await App.Database.getDatabase().InsertOrReplaceAsync(newVersion);
                 }
             }
             catch (Exception e)
@@ -1308,7 +1308,7 @@ namespace Ellatia.MoldingModule.App.Services
 
         public async Task<int> PostPhotos()
         {
-            int x = 0;
+            int count = 0;
             if (DoIHaveInternet())
             {
                 //get any unsynced photos from the database
@@ -1319,7 +1319,7 @@ namespace Ellatia.MoldingModule.App.Services
                 {
                     if (photos.Count > 0)
                     {
-                        x++;
+                        count++;
 
 
                         foreach (var p in photos)
@@ -1340,7 +1340,7 @@ namespace Ellatia.MoldingModule.App.Services
                         Stream rStream = null;
                         StreamReader rReader = null;
 
-                        string b = Newtonsoft.Json.JsonConvert.SerializeObject(photos);
+                        string body = Newtonsoft.Json.JsonConvert.SerializeObject(photos);
 
 
                         try
@@ -1349,11 +1349,11 @@ namespace Ellatia.MoldingModule.App.Services
                             req = (HttpWebRequest)WebRequest.Create(remotedb);
                             req.Method = "POST";
                             req.ContentType = "application/json";
-                            req.ContentLength = Encoding.UTF8.GetByteCount(b);
+                            req.ContentLength = Encoding.UTF8.GetByteCount(body);
 
                             Stream writeStream = req.GetRequestStream();
                             UTF8Encoding encoding = new UTF8Encoding();
-                            byte[] bytes = encoding.GetBytes(b);
+                            byte[] bytes = encoding.GetBytes(body);
                             writeStream.Write(bytes, 0, bytes.Length);
                             writeStream.Close();
 
@@ -1402,7 +1402,7 @@ namespace Ellatia.MoldingModule.App.Services
                 }
             }
 
-            return x;
+            return count;
         }
 
         public async Task<SendItems> GetSendItems()

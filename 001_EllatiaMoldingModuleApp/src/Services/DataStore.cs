@@ -59,14 +59,14 @@ namespace Ellatia.MoldingModule.App.Services
            
         }
 
-        public async Task<int> AddMoldItemAsync(MoldTally ili)
+        public async Task<int> AddMoldItemAsync(MoldTally moldTally)
         {
-            return await App.Database.getDatabase().InsertOrReplaceAsync(ili);
+            return await App.Database.getDatabase().InsertOrReplaceAsync(moldTally);
         }
 
-        public async Task<int> AddRepairAsync(MoldTallyRepair ili)
+        public async Task<int> AddRepairAsync(MoldTallyRepair repair)
         {
-            return await App.Database.getDatabase().InsertOrReplaceAsync(ili);
+            return await App.Database.getDatabase().InsertOrReplaceAsync(repair);
         }
 
         public async Task<int> AddRPTProcessingQCAsync(RPTProcessingQC item)
@@ -226,36 +226,36 @@ namespace Ellatia.MoldingModule.App.Services
 
         public async Task<decimal> GetDecimalSV(string id)
         {
-            decimal ss;
-            ss = 0;
+            decimal value;
+            value = 0;
             try
             {
                 var sv = await App.Database.getDatabase().FindAsync<SystemVariable>(id);
-                decimal.TryParse(sv.strValue, out ss);
+                decimal.TryParse(sv.strValue, out value);
             }
             catch
             {
                 ;//not found
             }
-            return ss;
+            return value;
         }
 
 
         public async Task<String> GetStringSV(string id)
         {
-            string ss;
-            ss = "";
+            string value;
+            value = "";
             try
             {
                 var sv = await App.Database.getDatabase().FindAsync<SystemVariable>(id);
-                ss = sv.strValue??"";
+                value = sv.strValue??"";
                 
             }
             catch
             {
                 ;//not found
             }
-            return ss;
+            return value;
         }
 
         public async Task<IEnumerable<Shift>> GetActiveShiftsAsync(bool forceRefresh = false)
@@ -299,7 +299,7 @@ namespace Ellatia.MoldingModule.App.Services
         {
             //total flow amount (gallons) during a shift. 
 
-            decimal span = 0;
+            decimal flowAmount = 0;
 
             var mtlist = new List<MoldTally>();
             var sid = new Guid(shiftId);
@@ -309,17 +309,17 @@ namespace Ellatia.MoldingModule.App.Services
 
             var enddate = shift.Date.AddDays(1);
 
-            mtlist = (List<MoldTally>)await App.Database.getDatabase().Table<MoldTally>().Where(en => en.JobCardId == shift.JobCardId && en.StartInjection != null).ToListAsync();
+            mtlist = await App.Database.getDatabase().Table<MoldTally>().Where(en => en.JobCardId == shift.JobCardId && en.StartInjection != null).ToListAsync();
             mtlist = mtlist.Where(en => en.StartInjection.Value.DateTime >= date && en.StartInjection.Value.DateTime < enddate).ToList();
 
 
             foreach (var m in mtlist)
             {
                 if (m.StartInjection != null && m.StartSlowInjection != null && m.EndInjection != null)
-                span = span + ( ((decimal)m.FastGPM* ( (decimal)m.StartSlowInjection.Value.Subtract(m.StartInjection.Value).TotalMinutes))+ ((decimal)m.SlowGPM * (decimal)m.EndInjection.Value.Subtract(m.StartSlowInjection.Value).TotalMinutes));
+                flowAmount = flowAmount + ( ((decimal)m.FastGPM* ( (decimal)m.StartSlowInjection.Value.Subtract(m.StartInjection.Value).TotalMinutes))+ ((decimal)m.SlowGPM * (decimal)m.EndInjection.Value.Subtract(m.StartSlowInjection.Value).TotalMinutes));
             }
              
-            return span;
+            return flowAmount;
         }
 
 
@@ -390,16 +390,16 @@ namespace Ellatia.MoldingModule.App.Services
 
             var s = new Guid(shiftid);
             var shift = await App.Database.getDatabase().FindAsync<Shift>(s);
-            var x = await App.Database.getDatabase().Table<MoldTally>().Where(en => en.JobCardId == shift.JobCardId).ToListAsync();
+            var tallies = await App.Database.getDatabase().Table<MoldTally>().Where(en => en.JobCardId == shift.JobCardId).ToListAsync();
             var rpts = await App.Database.getDatabase().Table<RPTProcessingQC>().Where(en => en.JobCardId == shift.JobCardId).ToListAsync();
             
-            var query = from mt in x
+            var query = from mt in tallies
                            join rpt in rpts on mt.PipeId equals rpt.PipeId into gj
-                           from subpet in gj.DefaultIfEmpty()
+                           from matchingRpt in gj.DefaultIfEmpty()
                            select new RPTMoldTallyViewModel
                            {
                                MoldTally = mt,
-                               RPTProcessingQC = subpet
+                               RPTProcessingQC = matchingRpt
                            };
 
             return query;
@@ -446,8 +446,7 @@ namespace Ellatia.MoldingModule.App.Services
             }
             catch (Exception)
             {
-                var l = new List<StatusOfPipe>();
-                return l;
+                return new List<StatusOfPipe>();
             }
         }
 
@@ -607,8 +606,8 @@ namespace Ellatia.MoldingModule.App.Services
         {
              
             var sid = new Guid(shiftid);
-            decimal footage;
-            footage = 0;
+            decimal spanAverage;
+            spanAverage = 0;
             try
             {
                 var shift = await App.Database.getDatabase().FindAsync<Shift>(shiftid);
@@ -618,13 +617,13 @@ namespace Ellatia.MoldingModule.App.Services
 
                 var mtlist = await App.Database.getDatabase().Table<MoldTally>().Where(en => en.JobCardId == shift.JobCardId && en.EndPull >= date && en.EndPull < enddate).ToListAsync();
 
-                footage = Convert.ToDecimal(mtlist.Average(en => en.MoldSpanSeconds));
+                spanAverage = Convert.ToDecimal(mtlist.Average(en => en.MoldSpanSeconds));
 
             }
             catch (Exception)
             {
             }
-            return footage;
+            return spanAverage;
 
         }
 

@@ -9,8 +9,8 @@ namespace Ellatia.MoldingModule.App.Services
     {
         Task<int> DeleteMold(string id);
         Task<int> ResetDatabase();
-        Task<int> AddMoldItemAsync(MoldTally ili);
-        Task<int> AddRepairAsync(MoldTallyRepair ili);
+        Task<int> AddMoldItemAsync(MoldTally moldTally);
+        Task<int> AddRepairAsync(MoldTallyRepair repair);
         Task<int> AddRPTProcessingQCAsync(RPTProcessingQC item);
         Task<int> AddDownTimeEventItemAsync(DownTimeEvent item);
         Task<int> AddShiftAsync(Shift shift);

@@ -9,9 +9,9 @@ namespace Ellatia.MoldingModule.App.Services.Convertor
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
 
-            var vm = (bool?)value;
+            var boundValue = (bool?)value;
             var target = bool.Parse((string)parameter);
-            if (vm == target)
+            if (boundValue == target)
             {
                 return true;
             }
