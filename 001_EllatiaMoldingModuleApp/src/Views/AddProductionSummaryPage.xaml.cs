@@ -32,8 +32,8 @@ namespace Ellatia.MoldingModule.App.Views
                         this.CurrentPage = this.Children[2];
                         break;
                     case "Review":
-                        var uri4 = _viewModel.PDFURI + "?FriendlyName=Inbound Receipt";
-                        pdfViewer.Source = new UriDocumentSource(new Uri(uri4));
+                        var reviewUri = _viewModel.PDFURI + "?FriendlyName=Inbound Receipt";
+                        pdfViewer.Source = new UriDocumentSource(new Uri(reviewUri));
                         this.CurrentPage = this.Children[3];
                         break;
                     case "Comments":
@@ -46,8 +46,8 @@ namespace Ellatia.MoldingModule.App.Views
             });
 
 
-            string uri3 = _viewModel.PDFURI + "?FriendlyName=Inbound Receipt";
-            pdfViewer.Source = new UriDocumentSource(new Uri(uri3));
+            string uri = _viewModel.PDFURI + "?FriendlyName=Inbound Receipt";
+            pdfViewer.Source = new UriDocumentSource(new Uri(uri));
         }
 
         protected override void OnAppearing()
@@ -77,9 +77,9 @@ namespace Ellatia.MoldingModule.App.Views
 
         async void Button_Clicked(object sender, EventArgs e)
         {
-            string b = await _viewModel.GetReport();
-            string uri2 = _viewModel.PDFURI + "?FriendlyName=" + b;
-            pdfViewer.Source = new UriDocumentSource(new Uri(uri2));
+            string pickedReport = await _viewModel.GetReport();
+            string uri = _viewModel.PDFURI + "?FriendlyName=" + pickedReport;
+            pdfViewer.Source = new UriDocumentSource(new Uri(uri));
 
         }
     }

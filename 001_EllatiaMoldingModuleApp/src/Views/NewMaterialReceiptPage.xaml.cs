@@ -23,8 +23,8 @@ namespace Ellatia.MoldingModule.App.Views
             await _viewModel.OnAppearing();
             // Assigned after the await so the pickers get the lists as left by
             // _viewModel.OnAppearing; this replaces the XAML ItemsSource bindings.
-            cts.ItemsSource = _viewModel.ContainterTypes;
-            mts.ItemsSource = _viewModel.MaterialTypes;
+            containerTypePicker.ItemsSource = _viewModel.ContainterTypes;
+            materialTypePicker.ItemsSource = _viewModel.MaterialTypes;
         }
     }
 }

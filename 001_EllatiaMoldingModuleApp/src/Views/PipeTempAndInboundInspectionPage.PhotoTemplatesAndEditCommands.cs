@@ -91,16 +91,15 @@ namespace Ellatia.MoldingModule.App.Views
         public override void Execute(object parameter)
         {
             var editedData = (parameter as EditContext).CellInfo.Item;
-            if(editedData is MoldTallyRepair)
+            if(editedData is MoldTallyRepair repair)
             { 
-                var items = (editedData as MoldTallyRepair);
-                if (string.IsNullOrEmpty(items.RepairMaterialType))
+                if (string.IsNullOrEmpty(repair.RepairMaterialType))
                 {
-                    items.RepairMaterialType = _page._mtValue;
+                    repair.RepairMaterialType = _page._repairMaterialType;
                 }
-                if (string.IsNullOrEmpty(items.StatusOfRepairsText))
+                if (string.IsNullOrEmpty(repair.StatusOfRepairsText))
                 {
-                    items.StatusOfRepairsText = _page._srValue;
+                    repair.StatusOfRepairsText = _page._statusOfRepairsText;
                 }
             }
             _viewModel.Save2 = false;
@@ -121,11 +120,10 @@ namespace Ellatia.MoldingModule.App.Views
         public override void Execute(object parameter)
         {
             var editedData = (parameter as EditContext).CellInfo.Item;
-            if (editedData is MoldTallyRepair)
+            if (editedData is MoldTallyRepair repair)
             {
-                var items = (editedData as MoldTallyRepair);
-                _page._mtValue = items.RepairMaterialType;
-                _page._srValue = items.StatusOfRepairsText;
+                _page._repairMaterialType = repair.RepairMaterialType;
+                _page._statusOfRepairsText = repair.StatusOfRepairsText;
             }
             this.Owner.CommandService.ExecuteDefaultCommand(DataGridCommandId.BeginEdit, parameter);
         }

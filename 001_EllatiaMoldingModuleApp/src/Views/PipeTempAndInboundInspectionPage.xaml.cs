@@ -10,8 +10,8 @@ namespace Ellatia.MoldingModule.App.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PipeTempAndInboundInspectionPage : TabbedPage
     {
-        public string _srValue;
-        public string _mtValue;
+        public string _statusOfRepairsText;
+        public string _repairMaterialType;
 
         ViewModels.UpdatePipeTempAndInboundInspectionViewModel _viewModel;
 

@@ -40,9 +40,9 @@ namespace Ellatia.MoldingModule.App.Views
         }
         async void Button_Clicked(object sender, System.EventArgs e)
         {
-            string id = await _viewModel.GetReport();
-            var url2 = _viewModel.PDFURI + "?FriendlyName=" + id;
-            pdfViewer.Source = new UriDocumentSource { Uri = new Uri(url2) };
+            string pickedReport = await _viewModel.GetReport();
+            var url = _viewModel.PDFURI + "?FriendlyName=" + pickedReport;
+            pdfViewer.Source = new UriDocumentSource { Uri = new Uri(url) };
         }
 
         protected override void OnAppearing()

@@ -17,19 +17,19 @@ namespace Ellatia.MoldingModule.App.Views
         {
             try
             {
-                var currentPage = this.CurrentPage.Title;
+                var currentTab = this.CurrentPage.Title;
 
-                if (currentPage == "Measurements")
+                if (currentTab == "Measurements")
                 {
                     CurrentPage = Children[1];
 
                 }
-                else if (currentPage == "Maintenance")
+                else if (currentTab == "Maintenance")
                 {
                     CurrentPage = Children[2];
 
                 }
-                else if (currentPage == "Photos")
+                else if (currentTab == "Photos")
                 {
                     CurrentPage = Children[0];
                 }

@@ -26,14 +26,14 @@ namespace Ellatia.MoldingModule.App.Views
             MessagingCenter.Subscribe<object>(this, "changeOutboundTab", (obj) =>
             {
                 try {   
-                    var currenttabpage = CurrentPage.Title;
-                    if(currenttabpage== "Measurements") {
+                    var currentTab = CurrentPage.Title;
+                    if(currentTab== "Measurements") {
                         CurrentPage = this.Children[1];
                     }
-                    else if(currenttabpage == "Maintenance") {
+                    else if(currentTab == "Maintenance") {
                         CurrentPage = this.Children[2];
                     }
-                    else if(currenttabpage == "Photos") {
+                    else if(currentTab == "Photos") {
                         CurrentPage = this.Children[0];
                     }
 
@@ -51,8 +51,8 @@ namespace Ellatia.MoldingModule.App.Views
 
         async void MaintenanceRequiredShift_SelectionChanged(System.Object sender, Telerik.XamarinForms.Common.ValueChangedEventArgs<int> e)
         {
-            var radsegmentedcontroller = MaintenanceRequiredShift.SelectedIndex;
-            if (radsegmentedcontroller == 1)
+            var selectedIndex = MaintenanceRequiredShift.SelectedIndex;
+            if (selectedIndex == 1)
             {
                 _viewModel.IsMaintenanceRequired = true;
             }
@@ -64,8 +64,8 @@ namespace Ellatia.MoldingModule.App.Views
 
         void IsRepaired_SelectionChanged(System.Object sender, Telerik.XamarinForms.Common.ValueChangedEventArgs<int> e)
         {
-            var repaired = IsRepaired.SelectedIndex;
-            if (repaired == 1)
+            var selectedIndex = IsRepaired.SelectedIndex;
+            if (selectedIndex == 1)
             {
                 _viewModel.IsRepaired = true;
             }
@@ -82,7 +82,7 @@ namespace Ellatia.MoldingModule.App.Views
             set
             {
                 if (value == isinternalchanged) return;
-                isinternalchanged = (bool)value;
+                isinternalchanged = value;
 
 
             }
