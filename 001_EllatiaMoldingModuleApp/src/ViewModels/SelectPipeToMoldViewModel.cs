@@ -179,41 +179,41 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         private async void IsSelectedComplete()
         {
-            bool na = true;
+            bool allMoldsFilled = true;
             for (int i = 1; i <= NumberOfMolds; i++)
             {
                 if (MoldablePipes.Count(en => en.Mold == i) == 0)
                 {
-                    na = false;
+                    allMoldsFilled = false;
                 }
             }
-            Selected = na;
+            Selected = allMoldsFilled;
         }
         private async void Start(object obj)
         {
             IsBusy = true;
 
-            bool na = true;
+            bool allMoldsFilled = true;
             for (int i = 1; i <= NumberOfMolds; i++)
             {
                 if (MoldablePipes.Count(en => en.Mold == i) == 0)
                 {
-                    na = false;
+                    allMoldsFilled = false;
                 }
             }
             var session = Guid.NewGuid();
-            if (na)
+            if (allMoldsFilled)
             {
-                foreach (var z in MoldablePipes.Where(en => en.Mold.HasValue).OrderBy(en => en.Mold))
+                foreach (var pipe in MoldablePipes.Where(en => en.Mold.HasValue).OrderBy(en => en.Mold))
                 {
-                    var item = await DataStore.GetMoldItemAsync(z.LineItem.ToString());
+                    var item = await DataStore.GetMoldItemAsync(pipe.LineItem.ToString());
                     item.isDirty = true;
                     item.MoldingCreatedBy = App.UserId;
                     item.MoldingUpdatedBy = App.UserId;
                     item.MoldingCreatedOn = DateTime.Now;
                     item.MoldingUpdatedOn = DateTime.Now;
 
-                    item.Mold = z.Mold;
+                    item.Mold = pipe.Mold;
                     item.Session = session;
                     item.FastGPM = FastGPM;
                     item.SlowGPM = SlowGPM;
@@ -299,8 +299,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         {
             try
             {
-                var shift = await DataStore.GetShiftAsync(shiftId);
-                Shift = shift;
+                Shift = await DataStore.GetShiftAsync(shiftId);
                 var li = await DataStore.GetLineItemAsync(Shift.JobCardLineItemId.ToString());
                 lineItemId = li.Id.ToString();
                 jobCardId = li.JobCardId.ToString();
@@ -311,14 +310,14 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 JobcardNo = jc?.JobCardNo;
                 Customer = jc?.Customer;
 
-                foreach (var z in (await DataStore.GetMoldablePipes(shiftId)))
+                foreach (var moldItem in (await DataStore.GetMoldablePipes(shiftId)))
                 {
                     MoldablePipes.Add(new MoldablePipe()
                     {
-                        PipeId = z.PipeId,
-                        PipeNo = z.PipeNo,
-                        ProductionNumber = z.ProdNo,
-                        LineItem = z.Id
+                        PipeId = moldItem.PipeId,
+                        PipeNo = moldItem.PipeNo,
+                        ProductionNumber = moldItem.ProdNo,
+                        LineItem = moldItem.Id
                     });
 
                 }

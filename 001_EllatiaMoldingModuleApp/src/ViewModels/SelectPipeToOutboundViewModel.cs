@@ -82,32 +82,32 @@ namespace Ellatia.MoldingModule.App.ViewModels
         public double NumberOfMolds { get => numberOfMolds; set => SetProperty(ref numberOfMolds, value); }
         private async void IsSelectedComplete()
         {
-            bool na = true;
+            bool allMoldsFilled = true;
             for (int i = 1; i <= NumberOfMolds; i++)
             {
                 if (MoldablePipes.Count(en => en.Mold == i) == 0)
                 {
-                    na = false;
+                    allMoldsFilled = false;
                 }
             }
-            Selected = na;
+            Selected = allMoldsFilled;
         }
         private async void Start(object obj)
         {
             IsBusy = true;
 
-            bool na = true;
+            bool allMoldsFilled = true;
             for (int i = 1; i <= NumberOfMolds; i++)
             {
                 if (MoldablePipes.Count(en => en.Mold == i) == 0)
                 {
-                    na = false;
+                    allMoldsFilled = false;
                 }
             }
             var pourSession = Guid.NewGuid();
-            if (na)
+            if (allMoldsFilled)
             {
-                foreach (var z in MoldablePipes.Where(en => en.Mold.HasValue).OrderBy(en => en.Mold))
+                foreach (var pipe in MoldablePipes.Where(en => en.Mold.HasValue).OrderBy(en => en.Mold))
                 {
                     var item = new MoldTally()
                     {
@@ -119,12 +119,12 @@ namespace Ellatia.MoldingModule.App.ViewModels
                         UpdatedOn = DateTime.Now,
                         JobCardId = new Guid(JobCardId),
                         JobCardLineItemId = new Guid(LineItemId),
-                        Mold = z.Mold,
+                        Mold = pipe.Mold,
                         Session = pourSession,
                         ShiftId = new Guid(ShiftId),
-                        PipeId = z.PipeId,
-                        PipeNo = z.PipeNo,
-                        ProdNo = z.ProductionNumber,
+                        PipeId = pipe.PipeId,
+                        PipeNo = pipe.PipeNo,
+                        ProdNo = pipe.ProductionNumber,
                         ProdSeriesNo = 1,
 
                     };
@@ -193,8 +193,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         {
             try
             {
-                var shift = await DataStore.GetShiftAsync(shiftId);
-                Shift = shift;
+                Shift = await DataStore.GetShiftAsync(shiftId);
                 var li = await DataStore.GetLineItemAsync(Shift.JobCardLineItemId.ToString());
                 lineItemId = li.Id.ToString();
                 jobCardId = li.JobCardId.ToString();
@@ -207,13 +206,13 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
 
 
-                foreach (var z in (await DataStore.GetMoldablePipes(shiftId)))
+                foreach (var moldItem in (await DataStore.GetMoldablePipes(shiftId)))
                 {
                     MoldablePipes.Add(new OutboundPipe()
                     {
-                        PipeId = z.PipeId,
-                        PipeNo = z.PipeNo,
-                        ProductionNumber = z.ProdNo,
+                        PipeId = moldItem.PipeId,
+                        PipeNo = moldItem.PipeNo,
+                        ProductionNumber = moldItem.ProdNo,
                     });
 
                 }

@@ -329,15 +329,14 @@ namespace Ellatia.MoldingModule.App.ViewModels
             {
                 if (itemId != null)
                 {
-                    var data = await DataStore.GetShiftAsync(itemId);
-                    Shift = data;
-                    var item2 = await DataStore.GetLineItemAsync(Shift.JobCardLineItemId.ToString());
-                    lineItemId = item2.Id.ToString();
-                    jobCardId = item2.JobCardId.ToString();
+                    Shift = await DataStore.GetShiftAsync(itemId);
+                    var lineItem = await DataStore.GetLineItemAsync(Shift.JobCardLineItemId.ToString());
+                    lineItemId = lineItem.Id.ToString();
+                    jobCardId = lineItem.JobCardId.ToString();
 
-                    ODId = item2.PipeODId;
-                    WTId = item2.PipeWTId;
-                    ColorBand = item2.Color;
+                    ODId = lineItem.PipeODId;
+                    WTId = lineItem.PipeWTId;
+                    ColorBand = lineItem.Color;
                     JobcardNo = Shift.JobCardNo;
 
                     var jc = await DataStore.GetJobcardAsync(jobCardId);

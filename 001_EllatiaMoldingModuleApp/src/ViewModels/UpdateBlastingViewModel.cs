@@ -289,24 +289,23 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         if (ili.BlastAnchorProfilePicture != null)
         {
-          var iproto = await DataStore.GetInboundPhotoAsync(ili.BlastAnchorProfilePicture.Value.ToString());
-          InboundPhoto = iproto;
+          InboundPhoto = await DataStore.GetInboundPhotoAsync(ili.BlastAnchorProfilePicture.Value.ToString());
         }
         Saved = true;
 
         if (!ili.BlastCreatedOn.HasValue)
         {
-          var mill = await DataStore.GetFirstMold(ili.ShiftId.ToString());
-          if (mill != null)
+          var firstMold = await DataStore.GetFirstMold(ili.ShiftId.ToString());
+          if (firstMold != null)
           {
-            BlastMedia = mill.BlastMedia;
-            BlastWheelMedia = mill.BlastWheelMedia;
-            BlastWheelHertz = mill.BlastWheelHertz;
-            BlastLineSpeed = mill.BlastLineSpeed;
-            BlastPipeWashPSI = mill.BlastPipeWashPSI;
-            BlastAnchorProfile = mill.BlastAnchorProfile;
-            MinBlastMillAfterBlasting = mill.MinBlastMillAfterBlasting;
-            MaxBlastMillAfterBlasting = mill.MaxBlastMillAfterBlasting;
+            BlastMedia = firstMold.BlastMedia;
+            BlastWheelMedia = firstMold.BlastWheelMedia;
+            BlastWheelHertz = firstMold.BlastWheelHertz;
+            BlastLineSpeed = firstMold.BlastLineSpeed;
+            BlastPipeWashPSI = firstMold.BlastPipeWashPSI;
+            BlastAnchorProfile = firstMold.BlastAnchorProfile;
+            MinBlastMillAfterBlasting = firstMold.MinBlastMillAfterBlasting;
+            MaxBlastMillAfterBlasting = firstMold.MaxBlastMillAfterBlasting;
           }
           Saved = false;
         }
@@ -400,15 +399,13 @@ namespace Ellatia.MoldingModule.App.ViewModels
     protected byte[] ResizeImage(Stream stream)
     {
 
-      byte[] resizedImage;
       byte[] picture;
       using (var ms = new MemoryStream())
       {
         stream.CopyTo(ms);
         picture = ms.ToArray();
       }
-      resizedImage = DependencyService.Get<IImageResizerService>().ResizeImage(picture, .5f);
-      return resizedImage;
+      return DependencyService.Get<IImageResizerService>().ResizeImage(picture, .5f);
     }
 
     protected byte[] CompressImage(Stream stream)

@@ -180,13 +180,13 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         public async Task OnAppearing()
         {
-            MoldTally c = await DataStore.GetMoldItemAsync(Id);
-            if (c == null)
+            MoldTally moldItem = await DataStore.GetMoldItemAsync(Id);
+            if (moldItem == null)
                 return;
-            StartInjection = c.StartInjection?.LocalDateTime ?? StartInjection;
-            var fast = (c.StartSlowInjection - c.StartInjection) ?? TimeSpan.Zero;
-            var slow = (c.EndInjection - c.StartSlowInjection) ?? TimeSpan.Zero;
-            var pull = (c.EndPull - c.EndInjection) ?? TimeSpan.Zero;
+            StartInjection = moldItem.StartInjection?.LocalDateTime ?? StartInjection;
+            var fast = (moldItem.StartSlowInjection - moldItem.StartInjection) ?? TimeSpan.Zero;
+            var slow = (moldItem.EndInjection - moldItem.StartSlowInjection) ?? TimeSpan.Zero;
+            var pull = (moldItem.EndPull - moldItem.EndInjection) ?? TimeSpan.Zero;
             Min1 = (int)fast.TotalMinutes;
             Sec1 = fast.Seconds;
             Min2 = (int)slow.TotalMinutes;
@@ -209,19 +209,19 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         private async void OnSave()
         {
-            MoldTally c = await DataStore.GetMoldItemAsync(Id);
-            if (c == null)
+            MoldTally moldItem = await DataStore.GetMoldItemAsync(Id);
+            if (moldItem == null)
                 return;
 
-            c.StartInjection = StartInjection;
-            c.StartSlowInjection = StartInjection.AddMinutes(Min1).AddSeconds(Sec1);
-            c.EndInjection = StartInjection.AddMinutes(Min1).AddSeconds(Sec1).AddMinutes(Min2).AddSeconds(Sec2);
-            c.EndPull = StartInjection.AddMinutes(Min1).AddSeconds(Sec1).AddMinutes(Min2).AddSeconds(Sec2).AddMinutes(Min3).AddSeconds(Sec3);
+            moldItem.StartInjection = StartInjection;
+            moldItem.StartSlowInjection = StartInjection.AddMinutes(Min1).AddSeconds(Sec1);
+            moldItem.EndInjection = StartInjection.AddMinutes(Min1).AddSeconds(Sec1).AddMinutes(Min2).AddSeconds(Sec2);
+            moldItem.EndPull = StartInjection.AddMinutes(Min1).AddSeconds(Sec1).AddMinutes(Min2).AddSeconds(Sec2).AddMinutes(Min3).AddSeconds(Sec3);
 
-            c.UpdatedBy = App.UserId;
-            c.UpdatedOn = DateTimeOffset.Now;
-            c.isDirty = true;
-            await DataStore.AddMoldItemAsync(c);
+            moldItem.UpdatedBy = App.UserId;
+            moldItem.UpdatedOn = DateTimeOffset.Now;
+            moldItem.isDirty = true;
+            await DataStore.AddMoldItemAsync(moldItem);
             
             if (connection.State== HubConnectionState.Connected)
             {
