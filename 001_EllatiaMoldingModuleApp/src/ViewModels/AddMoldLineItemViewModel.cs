@@ -313,8 +313,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             }
             else
             {
-                Page p = Shell.Current;
-                await p.DisplayAlert("Incomplete Form", "Please complete everything and try saving again", "OK");
+                await Shell.Current.DisplayAlert("Incomplete Form", "Please complete everything and try saving again", "OK");
             }
         }
     }

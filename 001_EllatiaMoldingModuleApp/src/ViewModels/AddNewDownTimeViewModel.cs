@@ -47,9 +47,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set { SetProperty(ref shiftId, value); this.GetShift(shiftId); }
         }
 
-        public async void GetShift(string eId)
+        public async void GetShift(string shiftId)
         {
-            Shift result = await DataStore.GetShiftAsync(eId);
+            Shift result = await DataStore.GetShiftAsync(shiftId);
             if (result != null && downTimeEvent.Id == Guid.Empty)
             {
                 sItem.Start = result.Date;

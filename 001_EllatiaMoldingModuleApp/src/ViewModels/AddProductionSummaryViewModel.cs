@@ -133,10 +133,10 @@ namespace Ellatia.MoldingModule.App.ViewModels
             var ip1 = shiftLines.OrderBy(x => x.CreatedOn).FirstOrDefault();
             var ip2 = shiftLines.OrderBy(x => x.OutboundCreatedOn).LastOrDefault();
 
-            var luom = new TimeSpan();
+            var coatingTime = new TimeSpan();
             if (ip1 != null && ip1.CreatedOn != null && ip2 != null && ip2.OutboundCreatedOn != null)
             {
-                luom = ip2.OutboundCreatedOn.Value.Subtract(ip1.CreatedOn.Value);
+                coatingTime = ip2.OutboundCreatedOn.Value.Subtract(ip1.CreatedOn.Value);
             }
             ActualCoatedFootage = await DataStore.ActualCoatedFootage(shiftId);
             TotalGoodFootage = await DataStore.TotalGoodFootage(shiftId);
@@ -144,7 +144,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             WIP = await DataStore.WIPFootage(shiftId);
             GoodJoints = await DataStore.GoodJoints(shiftId);
             RejectJoints = await DataStore.RejectJoints(shiftId);
-            CoatingHrs = (decimal)luom.TotalHours;
+            CoatingHrs = (decimal)coatingTime.TotalHours;
             PlantShiftHrs = (decimal?)12.0;
 
             var totalTheoreticalFlow = await DataStore.GetFlowAmountInShift(shiftId);
@@ -198,10 +198,10 @@ namespace Ellatia.MoldingModule.App.ViewModels
             var ip1 = shiftLines.OrderBy(x => x.CreatedOn).FirstOrDefault();
             var ip2 = shiftLines.OrderBy(x => x.OutboundCreatedOn).LastOrDefault();
 
-            var luom = new TimeSpan();
+            var coatingTime = new TimeSpan();
             if (ip1 != null && ip1.CreatedOn != null && ip2 != null && ip2.OutboundCreatedOn != null)
             {
-                luom = ip2.OutboundCreatedOn.Value.Subtract(ip1.CreatedOn.Value);
+                coatingTime = ip2.OutboundCreatedOn.Value.Subtract(ip1.CreatedOn.Value);
             }
             ActualCoatedFootage = await DataStore.ActualCoatedFootage(shiftId);
             TotalGoodFootage = await DataStore.TotalGoodFootage(shiftId);
@@ -209,7 +209,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             WIP = await DataStore.WIPFootage(shiftId);
             GoodJoints = await DataStore.GoodJoints(shiftId);
             RejectJoints = await DataStore.RejectJoints(shiftId);
-            CoatingHrs = (decimal)luom.TotalHours;
+            CoatingHrs = (decimal)coatingTime.TotalHours;
             PlantShiftHrs = (decimal?)12.0;
 
             var totalTheoreticalFlow = await DataStore.GetFlowAmountInShift(shiftId);
@@ -248,7 +248,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 ShiftStart = shiftSummary.ShiftStart;
                 ShiftEnd = shiftSummary.ShiftEnd;
                 JobCardId = shiftSummary.JobCardId;
-                JobCardLineItemId = (Guid)shiftSummary.JobCardLineItemId;
+                JobCardLineItemId = shiftSummary.JobCardLineItemId;
                 ODId = shiftSummary.ODId;
                 WTId = shiftSummary.WTId;
                 ColorBand = shiftSummary.ColorBand;
@@ -299,13 +299,13 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             foreach (var l in labors)
             {
-                ProductionSummaryLaborUsage a = new ProductionSummaryLaborUsage { Id = Guid.NewGuid(), LaborType = l.LaborId, ProductionCardSummaryId = ProductionSummaryId.Value };
-                var e = await DataStore.GetProductionSummaryLaborUsage(a);
-                if (e != null)
+                ProductionSummaryLaborUsage laborUsage = new ProductionSummaryLaborUsage { Id = Guid.NewGuid(), LaborType = l.LaborId, ProductionCardSummaryId = ProductionSummaryId.Value };
+                var storedUsage = await DataStore.GetProductionSummaryLaborUsage(laborUsage);
+                if (storedUsage != null)
                 {
-                    a = e;
+                    laborUsage = storedUsage;
                 }
-                ProductionLabors.Add(new AddProductionLaborTypeViewModel(this,App.CurrentShift.Id.ToString(), JobCardId.ToString(), a));
+                ProductionLabors.Add(new AddProductionLaborTypeViewModel(this,App.CurrentShift.Id.ToString(), JobCardId.ToString(), laborUsage));
             }
             if (shiftSummary != null)
             {
@@ -338,16 +338,14 @@ namespace Ellatia.MoldingModule.App.ViewModels
         {
             get
             {
-                string prepack = DataConnection.GetProdcutionCardUrl + "/" + ShiftId;
-                return prepack;
+                return DataConnection.GetProdcutionCardUrl + "/" + ShiftId;
             }
         }
 
         public async Task<string?> GetReport()
         {
             var str = await DataStore.GetStringSV("PlantManagerReviewList");
-        var q =     await Shell.Current.DisplayActionSheet("Report To View", "Cancel", null , str.Split(','));
-            return q;
+            return await Shell.Current.DisplayActionSheet("Report To View", "Cancel", null , str.Split(','));
         }
       
         private string shiftDayNight;
@@ -905,7 +903,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             productionSummary.AnyAreaofSupportNeeded = AnyAreaofSupportNeeded;
             productionSummary.MgrOnShift = MgrOnShift;
             productionSummary.Signature = Signature;
-            productionSummary.SignatureUpdatedOn = (DateTime?)DateTime.Now;
+            productionSummary.SignatureUpdatedOn = DateTime.Now;
             productionSummary.UpdatedOn = DateTime.Now;
             productionSummary.UpdatedBy = App.UserId;
 

@@ -315,13 +315,13 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 if (pf.TimetoInject != null)
                 {
                     this.TimeToInjectMin = Math.Floor((decimal)(pf.TimetoInject / min));
-                    this.TimeToInjectSec = Convert.ToInt32(pf.TimetoInject) % 60;
+                    this.TimeToInjectSec = Convert.ToInt32(pf.TimetoInject) % min;
                 }
                 this.TimePipeoutofMold = pf.TimePipeoutofMold;
 
                 if (pf.PrismPeakExothermTime != null)
                 {
-                    this.PrismPeakExothermTimeMin = Math.Floor((decimal)(pf.PrismPeakExothermTime / 60));
+                    this.PrismPeakExothermTimeMin = Math.Floor((decimal)(pf.PrismPeakExothermTime / min));
                     this.PrismPeakExothermTimeSec = Convert.ToInt32(pf.PrismPeakExothermTime) % min;
                 }
                 this.PrismPeakExothermTemperature = pf.PrismPeakExothermTemperature;

@@ -46,7 +46,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
              .WithAutomaticReconnect().Build();
 
 
-            connection.Reconnected += async (DataConnection) =>
+            connection.Reconnected += async (connectionId) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected;
             };

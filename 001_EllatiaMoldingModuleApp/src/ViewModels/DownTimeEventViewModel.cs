@@ -50,7 +50,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
              .WithAutomaticReconnect().Build();
 
 
-            connection.Reconnected += async (DataConnection) =>
+            connection.Reconnected += async (connectionId) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected;
             };

@@ -418,8 +418,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         }
         private async Task<int> NextProdNumber()
         {
-            var result = DataStore.GetNextProdNumber(Shift.JobCardId.ToString());
-            return await result;
+            return await DataStore.GetNextProdNumber(Shift.JobCardId.ToString());
 
 
         }
