@@ -90,7 +90,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             Title = "Add Item";
             connection = new HubConnectionBuilder().WithUrl($"{Services.DataConnection.host}/hubs/sync").WithAutomaticReconnect().Build();
-            connection.Reconnected += async (hi) =>
+            connection.Reconnected += async (connectionId) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected;
             };
@@ -325,7 +325,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
             connection = new HubConnectionBuilder().WithUrl($"{Services.DataConnection.host}/hubs/sync").WithAutomaticReconnect().Build();
 
-            connection.Reconnected += async (hi) =>
+            connection.Reconnected += async (connectionId) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected;
             };

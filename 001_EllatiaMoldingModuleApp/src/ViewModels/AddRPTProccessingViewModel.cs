@@ -180,7 +180,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             this.PropertyChanged +=
                 (_, __) => SaveCommand.ChangeCanExecute();
             connection = new HubConnectionBuilder().WithUrl($"{DataConnection.host}/hubs/sync").WithAutomaticReconnect().Build();
-            connection.Reconnected += async (hi) =>
+            connection.Reconnected += async (connectionId) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected;
             };

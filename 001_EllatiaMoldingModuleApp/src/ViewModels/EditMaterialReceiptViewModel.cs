@@ -136,7 +136,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 .WithUrl($"{DataConnection.host}/hubs/sync")
                 .WithAutomaticReconnect()
                 .Build();
-            connection.Reconnected += async (hi) =>
+            connection.Reconnected += async (connectionId) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected;
             };

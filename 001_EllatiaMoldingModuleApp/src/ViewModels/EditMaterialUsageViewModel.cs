@@ -46,7 +46,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 .WithUrl($"{DataConnection.host}/hubs/sync")
                 .WithAutomaticReconnect()
                 .Build();
-            connection.Reconnected += async (hi) =>
+            connection.Reconnected += async (connectionId) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected;
             };

@@ -66,7 +66,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             this.PropertyChanged +=
                 (_, __) => SaveCommand.ChangeCanExecute();
             connection = new HubConnectionBuilder().WithUrl($"{DataConnection.host}/hubs/sync").WithAutomaticReconnect().Build();
-            connection.Reconnected += async (hi) => { IsConnected = connection.State == HubConnectionState.Connected; };
+            connection.Reconnected += async (connectionId) => { IsConnected = connection.State == HubConnectionState.Connected; };
             connection.Closed += async (error) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected;

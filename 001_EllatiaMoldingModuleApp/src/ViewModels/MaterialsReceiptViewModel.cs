@@ -43,7 +43,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
       .WithAutomaticReconnect()
       .Build();
 
-            connection.Reconnected += async (hi) =>
+            connection.Reconnected += async (connectionId) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected;
 

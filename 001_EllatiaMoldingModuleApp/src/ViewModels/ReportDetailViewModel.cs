@@ -54,7 +54,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             AddOutboundCommand = new Command(AddOutbound);
             connection = new HubConnectionBuilder().WithUrl(DataConnection.host + "/hubs/sync").WithAutomaticReconnect().Build();
 
-            connection.Reconnected += async (hi) =>
+            connection.Reconnected += async (connectionId) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected ? true : false;
 

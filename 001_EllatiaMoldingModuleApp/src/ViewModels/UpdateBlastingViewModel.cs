@@ -68,7 +68,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
       PropertyChanged += (_, __) => SaveCommand.ChangeCanExecute();
 
       connection = new HubConnectionBuilder().WithUrl(DataConnection.host + "/hubs/sync").WithAutomaticReconnect().Build();
-      connection.Reconnected += async (hi) => { IsConnected = connection.State == HubConnectionState.Connected; };
+      connection.Reconnected += async (connectionId) => { IsConnected = connection.State == HubConnectionState.Connected; };
       connection.Closed += async (error) =>
       {
         if (error == null) // stopped when the page disappears

@@ -112,7 +112,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             .Build();
 
 
-            connection.Reconnected += async (hi) =>
+            connection.Reconnected += async (connectionId) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected;
             };

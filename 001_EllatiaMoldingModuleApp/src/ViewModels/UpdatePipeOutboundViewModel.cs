@@ -89,7 +89,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 #region SignalR
                 connection = new HubConnectionBuilder().WithUrl(DataConnection.host + "/hubs/sync").WithAutomaticReconnect().Build();
 
-                connection.Reconnected += async (hi) => { IsConnected = connection.State == HubConnectionState.Connected; };
+                connection.Reconnected += async (connectionId) => { IsConnected = connection.State == HubConnectionState.Connected; };
                 connection.Closed += async (error) =>
                 {
 

@@ -63,7 +63,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             TakeRepairPhotoCommand = new Command(TakeRepairPhoto);
 
             connection = new HubConnectionBuilder().WithUrl($"{DataConnection.host}/hubs/sync").WithAutomaticReconnect().Build();
-            connection.Reconnected += async (hi) =>
+            connection.Reconnected += async (connectionId) =>
             {
                 IsConnected = connection.State == HubConnectionState.Connected;
             };
