@@ -37,7 +37,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
 
         public ObservableCollection<InboundPhoto> OutboundPhotos { get; }
         public ObservableCollection<InboundPhoto> OutboundRepairPhotos { get; }
-        private bool save1;
+        private bool saved;
         public Command<InboundPhoto> EditPhotoCommand { get; set; }
         #region SignalR
         private bool _isConnected;
@@ -57,7 +57,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             coatingODAverage = 0;
             try
             {
-                Save1 = true;
+                Saved = true;
                 IsBusy = false;
                 OutboundPhotos = new ObservableCollection<InboundPhoto>();
                 OutboundRepairPhotos = new ObservableCollection<InboundPhoto>();
@@ -153,12 +153,12 @@ namespace Ellatia.MoldingModule.App.ViewModels
         #endregion
 
         #region Properties
-        public Boolean Save1
+        public Boolean Saved
         {
-            get => save1;
+            get => saved;
             set
             {
-                SetProperty(ref save1, value);
+                SetProperty(ref saved, value);
 
             }
         }
@@ -408,7 +408,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref chamberAngleNorth, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? chamberAngleSouth;
@@ -418,7 +418,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref chamberAngleSouth, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? fBEToeNorth;
@@ -428,7 +428,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref fBEToeNorth, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? fBEToeSouth;
@@ -438,7 +438,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref fBEToeSouth, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? insulationCutbackNorth;
@@ -448,7 +448,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref insulationCutbackNorth, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? insulationCutbackSouth;
@@ -458,7 +458,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref insulationCutbackSouth, value);
-                Save1 = false;
+                Saved = false;
             }
         }
 
@@ -469,7 +469,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref eccentricityNorth1, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? eccentricityNorth2;
@@ -479,7 +479,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref eccentricityNorth2, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? eccentricityNorth3;
@@ -489,7 +489,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref eccentricityNorth3, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? eccentricityNorth4;
@@ -499,7 +499,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref eccentricityNorth4, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? eccentricityNorth5;
@@ -509,7 +509,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref eccentricityNorth5, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? eccentricitySouth1;
@@ -519,7 +519,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref eccentricitySouth1, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? eccentricitySouth2;
@@ -529,7 +529,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref eccentricitySouth2, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? eccentricitySouth3;
@@ -539,7 +539,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref eccentricitySouth3, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? eccentricitySouth4;
@@ -549,7 +549,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref eccentricitySouth4, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         private decimal? eccentricitySouth5;
@@ -559,7 +559,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref eccentricitySouth5, value);
-                Save1 = false;
+                Saved = false;
             }
         }
 
@@ -577,7 +577,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref coatingOD1, value);
-                Save1 = false;
+                Saved = false;
                 OnPropertyChanged("CoatingODAverage");
             }
         }
@@ -589,7 +589,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref coatingOD2, value);
-                Save1 = false;
+                Saved = false;
                 OnPropertyChanged("CoatingODAverage");
             }
         }
@@ -601,7 +601,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref coatingOD3, value);
-                Save1 = false;
+                Saved = false;
                 OnPropertyChanged("CoatingODAverage");
             }
         }
@@ -614,7 +614,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref coatingOD4, value);
-                Save1 = false;
+                Saved = false;
                 OnPropertyChanged("CoatingODAverage");
             }
         }
@@ -626,7 +626,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref coatingOD5, value);
-                Save1 = false;
+                Saved = false;
                 OnPropertyChanged("CoatingODAverage");
             }
         }
@@ -642,7 +642,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref outboundRemarks, value);
-                Save1 = false;
+                Saved = false;
             }
         }
 
@@ -653,7 +653,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref isMaintenanceRequiredIndex, value);
-                Save1 = false;
+                Saved = false;
                 OnPropertyChanged("IsMaintenanceRequired");
             }
         }
@@ -664,7 +664,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref isMaintenanceRequired, value);
-                Save1 = false;
+                Saved = false;
             }
         }
         
@@ -677,7 +677,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref isRepaired, value);
-                Save1 = false;
+                Saved = false;
 
             }
         }
@@ -772,9 +772,9 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 }
                 OutboundRepairPhotos.Add(rPhoto);
             }
-            Save1 = true;
+            Saved = true;
             if (li.OutboundCreatedOn == null)
-                Save1 = false;
+                Saved = false;
             IsBusy = false;
         }
 
@@ -807,23 +807,23 @@ namespace Ellatia.MoldingModule.App.ViewModels
         #region Camera
         public async void TakeOutboundPhoto()
         {
-            Save1 = false;
+            Saved = false;
             TakePhoto(false, "Outbound");
         }
 
         public async void TakeOutboundPhoto1()
         {
-            Save1 = false;
+            Saved = false;
             TakePhoto(false, "Pipe Outbound Photo");
         }
         public async void TakeOutboundPhoto2()
         {
-            Save1 = false;
+            Saved = false;
             TakePhoto(false, "Pipe Stencil Photo");
         }
         public async void TakeRepairPhoto()
         {
-            Save1 = false;
+            Saved = false;
             TakePhoto(true, "OutboundRepair");
         }
         public async void TakePhoto(Boolean isRepair, String caption)
@@ -1082,7 +1082,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     }
                 }
                 await DataStore.AddMoldItemAsync(item);
-                Save1 = true;
+                Saved = true;
             }
             catch (Exception ex)
             {

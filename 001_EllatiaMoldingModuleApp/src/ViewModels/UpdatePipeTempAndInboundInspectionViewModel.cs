@@ -47,7 +47,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
         public UpdatePipeTempAndInboundInspectionViewModel()
         {
             if (string.IsNullOrEmpty(this.Mode)) this.Mode = "Temperature";
-            Save2 = true;
+            Saved = true;
             StatusOfPipeList = new ObservableCollection<StatusOfPipe>();
             StatusOfRepairList = new ObservableCollection<StatusOfRepair>();
             Repairs = new ObservableCollection<MoldTallyRepair>();
@@ -117,11 +117,11 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set => SetProperty(ref returnUrl, value);
         }
 
-        private bool save2;
-        public bool Save2
+        private bool saved;
+        public bool Saved
         {
-            get => save2;
-            set => SetProperty(ref save2, value);
+            get => saved;
+            set => SetProperty(ref saved, value);
         }
 
         private string oDId;
@@ -261,7 +261,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref numberOfHolidays, value);
-                Save2 = false;
+                Saved = false;
             }
         }
 
@@ -272,7 +272,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref repairMaterialType, value);
-                Save2 = false;
+                Saved = false;
             }
         }
 
@@ -283,7 +283,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref withInITPSOP, value);
-                Save2 = false;
+                Saved = false;
             }
         }
 
@@ -294,7 +294,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref lotNo, value);
-                Save2 = false;
+                Saved = false;
             }
         }
 
@@ -305,7 +305,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref expirationDate, value);
-                Save2 = false;
+                Saved = false;
             }
         }
 
@@ -316,7 +316,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
             set
             {
                 SetProperty(ref selectedStatusOfRepair, value);
-                Save2 = false;
+                Saved = false;
             }
         }
 
@@ -394,7 +394,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 }
 
                 await LoadPhotos();
-                Save2 = li.RepairCreatedOn != null;
+                Saved = li.RepairCreatedOn != null;
             }
             catch (Exception ex)
             {
@@ -487,7 +487,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                 await DataStore.AddRepairAsync(repair);
                 Repairs.Add(repair);
                 MoldTallyRepair = repair;
-                Save2 = false;
+                Saved = false;
             }
             catch (Exception ex)
             {
@@ -556,7 +556,7 @@ namespace Ellatia.MoldingModule.App.ViewModels
                     repair.isDirty = true;
                     await DataStore.AddRepairAsync(repair);
                 }
-                Save2 = true;
+                Saved = true;
 
                 await SyncAndReturn("Status");
             }
@@ -616,13 +616,13 @@ namespace Ellatia.MoldingModule.App.ViewModels
         #region Camera
         public async void TakeInspectionPhoto()
         {
-            Save2 = false;
+            Saved = false;
             TakePhoto(false);
         }
 
         public async void TakeRepairPhoto()
         {
-            Save2 = false;
+            Saved = false;
             TakePhoto(true);
         }
 

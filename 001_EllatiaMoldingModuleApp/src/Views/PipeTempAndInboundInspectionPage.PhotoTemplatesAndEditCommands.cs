@@ -102,7 +102,7 @@ namespace Ellatia.MoldingModule.App.Views
                     repair.StatusOfRepairsText = _page._statusOfRepairsText;
                 }
             }
-            _viewModel.Save2 = false;
+            _viewModel.Saved = false;
             this.Owner.CommandService.ExecuteDefaultCommand(DataGridCommandId.CommitEdit, parameter);
         }
     }
